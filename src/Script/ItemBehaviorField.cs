@@ -1,0 +1,10 @@
+using SyreVel.JnG;
+namespace SyreVel.Script
+{
+	/// <summary>
+	/// Empty type.
+	/// </summary>
+	public class ItemBehaviorField
+	{
+	}
+}
