@@ -300,6 +300,7 @@ namespace SyreVel
         /// Emmits particles in given arc with defined radius.
         /// </summary>
         Arc = 1,
+        Point = 2,
     }
 
     /// <summary>
@@ -603,6 +604,7 @@ namespace SyreVel
         /// The polygon height is scalled to the texture height.
         /// </summary>
         FixedHeight = 3,
+        Free = 4,
     }
 
     namespace Editor
@@ -794,6 +796,31 @@ namespace SyreVel
         /// Contains EnemyGround as well as terrain, so ground enemies count as ground.
         /// </summary>
         AllGround = EnemyGround | Ground | Platform | Building,
+
+        // Names the scripts use for groups of the classes above.
+        Enemy = EnemyGround | EnemyAir | EnemyBack,
+        Boss = EnemyGround | EnemyAir,
+        Monster = EnemyGround | EnemyAir,
+        VehicleEnemy = EnemyGround,
+        HarmEnemy = Drone,
+        VehicleFriend = MiscHero,
+        Human = Man,
+        Guard = Man,
+        Corpse = Wreck,
+        Pickable = Bonus,
+        Wall = Ground | Platform | Building,
+        Hard = Ground | Platform | Building,
+        Level = Ground | Platform | Building | Water,
+        LevelObject = Ruins | Decoration | DecorationLarge,
+        Other = Decoration | DecorationLarge,
+        Shield = MiscEnemy,
+        ShieldEnemy = MiscEnemy,
+        ItemEnemy = MiscEnemy,
+        Weapon = ShotEnemy | MissileEnemy,
+        Lethal = ShotEnemy | MissileEnemy,
+        Movable = Ball,
+        Target = Hero,
+        GeneralHigh = 0x20000000,
     }
 
     /// <summary>
@@ -891,6 +918,30 @@ namespace SyreVel
         /// </summary>
         AllHero = Hero | Drone | ShotHero | MissileHero,
 
+        // Names the scripts use for groups of the classes above, and classes no data sets yet.
+        Enemy = AllEnemy,
+        Monster = AllEnemy,
+        Entity = AllEnemy | Man,
+        Destructible = AllEnemy | Building,
+        Guard = Man,
+        Pickable = Bonus,
+        Bonus_to_Bonus = Bonus,
+        EnemyProjectile = ShotEnemy | MissileEnemy,
+        Obstacle = Building | Ground,
+        Scenery = Building | Ground,
+        Environment = Ground,
+        Rock = Ground,
+        Barrier = Building,
+        Corpse = 0x40000,
+        Container = 0x80000,
+        DroneEnemy = 0x100000,
+        Asteroid = 0x200000,
+        UnderWaterMineBomb = 0x400000,
+        LayLazar = 0x800000,
+        Group = 0x1000000,
+        Non_Pickable = 0x2000000,
+        Selectable = 0x4000000,
+
         /// <summary>
         /// Undefined (error).
         /// </summary>
@@ -943,6 +994,7 @@ namespace SyreVel
         /// Object is on/off frame.
         /// </summary>
         OnTopAndBottom = 0xC,
+        OnAllButTop = OnLeft | OnRight | OnBottom,
     }
 
     /// <summary>
@@ -1019,6 +1071,16 @@ namespace SyreVel
         /// Random own layer.
         /// </summary>
         MyLayerRandom,
+        World,
+    }
+
+    public enum DestroyOnPathEndModeEnum
+    {
+        None,
+        Destroy,
+        Kill,
+        FreeMotion,
+        FreeMotionWithScroll,
     }
 
     /// <summary>

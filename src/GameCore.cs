@@ -117,7 +117,7 @@ namespace SyreVel
 
         public static bool IsSplashScreenEnabled
         {
-            get { return GameJnG.SplashScreen != null && GameJnG.SplashScreen.Mode != SplashScreenModeEnum.None; }
+            get { return GameJnG.SplashScreen != null && GameJnG.SplashScreen.Mode != SplashScreen.SplashScreenMode.Hidden; }
         }
 
         /// <summary>
@@ -128,8 +128,8 @@ namespace SyreVel
             get
             {
                 return
-                    GameJnG.PopupMenuInLevel.State != PopupMenuStateEnum.Hidden ||
-                    (GameJnG.PopupMenuOptions.State != PopupMenuStateEnum.Hidden && !IsShopMenuEnabled);
+                    GameJnG.PopupMenuInLevel.State != ShopMenuState.Hidden ||
+                    (GameJnG.PopupMenuOptions.State != ShopMenuState.Hidden && !IsShopMenuEnabled);
             }
         }
 
@@ -810,7 +810,7 @@ namespace SyreVel
                 Editor.SetLevel(GameLevel);
                 // The GC phase becomes Shop when the loading screen is fading to the shop, and
                 // Game otherwise. The failure path below also resets it to Game.
-                SetGCPhase(GameJnG.LoadingScreen != null && GameJnG.LoadingScreen.IsFadeToShop ? GCPhase.Shop : GCPhase.Game);
+                SetGCPhase(GameJnG.LoadingScreen != null && GameJnG.LoadingScreen.IsFadeToShop ? GCPhase.Menu : GCPhase.Game);
 
                 return true;
             }
@@ -1006,7 +1006,7 @@ namespace SyreVel
             // does not change game speed.
             if (!Console.IsActive && !IsMainMenuEnabled)
             {
-                if (Editor.FocusComponent == null || Editor.FocusComponent.GetType() != typeof(TextField))
+                if (Editor.FocusComponent == null || Editor.FocusComponent.GetType() != typeof(SyreVel.Editor.TextField))
                 {
                     if (GameInput.SystemKeyPressed(Keys.B)) ChangeTimeFactor(0.25f);
                     else if (GameInput.SystemKeyPressed(Keys.N)) ChangeTimeFactor(2f);
@@ -1352,7 +1352,7 @@ namespace SyreVel
 
             // While the loading screen is shown, only it and the console update. The rest of the
             // frame, including the frame limiter, is skipped.
-            if (GameJnG.LoadingScreen != null && GameJnG.LoadingScreen.State != LoadingScreenStateEnum.Hidden)
+            if (GameJnG.LoadingScreen != null && GameJnG.LoadingScreen.State != MissionScreenStateEnum.Hidden)
             {
                 GameJnG.LoadingScreen.Update(FrameTime);
                 Console.Update(FrameTime);
@@ -1385,21 +1385,21 @@ namespace SyreVel
 
                 GameJnG.UpdateFinishLevel(ElapsedTime);
 
-                if ((IsInLevelMenuEnabled || GameJnG.PopupMenuFinishCampaign.State != PopupMenuStateEnum.Hidden) && !IsMainMenuEnabled)
+                if ((IsInLevelMenuEnabled || GameJnG.PopupMenuFinishCampaign.State != ShopMenuState.Hidden) && !IsMainMenuEnabled)
                 {
                     GameJnG.ShopMenu.OnlyOneKeyPressedProtection = false;
                     GameJnG.ShopMenu.ShopInput.Update(FrameTime);
                     GameJnG.ShopMenu.CursorType = CursorTypeEnum.NoAction;
 
-                    if (GameJnG.PopupMenuOptions.State != PopupMenuStateEnum.Hidden)
+                    if (GameJnG.PopupMenuOptions.State != ShopMenuState.Hidden)
                     {
                         GameJnG.PopupMenuOptions.Update(FrameTime);
                     }
-                    else if(GameJnG.PopupMenuInLevel.State != PopupMenuStateEnum.Hidden)
+                    else if(GameJnG.PopupMenuInLevel.State != ShopMenuState.Hidden)
                     {
                         GameJnG.PopupMenuInLevel.Update(FrameTime);
                     }
-                    else if (GameJnG.PopupMenuFinishCampaign.State != PopupMenuStateEnum.Hidden)
+                    else if (GameJnG.PopupMenuFinishCampaign.State != ShopMenuState.Hidden)
                     {
                         GameJnG.PopupMenuFinishCampaign.Update(FrameTime);
                     }
@@ -1433,7 +1433,7 @@ namespace SyreVel
             // The level runs only while the mission-failed screen is at most ShowingFromHiden.
             // This relies on the order of MissionScreenStateEnum values; reordering the enum
             // changes when the level freezes.
-            if (!IsShopMenuEnabled && !IsMainMenuEnabled && GameJnG.MissionFailedScreen.State <= MissionScreenStateEnum.ShowingFromHiden && GameJnG.MissionCompletedScreen.State != MissionScreenStateEnum.Visible && GameJnG.LoadingScreen.State == LoadingScreenStateEnum.Hidden)
+            if (!IsShopMenuEnabled && !IsMainMenuEnabled && GameJnG.MissionFailedScreen.State <= MissionScreenStateEnum.ShowingFromHiden && GameJnG.MissionCompletedScreen.State != MissionScreenStateEnum.Visible && GameJnG.LoadingScreen.State == MissionScreenStateEnum.Hidden)
             {
                 GameLevel.HeroList = GameJnG.HeroList;
                 GameLevel.Update(ElapsedTime);
@@ -1633,9 +1633,9 @@ namespace SyreVel
             if (GameJnG.IsAnyPopupMenuVisible)
             {
                 float v;
-                if (GameJnG.PopupMenuInLevel.State != PopupMenuStateEnum.Hidden)
+                if (GameJnG.PopupMenuInLevel.State != ShopMenuState.Hidden)
                 {
-                    if (GameJnG.PopupMenuOptions.State != PopupMenuStateEnum.Hidden)
+                    if (GameJnG.PopupMenuOptions.State != ShopMenuState.Hidden)
                     {
                         v = 0.425f;
                     }
@@ -1647,7 +1647,7 @@ namespace SyreVel
                         v = GameJnG.PopupMenuInLevel.Color.A / 350f;
                     }
                 }
-                else if (GameJnG.PopupMenuFinishCampaign.State != PopupMenuStateEnum.Hidden)
+                else if (GameJnG.PopupMenuFinishCampaign.State != ShopMenuState.Hidden)
                 {
                     v = GameJnG.PopupMenuFinishCampaign.Color.A / 350f;
                 }
@@ -1659,15 +1659,15 @@ namespace SyreVel
                 DrawDarkBackground(v);
             }
 
-            if (GameJnG.PopupMenuOptions.State != PopupMenuStateEnum.Hidden)
+            if (GameJnG.PopupMenuOptions.State != ShopMenuState.Hidden)
             {
                 GameJnG.PopupMenuOptions.Draw();
             }
-            else if (GameJnG.PopupMenuFinishCampaign.State != PopupMenuStateEnum.Hidden)
+            else if (GameJnG.PopupMenuFinishCampaign.State != ShopMenuState.Hidden)
             {
                 GameJnG.PopupMenuFinishCampaign.Draw();
             }
-            else if (GameJnG.PopupMenuInLevel.State != PopupMenuStateEnum.Hidden)
+            else if (GameJnG.PopupMenuInLevel.State != ShopMenuState.Hidden)
             {
                 GameJnG.PopupMenuInLevel.Draw();
             }
@@ -1746,7 +1746,7 @@ namespace SyreVel
                 // Same enum-order rule as in Update. Once the failure screen passes
                 // ShowingFromHiden, the level is no longer drawn and the screen target is bound
                 // instead.
-                if (GameLevel != null && GameJnG.MissionFailedScreen.State <= MissionScreenStateEnum.ShowingFromHiden && GameJnG.MissionCompletedScreen.State != MissionScreenStateEnum.Visible && GameJnG.LoadingScreen.State == LoadingScreenStateEnum.Hidden)
+                if (GameLevel != null && GameJnG.MissionFailedScreen.State <= MissionScreenStateEnum.ShowingFromHiden && GameJnG.MissionCompletedScreen.State != MissionScreenStateEnum.Visible && GameJnG.LoadingScreen.State == MissionScreenStateEnum.Hidden)
                 {
                     GameLevel.Draw();
                 }
@@ -1758,7 +1758,7 @@ namespace SyreVel
 
             if (!IsSplashScreenEnabled)
             {
-                if (GameJnG.LoadingScreen.State != LoadingScreenStateEnum.Hidden)
+                if (GameJnG.LoadingScreen.State != MissionScreenStateEnum.Hidden)
                 {
                     GameJnG.LoadingScreen.Draw();
                 }

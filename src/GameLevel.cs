@@ -999,7 +999,7 @@ namespace SyreVel
 
                     if (!GameCore.IsMainMenuEnabled)
                     {
-                        if (hero.AutopilotMode == HeroAutopilotMode.OwnView || 
+                        if (hero.AutopilotMode == HeroAutopilotMode.None || 
                             hero.AutopilotMode == HeroAutopilotMode.ShopMenuPreview || 
                             hero.AutopilotMode == HeroAutopilotMode.ShopMenuProfile)
                         {
@@ -1126,11 +1126,11 @@ namespace SyreVel
                 DebugInfo.DistortionParticles = ParticleListDistortion.Count;
             }
 
-            if (!GameJnG.IsTestRangeEnabled && MusicFileName != null && elapsedTime > 0f && !GameCore.IsEditorEnabled && !GameCore.SoundSystem.IsMusicPlaying && GameJnG.MissionCompletedScreen.State == ScreenStateEnum.None)
+            if (!GameJnG.IsTestRangeEnabled && MusicFileName != null && elapsedTime > 0f && !GameCore.IsEditorEnabled && !GameCore.SoundSystem.IsMusicPlaying && GameJnG.MissionCompletedScreen.State == MissionScreenStateEnum.Hidden)
             {
                 if (GameCore.SoundSystem.LoadMusic(MusicFileName))
                 {
-                    if (GameJnG.MissionFailedScreen.State != ScreenStateEnum.None)
+                    if (GameJnG.MissionFailedScreen.State != MissionScreenStateEnum.Hidden)
                     {
                         GameCore.SoundSystem.PlayMusic(false);
                     }
@@ -1836,7 +1836,7 @@ namespace SyreVel
                             lineList.Add(string.Format(" tp={0},{1}", (int)go.TriggerPoint.X, (int)go.TriggerPoint.Y));
                         }
 
-                        if (go.TriggerPointMode != TriggerPointModeEnum.Always)
+                        if (go.TriggerPointMode != TriggerPointModeEnum.Normal)
                         {
                             lineList.Add(string.Format(" tpm={0}", (int)go.TriggerPointMode));
                         }

@@ -2835,7 +2835,7 @@ namespace SyreVel
                     try { OnPathEnd(); }
                     catch (Exception e) { GameCore.LogErr("Error in OnPathEnd method: {0}", e.ToString()); }
                 }
-                switch (PartData.DestroyOnPathEndMode)
+                switch ((DestroyOnPathEndModeEnum)PartData.DestroyOnPathEndMode)
                 {
                     case DestroyOnPathEndModeEnum.Destroy: Destroy(); break;
                     case DestroyOnPathEndModeEnum.Kill: Kill(); break;

@@ -226,7 +226,7 @@ namespace SyreVel
                 // Outside the editor, normal objects whose right edge is more than 1920 units left
                 // of the parallax-scaled camera X are destroyed. Example: camera X 5000 with
                 // scroll factor 0.5 gives a threshold of 2500 - 1920 = 580.
-                if (!GameCore.IsEditorEnabled && (go.ActiveMode == GameObjectActiveMode.Normal))
+                if (!GameCore.IsEditorEnabled && (go.ActiveMode == ActiveModeEnum.Normal))
                 {
                     if (go.WorldPosition.X + go.VisibilityRect.Right < (go.MyCamera.Position.X * go.MyLayer.ScrollFactor.X) - 1920.0f)
                         go.Destroy();

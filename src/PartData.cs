@@ -1897,7 +1897,7 @@ namespace SyreVel
 					else if (iniFile.KeyEquals("blend"))
 					{
 						// 0 selects the default blend mode and any other number the JnG mode.
-						currentData.BlendMode = iniFile.GetIntValue(0) == 0 ? BlendModeEnum.Default : BlendModeEnum.JnG;
+						currentData.BlendMode = iniFile.GetIntValue(0) == 0 ? BlendModeEnum.Default : BlendModeEnum.Additive;
 					}
 					else if (iniFile.KeyEquals("spine"))
 					{

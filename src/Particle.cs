@@ -721,7 +721,7 @@ namespace SyreVel
                     Position += MyEmitter.MainPart.ParentThrowVelocity * elapsedTime;
                 }
                 else if (Data.CompensateLevelScrollingMode == CompensateScrollingModeEnum.Full ||
-                        (Data.CompensateLevelScrollingMode == CompensateScrollingModeEnum.Deault && MyEmitter.MyLevel.AlwaysCompensateScrolling) ||
+                        (Data.CompensateLevelScrollingMode == CompensateScrollingModeEnum.ByLevel && MyEmitter.MyLevel.AlwaysCompensateScrolling) ||
                         (Data.CompensateLevelScrollingMode == CompensateScrollingModeEnum.Normal && !MyEmitter.IsDestroyed))
                 {
                     Position += MyEmitter.MyLevel.ScrollSpeed * elapsedTime;

@@ -40,7 +40,7 @@ namespace SyreVel
                 // Flips between Additive and Transparent on every call, so consecutive particles
                 // from this emitter alternate. The first particle comes out Transparent because
                 // the field starts at Additive.
-                particle.BlendMode = _alternateBlendMode == BlendModeEnum.Additive ? BlendModeEnum.Transparent : BlendModeEnum.Additive;
+                particle.BlendMode = _alternateBlendMode == BlendModeEnum.Additive ? BlendModeEnum.Normal : BlendModeEnum.Additive;
                 _alternateBlendMode = particle.BlendMode;
             }
             else
@@ -192,7 +192,7 @@ namespace SyreVel
             {
                 Vector2 velocity;
                 float radAngle;
-                if (Data.OffsetShape == OffsetShapeEnum.Rect)
+                if (Data.OffsetShape == ParticleEmitterShapeEnum.Rectangle)
                 {
                     // Spread mode 1 places the values exactly evenly. Mode 2 jitters each value
                     // within half a step, and the end values only move inward so they stay inside
@@ -298,7 +298,7 @@ namespace SyreVel
                 }
                 // StartupScale is captured after parent scaling so it includes that scaling.
                 particle.StartupScale = particle.Scale;
-                if (Data.VelocityMode == VelocityMode.Standalone || Data.VelocityMode == VelocityMode.ParentRange && Data.TransformationMode == TransformationMode.Parent)
+                if (Data.VelocityMode == VelocityMode.Range || Data.VelocityMode == VelocityMode.ParentRange && Data.TransformationMode == TransformationMode.Parent)
                     particle.Velocity = Data.VelocityRange.GetRandom();
                 else if (Data.VelocityMode == VelocityMode.Radial || Data.VelocityMode == VelocityMode.ParentRadial)
                 {

@@ -1276,7 +1276,7 @@ namespace SyreVel
 				list.Add($"\tstr={Utils.FormatFloat4(StripTextureFlowSpeed1)},{Utils.FormatFloat4(StripTextureFlowSpeed2)},{StripFrame2},{(int)StripBlendMode2},{(StripLastZeroAlpha ? 1 : 0)}");
 			if(!AnimDuration.IsZero)
 				list.Add($"\tadr={Utils.FormatFloat4(AnimDuration.From)},{Utils.FormatFloat4(AnimDuration.To)},{(IsAnimDurationAsDelay ? 1 : 0)}");
-			if (CompensateLevelScrollingMode != CompensateScrollingModeEnum.None)
+			if (CompensateLevelScrollingMode != CompensateScrollingModeEnum.Never)
 				list.Add($"\tcom={(int)CompensateLevelScrollingMode}");
 			if(!Utils.IsNullOrEmpty(TimeFunctionAlphaList))
 			{

@@ -6,9 +6,7 @@ using SyreVel;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Dynamics;
 using System.Xml.Serialization;
-using TinySpriteAtlas;
 using Microsoft.Xna.Framework.Input;
-using TinyTransformDeformation;
 
 namespace SyreVel
 {

@@ -243,7 +243,7 @@ namespace SyreVel
             if (ParentTransformation != null && particleCount > 0)
             {
                 particleCount++;
-                if (lastParticle.Data.OffsetShape == OffsetShapeEnum.Point)
+                if (lastParticle.Data.OffsetShape == ParticleEmitterShapeEnum.Point)
                 {
                     Vector2 startOffset = lastParticle.Data.OffsetRange.GetAverage();
                     if (lastParticle.MyEmitter.Data.TransformationMode == TransformationMode.ParentStart)
@@ -346,7 +346,7 @@ namespace SyreVel
                         dir = currPosition - nextPosition;
                         // LastZeroAlpha makes the first (oldest) point transparent, which fades
                         // out the strip's end.
-                        if (LastZeroAlpha) lastParticleColor = Color.TransparentBlack;
+                        if (LastZeroAlpha) lastParticleColor = Color.Transparent;
                     }
                 }
 

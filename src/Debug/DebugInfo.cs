@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Diagnostics;
-using SyreVel.JnG.GameJnG;
 
 namespace SyreVel.Debug
 {
@@ -254,7 +253,7 @@ namespace SyreVel.Debug
             _font.Write(
                 GameCore.Editor.SpriteBatch,
                 string.Format("Cursor: {0}, {1}",
-                ShopMenu.Cursor.Position.X, ShopMenu.Cursor.Position.Y),
+                JnG.GameJnG.ShopMenu.Cursor.Position.X, JnG.GameJnG.ShopMenu.Cursor.Position.Y),
                 right,
                 up += 16,
                 Color.White,

@@ -1149,7 +1149,7 @@ namespace SyreVel.Debug
 																																																				// The shop screen changes only while the shop is
 																																																				// open. Leaving Mia mode from the shop marks the
 																																																				// game as cheated.
-																																																				if (GameJnG.ShopMenu.State != ShopStateEnum.Inactive)
+																																																				if (GameJnG.ShopMenu.State != ShopMenuState.Hidden)
 																																																				{
 																																																					if (GameJnG.Mia)
 																																																					{

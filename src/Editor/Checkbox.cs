@@ -70,7 +70,7 @@ namespace SyreVel.Editor
             if (!IsVisible)
                 return;
             Vector2 pos = ScreenPosition;
-            if (LabelPosition == LabelPositionEnum.Left)
+            if (LabelPosition == LabelPosition.Left)
                 pos.X += LabelWidth;
             else pos.Y += LabelHeight + 1;
 

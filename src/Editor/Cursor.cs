@@ -3,13 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace SyreVel.Editor
 {
-	public enum CursorType
-	{
-		Arrow,
-		ResizeVertical,
-        Hand
-	}
-
     /// <summary>
     /// The editor mouse cursor. It follows the mouse, draws a tooltip from Text, and offers hit
     /// tests in screen and layer space.

@@ -3,21 +3,13 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
 using System.IO;
-using SyreVel.Graphics;
 using SyreVel.Script;
 using SyreVel.JnG;
 using SyreVel.Debug;
-using SyreVel.Gui;
-using SyreVel.Particles;
-using SyreVel.Tools;
 using Microsoft.Xna.Framework.Input;
-using SyreVel.Polygons;
-using SyreVel.Components;
 using FarseerPhysics;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Joints;
-using SyreVel.Math;
-using SyreVel.HitBoxes;
 using System.Linq;
 
 namespace SyreVel.Editor
@@ -1561,7 +1553,7 @@ namespace SyreVel.Editor
 
 			if (SelectedDragAction == DragAction.Rotate || DragAction == DragAction.Rotate)
 			{
-				if (CurrentObject.PathFollowMode == PathFollowModeEnum.FollowRotation)
+				if (CurrentObject.PathFollowMode == PathFollowModeEnum.Follow)
 				{
 					this.Cursor.Text = string.Format("Path angle: {0}", Utils.FormatDecimal1(Utils.RadToDeg(CurrentObject.Rotation)));
 					this.Cursor.TextColor = new Color(255, 50, 50);

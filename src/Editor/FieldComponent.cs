@@ -29,7 +29,7 @@ namespace SyreVel.Editor
                 // An unset frame colour (transparent black, the default) means the panel
                 // background brightened by half with alpha 200. Setting TransparentBlack
                 // explicitly brings back this automatic colour.
-                if (_frameColor == Color.TransparentBlack)
+                if (_frameColor == Color.Transparent)
                 {
                     var result = Panel.BackgroundColor * 1.5f;
                     result.A = 200;

@@ -47,7 +47,7 @@ namespace SyreVel.Editor {
         // Objects without graphics, and lights or shadows, are centred by their position. Other
         // objects are shifted by the centre of their visibility rectangle, so what they draw lands
         // in the middle of the box.
-        if (!MyObject.HasGraphics || MyObject.PartData.LightOrShadow != LightOrShadowEnum.None) {
+        if (!MyObject.HasGraphics || MyObject.PartData.LightOrShadow != 0) {
           MyObject.SetPosition(MyObject.MyLayer.MyLevel.Camera.ScreenPosToCurrentLayer(new Vector2(Position.X + Width / 2, Position.Y + Height / 2)));
         } else {
           Vector2 objectVisibilityCenter = new Vector2(MyObject.VisibilityRect.X + MyObject.VisibilityRect.Width / 2, MyObject.VisibilityRect.Y + MyObject.VisibilityRect.Height / 2);
@@ -73,7 +73,7 @@ namespace SyreVel.Editor {
         _editor.LineBatch.DrawRect(Position.X, Position.Y, Position.X + Width - 1, Position.Y + Height - 1, new Color(255, 200, 50, 200), RectangleFrameType.Normal);
         _editor.LineBatch.End();
         //gizmo
-        if (!MyObject.HasGraphics || MyObject.PartData.LightOrShadow != LightOrShadowEnum.None) {
+        if (!MyObject.HasGraphics || MyObject.PartData.LightOrShadow != 0) {
           _editor.SpriteDrawBegin();
           _editor.DrawObjectGizmo(MyObject);
           _editor.SpriteDrawEnd();

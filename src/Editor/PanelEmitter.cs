@@ -357,8 +357,8 @@ namespace SyreVel.Editor
 			_comboDestroyMode.LabelPosition = LabelPosition.Left;
 			_comboDestroyMode.Width = TEXT_WIDTH_2;
 			_comboDestroyMode.AddItem((int)ParticleDestroyModeEnum.None, "None");
-			_comboDestroyMode.AddItem((int)ParticleDestroyModeEnum.Destroy, "Destroy");
-			_comboDestroyMode.AddItem((int)ParticleDestroyModeEnum.Stop, "Stop");
+			_comboDestroyMode.AddItem((int)ParticleDestroyModeEnum.DestroyWithParent, "Destroy");
+			_comboDestroyMode.AddItem((int)ParticleDestroyModeEnum.StopWithParent, "Stop");
 			_comboDestroyMode.ValueColor = _colorComboValue;
 			_comboDestroyMode.Tooltip = "Particle destroy with parent mode";
 			_comboDestroyMode.OnValueChanged += this.OnComboValueChanged;
@@ -370,8 +370,8 @@ namespace SyreVel.Editor
 			_comboRotationMode.LabelWidth = LABEL_WIDTH;
 			_comboRotationMode.LabelPosition = LabelPosition.Left;
 			_comboRotationMode.Width = TEXT_WIDTH_1;
-			_comboRotationMode.AddItem((int)RotationMode.FixedRange, "Fixed range");
-			_comboRotationMode.AddItem((int)RotationMode.ParentRange, "Parent range");
+			_comboRotationMode.AddItem((int)RotationMode.Fixed, "Fixed range");
+			_comboRotationMode.AddItem((int)RotationMode.Parent, "Parent range");
 			_comboRotationMode.AddItem((int)RotationMode.ByVelocity, "By velocity");
 			_comboRotationMode.AddItem((int)RotationMode.ByVelocityContinual, "By velocity continual");
 			_comboRotationMode.AddItem((int)RotationMode.ByParentVelocity, "By parent velocity");
@@ -751,10 +751,10 @@ namespace SyreVel.Editor
 			_comboCompensateLevelScrolling.LabelPosition = LabelPosition.Left;
 			_comboCompensateLevelScrolling.Width = TEXT_WIDTH_2;
 			_comboCompensateLevelScrolling.AddItem((int)CompensateScrollingModeEnum.ByLevel, "By level");
-			_comboCompensateLevelScrolling.AddItem((int)CompensateScrollingModeEnum.Compensate, "Compensate");
+			_comboCompensateLevelScrolling.AddItem((int)CompensateScrollingModeEnum.Normal, "Compensate");
 			_comboCompensateLevelScrolling.AddItem((int)CompensateScrollingModeEnum.Full, "Full");
 			_comboCompensateLevelScrolling.AddItem((int)CompensateScrollingModeEnum.Never, "Never");
-			_comboCompensateLevelScrolling.AddItem((int)CompensateScrollingModeEnum.Throw, "Throw");
+			_comboCompensateLevelScrolling.AddItem((int)CompensateScrollingModeEnum.ParentThrowVelocity, "Throw");
 			_comboCompensateLevelScrolling.ValueColor = _colorComboValue;
 			_comboCompensateLevelScrolling.Tooltip = "Compensate level scrolling";
 			_comboCompensateLevelScrolling.OnValueChanged += this.OnComboValueChanged;

@@ -3,14 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace SyreVel.Editor {
-	public enum EmitterTimeFunctionEnum {
-		None,
-		RGB,
-		Alpha,
-		Scale,
-		Velocity
-	}
-
 	/// <summary>
 	/// Timeline editor for the current object's emitter. Each row holds keyframes for one property,
 	/// and horizontal position maps to a normalised lifetime from 0 to 1.

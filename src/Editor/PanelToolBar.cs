@@ -317,7 +317,7 @@ namespace SyreVel.Editor
             }
             _buttonToolNormal.IconFrame = Editor.CurrentTool == EditorToolEnum.Object ? 17 : 18;
             _buttonToolPolygon.IconFrame = Editor.CurrentTool == EditorToolEnum.Polygon ? 19 : 20;
-            _buttonToolPath.IconFrame = Editor.CurrentTool == EditorToolEnum.Path ? (Editor.ToolPath.Mode == ToolPathModeEnum.Normal ? 22 : 21) : 23;
+            _buttonToolPath.IconFrame = Editor.CurrentTool == EditorToolEnum.Path ? (Editor.ToolPath.Mode == ToolPathModeEnum.ControlPoints ? 22 : 21) : 23;
             _buttonToolEmitter.IconFrame = Editor.CurrentTool == EditorToolEnum.Emiter ? 24 : 25;
            
             _buttonPhysic.IconFrame = Editor.CurrentLevel.PhysicsPaused ? 1 : 0;

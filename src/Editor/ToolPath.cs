@@ -123,7 +123,7 @@ namespace SyreVel.Editor
                     {
                         // End points can be picked on any path. Handles and inner points can be
                         // picked only on the path being edited.
-                        if (pointType == PathPointType.StartEnd
+                        if (pointType == PathPointType.EndPoint
                             || path == CurrentPath
                             )
                         {
@@ -363,7 +363,7 @@ namespace SyreVel.Editor
                         PathPointType pointType = CurrentPath.GetPointType(_draggedPathControlPoint);
                         // End points drag their neighbouring handles with them unless Control is
                         // held. Alt moves just the one point with no mirroring.
-                        if (pointType == PathPointType.StartEnd && !GameInput.ControlDown)
+                        if (pointType == PathPointType.EndPoint && !GameInput.ControlDown)
                         {
                             MoveEndPoint(CurrentPath, _draggedPathControlPoint, offset);
                         }
@@ -1051,12 +1051,12 @@ namespace SyreVel.Editor
                                     _pathSpriteRenderer.Color= new Color(160, 160, 160, 200);
                                     // On paths not belonging to the reference object, only end
                                     // points are drawn.
-                                    if (nextPointType != PathPointType.StartEnd)
+                                    if (nextPointType != PathPointType.EndPoint)
                                     {
                                         continue;
                                     }
                                 }
-                                else if (nextPointType == PathPointType.StartEnd)
+                                else if (nextPointType == PathPointType.EndPoint)
                                 {
                                     if (path == CurrentPath)
                                     {
@@ -1080,7 +1080,7 @@ namespace SyreVel.Editor
                                 //
                                 Matrix m = Matrix.CreateTranslation(
                                     vnextControlPointScreenPoint.X, vnextControlPointScreenPoint.Y, 0);
-                                if (nextPointType == PathPointType.StartEnd)
+                                if (nextPointType == PathPointType.EndPoint)
                                 {
                                     // End point sprites are turned to the path direction at that
                                     // end point, so they show which way the path runs.

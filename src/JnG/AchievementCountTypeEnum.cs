@@ -14,6 +14,8 @@ namespace SyreVel.JnG
         KillCountMan,
         FiredShots,
         KillCountBoss,
+        Score,
+        KillCountShip,
 
         /// <summary>
         /// Number of real counters; any new counter has to be added above this.

@@ -88,9 +88,9 @@ namespace SyreVel.JnG
         {
             get
             {
-                return (MissionFailedScreen.State != MissionFailedScreen.StateEnum.Off ||
-                        MissionCompletedScreen.State != MissionCompletedScreen.StateEnum.Off ||
-                        LoadingScreen.State != LoadingScreen.StateEnum.Off);
+                return (MissionFailedScreen.State != MissionScreenStateEnum.Hidden ||
+                        MissionCompletedScreen.State != MissionScreenStateEnum.Hidden ||
+                        LoadingScreen.State != MissionScreenStateEnum.Hidden);
             }
         }
 
@@ -98,9 +98,9 @@ namespace SyreVel.JnG
         {
             get
             {
-                return (PopupMenuOptions.State != PopupMenu.StateEnum.Off ||
-                        PopupMenuInLevel.State != PopupMenu.StateEnum.Off ||
-                        PopupMenuFinishCampaign.State != PopupMenu.StateEnum.Off);
+                return (PopupMenuOptions.State != ShopMenuState.Hidden ||
+                        PopupMenuInLevel.State != ShopMenuState.Hidden ||
+                        PopupMenuFinishCampaign.State != ShopMenuState.Hidden);
             }
         }
 
@@ -426,7 +426,7 @@ namespace SyreVel.JnG
         public static void CheckMissionState()
         {
             if (MissionState == MissionStateEnum.CompletedToDebriefing) {
-                if (MissionCompletedScreen.State == MissionCompletedScreen.StateEnum.Off) {
+                if (MissionCompletedScreen.State == MissionScreenStateEnum.Hidden) {
                     MissionCompletedScreen.Show();
                 }
             } else {
@@ -465,7 +465,7 @@ namespace SyreVel.JnG
                     }
                 }
                 if (MissionState == MissionStateEnum.Failed) {
-                    if (MissionFailedScreen.State == MissionFailedScreen.StateEnum.Off) {
+                    if (MissionFailedScreen.State == MissionScreenStateEnum.Hidden) {
                         // In missing-in-action mode a failure still shows the completed screen,
                         // because the taken values were already confirmed in DoFinishLevel.
                         if (Mia) {
@@ -969,9 +969,9 @@ namespace SyreVel.JnG
         /// </summary>
         public static void UpdateFinishLevel(float elapsedTime)
         {
-            if (MissionFailedScreen.State != MissionFailedScreen.StateEnum.Off) {
+            if (MissionFailedScreen.State != MissionScreenStateEnum.Hidden) {
                 MissionFailedScreen.Update(elapsedTime);
-            } else if (MissionCompletedScreen.State != MissionCompletedScreen.StateEnum.Off) {
+            } else if (MissionCompletedScreen.State != MissionScreenStateEnum.Hidden) {
                 MissionCompletedScreen.Update(elapsedTime);
 
             } else if (_finishLevelMode != FinishLevelModeEnum.None) {
@@ -996,7 +996,7 @@ namespace SyreVel.JnG
             }
 
             // boss kill level
-            if (AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountBoss] > 0) {
+            if (AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountBoss] > 0) {
                 AchievementManager.AchieveMedal(HeroMedalEnum.MEDAL_KILL_BOSS_ANY);
             }
 
@@ -1074,7 +1074,7 @@ namespace SyreVel.JnG
 
             // This medal is for a single level and uses the level count; the two checks below use
             // lifetime totals.
-            if (AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountMan] >= 100) {
+            if (AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountMan] >= 100) {
                 AchievementManager.AchieveMedal(HeroMedalEnum.MEDAL_KILL_MAN_LEVEL);
             }
 
@@ -1106,7 +1106,7 @@ namespace SyreVel.JnG
                 AchievementManager.AchieveMedal(HeroMedalEnum.MEDAL_DAMAGE_ABSORBED_LEVEL);
 
             if (AchievementManager.GetLevelCountPercent(AchievementCountTypeEnum.BonusCount) >= 75
-                && AchievementManager.LevelAvailableCountArray[(int)LevelAvailableMedalEnum.BonusCount] > 0) {
+                && AchievementManager.LevelAvailableCountArray[(int)AchievementCountTypeEnum.BonusCount] > 0) {
                 AchievementManager.AchieveMedal(HeroMedalEnum.MEDAL_BONUS_LEVEL_1);
             }
 
@@ -1256,7 +1256,7 @@ namespace SyreVel.JnG
             Cash += scoreChange;
             TotalStats.Score += scoreChange;
 
-            AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.Score] = scoreChange;
+            AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.Score] = scoreChange;
 
             
             foreach (string levelDataId in AchievementManager.LevelUnhideList) {
@@ -1284,27 +1284,27 @@ namespace SyreVel.JnG
                 UnlockAchievement(GameAchievementEnum.ACH_DRUNKEN_MASTER);
             }
 
-            TotalStats.KillCountAirEnemy += AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountAirEnemy];
-            TotalStats.KillCountGroundEnemy += AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountGroundEnemy];
-            TotalStats.KillCountBoss += AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountBoss];
-            TotalStats.KillCountMan += AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountMan];
-            TotalStats.BonusTakenCount += AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.BonusCount];
-            TotalStats.FiredShots += AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.FiredShots];
+            TotalStats.KillCountAirEnemy += AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountAirEnemy];
+            TotalStats.KillCountGroundEnemy += AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountGroundEnemy];
+            TotalStats.KillCountBoss += AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountBoss];
+            TotalStats.KillCountMan += AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountMan];
+            TotalStats.BonusTakenCount += AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.BonusCount];
+            TotalStats.FiredShots += AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.FiredShots];
             TotalStats.DamageCaused += AchievementManager.DamageCaused;
             TotalStats.HeroDamageAbsorbed += AchievementManager.HeroDamageAbsorbed;
 
             TotalStats.LevelWinCount++;
             TotalStats.Recalculate();
 
-            GlobalManKills += AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountMan];
+            GlobalManKills += AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountMan];
 
             // The no-kill achievement also requires zero ship kills, a count that is not added to
             // the lifetime totals above.
-            if (AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountAirEnemy] == 0
-                && AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountGroundEnemy] == 0
-                && AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountBoss] == 0
-                && AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountMan] == 0
-                && AchievementManager.LevelAchievedCountArray[(int)LevelAchievedMedalEnum.KillCountShip] == 0) {
+            if (AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountAirEnemy] == 0
+                && AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountGroundEnemy] == 0
+                && AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountBoss] == 0
+                && AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountMan] == 0
+                && AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountShip] == 0) {
 
                 GameJnG.UnlockAchievement(GameAchievementEnum.ACH_NO_KILL_WIN);
             }
@@ -1462,7 +1462,7 @@ namespace SyreVel.JnG
         /// </summary>
         public static GameAchievementEnum GetAchievementIdByString(string idStr)
         {
-            for (GameAchievementEnum idE = GameAchievementEnum.ACH_BOSS_ROXTEDY; idE < GameAchievementEnum.ACH_COUNT; idE++) {
+            for (GameAchievementEnum idE = GameAchievementEnum.ACH_BOSS_ROXTEDY; idE < GameAchievementEnum.MAX_ACH; idE++) {
                 if (Utils.Equals(idStr, idE.ToString())) {
                     return idE;
                 }
@@ -1512,7 +1512,7 @@ namespace SyreVel.JnG
         public static void UnlockAllAchievements()
         {
             foreach (GameAchievementEnum id in Enum.GetValues(typeof(GameAchievementEnum))) {
-                if (id > GameAchievementEnum.UNKNOWN && id < GameAchievementEnum.ACH_COUNT) {
+                if (id > GameAchievementEnum.UNKNOWN && id < GameAchievementEnum.MAX_ACH) {
                     UnlockAchievement(id);
                 }
             }
@@ -1521,7 +1521,7 @@ namespace SyreVel.JnG
         public static void LockAllAchievements()
         {
             foreach (GameAchievementEnum id in Enum.GetValues(typeof(GameAchievementEnum))) {
-                if (id > GameAchievementEnum.UNKNOWN && id < GameAchievementEnum.ACH_COUNT) {
+                if (id > GameAchievementEnum.UNKNOWN && id < GameAchievementEnum.MAX_ACH) {
                     LockAchievement(id);
                 }
             }
@@ -1541,7 +1541,7 @@ namespace SyreVel.JnG
                     bool isCon = GameInput.IsGamepadConnected(gamePadNumber);
 
                     if (bInformPlayer && IsControllerConnected[i] != isCon && !isCon) {
-                        if (PopupMenuOptions.State == SyreVel.Menu.PopupMenu.StateEnum.Off) {
+                        if (PopupMenuOptions.State == SyreVel.Menu.ShopMenuState.Hidden) {
                             PopupMenuOptions.Show();
                             GameCore.SoundSystem.PauseMusic();
                         }

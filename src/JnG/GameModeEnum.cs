@@ -12,6 +12,9 @@ namespace SyreVel.JnG
         /// <summary>
         /// Number of modes, not a playable mode.
         /// </summary>
-        ModeCount
+        ModeCount,
+        Arcade,
+        BasicCampaign,
+        Tetrix
     }
 }

@@ -7,7 +7,6 @@ using SyreVel.Editor;
 using SyreVel.Font.BMFont;
 using SyreVel.Sound;
 using SyreVel.src.JnG.HUD;
-using SyreVel.src.JnG.Shop;
 namespace SyreVel.JnG
 {
     /// <summary>
@@ -285,9 +284,9 @@ namespace SyreVel.JnG
         {
             var killsStr = "Kills: ";
             var bonusStr = "";
-            for (int i = (int)AchievementCountTypeEnum.CommonCount; i <= (int)AchievementCountTypeEnum.BossCount; i++)
+            for (int i = (int)AchievementCountTypeEnum.KillCountAirEnemy; i <= (int)AchievementCountTypeEnum.KillCountBoss; i++)
             {
-                if (i != (int)AchievementCountTypeEnum.CommonCount)
+                if (i != (int)AchievementCountTypeEnum.KillCountAirEnemy)
                     killsStr += ", ";
                 // The enum name is abbreviated to its 10th character, so every name in this range
                 // must be at least 10 characters long.
@@ -301,7 +300,7 @@ namespace SyreVel.JnG
             if (hp <= 25) col = new Color(255, 000, 000);
             else if (hp <= 50) col = new Color(255, 255, 0);
             else col = new Color(155, 155, 155);
-            _fontDebug.Write(_spriteBatch, $"HP: {hp}% ({Utils.FormatFloat2((float)MyHero.MyObject.CurrentHP)} / {Utils.FormatFloat2((float)MyHero.MyObject.MaxHP)}), DmgCaus: {GameJnG.AchievementManager.DamageCaused}, DmgAbs: {GameJnG.AchievementManager.HeroDamageAbsorbed}, Shots: {GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.ShotCount]}", pos.X, pos.Y += 20, col, TextAlign.Left);
+            _fontDebug.Write(_spriteBatch, $"HP: {hp}% ({Utils.FormatFloat2((float)MyHero.MyObject.CurrentHP)} / {Utils.FormatFloat2((float)MyHero.MyObject.MaxHP)}), DmgCaus: {GameJnG.AchievementManager.DamageCaused}, DmgAbs: {GameJnG.AchievementManager.HeroDamageAbsorbed}, Shots: {GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.FiredShots]}", pos.X, pos.Y += 20, col, TextAlign.Left);
             if (MyHero.Shield < 0.25f) col = new Color(255, 000, 000);
             else if (MyHero.Shield < 0.75f) col = new Color(255, 150, 000);
             else col = new Color(155, 155, 255);
@@ -587,7 +586,7 @@ namespace SyreVel.JnG
             if (MyHero.PlayerNumber == 0)
             {
                 _spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, GameCore.ViewPortMatrix);
-                if (Options.DebugInfoMode != DebugInfoModeEnum.None)
+                if (Options.DebugInfoMode != 0)
                     DrawDebugInfo();
                 DrawHUDCounters();
                 _spriteBatch.End();

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Media;
 using SyreVel;
 using SyreVel.Script;
 using SyreVel.Sound;
-using SyreVel.View;
 using SyreVel.JnG;
 using System;
 using System.Collections.Generic;
@@ -416,7 +415,7 @@ namespace SyreVel.JnG
             {
                 // Main-menu ship starts 410 px left of the screen centre, on the nearest safe
                 // line.
-                CreateSmallShip(level.MainLayer, level.GetNearestSafePosition(level.Camera.Position.X + GameCore.Width / 2 - 410));
+                CreateSmallShip(level.MainLayer, level.GetNearestSafePosition(level.Camera.Position.X + GameCore.VIRTUAL_SCREEN_WIDTH / 2 - 410));
                 StartAutopilotMainMenu();
             }
             else
@@ -1165,7 +1164,7 @@ namespace SyreVel.JnG
             List<HeroItem> list = new List<HeroItem>();
             if (data != null)
             {
-                for (HeroSlotEnum key = HeroSlotEnum.front_gun; key < HeroSlotEnum.SLOT_COUNT; key = (HeroSlotEnum)((int)key + 1))
+                for (HeroSlotEnum key = HeroSlotEnum.front_gun; key < HeroSlotEnum.MaxSlotCount; key = (HeroSlotEnum)((int)key + 1))
                 {
                     HeroItem item = MyShip.Slots[key].Item;
                     if (item != null && item.Data == data)
@@ -1724,9 +1723,9 @@ namespace SyreVel.JnG
                     //end of level
                     Utils.ChangeValueToTarget(ref _autoPilotAngleSpeed, 4000f, 2000f * elapsedTime);
                     // The ship is parked 500 px past the right screen edge and held there.
-                    if (MyObject.WorldPosition.X > MyObject.MyCamera.Position.X + GameCore.Width + 500)
+                    if (MyObject.WorldPosition.X > MyObject.MyCamera.Position.X + GameCore.VIRTUAL_SCREEN_WIDTH + 500)
                     {
-                        MyObject.SetPosition(MyObject.MyCamera.Position.X + GameCore.Width + 500, MyObject.WorldPosition.Y);
+                        MyObject.SetPosition(MyObject.MyCamera.Position.X + GameCore.VIRTUAL_SCREEN_WIDTH + 500, MyObject.WorldPosition.Y);
                         MyObject.SetVelocity(0, 0);
                     }
                     else
@@ -1818,7 +1817,7 @@ namespace SyreVel.JnG
 
         private Vector2 GetTargetMainMenuPosition()
         {
-            Vector2 offset = new Vector2(MyObject.MyCamera.Position.X + (GameCore.Width / 2), GameCore.Height - 500);
+            Vector2 offset = new Vector2(MyObject.MyCamera.Position.X + (GameCore.VIRTUAL_SCREEN_WIDTH / 2), GameCore.VIRTUAL_SCREEN_HEIGHT - 500);
 
             if (GameJnG.PlayerCount > 0)
             {
@@ -1843,7 +1842,7 @@ namespace SyreVel.JnG
 
             if (MyObject.MyLevel.CutsceneMode == 9) // title cutscene
             {
-                target = new Vector2(MyObject.MyCamera.Position.X + (GameCore.Width / 3), 520);
+                target = new Vector2(MyObject.MyCamera.Position.X + (GameCore.VIRTUAL_SCREEN_WIDTH / 3), 520);
             }
             else
             {
@@ -1941,7 +1940,7 @@ namespace SyreVel.JnG
                     break;
 
                 case HeroAutopilotStateXEnum.FlyOutOfGame:
-                    if (MyObject.WorldPosition.X > MyObject.MyCamera.Position.X + GameCore.Width + 500)
+                    if (MyObject.WorldPosition.X > MyObject.MyCamera.Position.X + GameCore.VIRTUAL_SCREEN_WIDTH + 500)
                     {
                         MyObject.SetVelocity(0, 0);
                         AutopilotStateX = HeroAutopilotStateXEnum.OutOfGame;
@@ -1990,13 +1989,13 @@ namespace SyreVel.JnG
 
             if (AutopilotMode == HeroAutopilotMode.ShopMenuProfile)
             {
-                Vector2 target = new Vector2(MyObject.MyCamera.Position.X + (GameCore.Width / 2) - 90, yLevelPos);
+                Vector2 target = new Vector2(MyObject.MyCamera.Position.X + (GameCore.VIRTUAL_SCREEN_WIDTH / 2) - 90, yLevelPos);
 
                 // Heroes other than the shop's current or swap target move 500 px up and out of
                 // the preview.
                 if (this != GameJnG.ShopMenu.MyHero || (GameJnG.ShopMenu.SwapToHero != null && this != GameJnG.ShopMenu.SwapToHero))
                 {
-                    target = new Vector2(MyObject.MyCamera.Position.X + (GameCore.Width / 2) - 200, yLevelPos - 500);
+                    target = new Vector2(MyObject.MyCamera.Position.X + (GameCore.VIRTUAL_SCREEN_WIDTH / 2) - 200, yLevelPos - 500);
                     _autopilotSwap = true;
                 };
 
@@ -2171,7 +2170,7 @@ namespace SyreVel.JnG
         {
             if (AutopilotStateY == HeroAutopilotStateYEnum.ToSafeLine)
             {
-                Vector2 target = MyObject.MyLevel.GetNearestSafePosition(MyObject.MyCamera.Position.X + (GameCore.Width / 2));
+                Vector2 target = MyObject.MyLevel.GetNearestSafePosition(MyObject.MyCamera.Position.X + (GameCore.VIRTUAL_SCREEN_WIDTH / 2));
 
                 MyObject.SetVelocity(MyObject.MyLevel.ScrollSpeed + Utils.GetVelocityVector2(this.MaxSpeed * 0.75f, Utils.GetRotationTo(MyObject.WorldPosition, target)));
 
@@ -2296,7 +2295,7 @@ namespace SyreVel.JnG
 
                 MyShip.GetSlot(HeroSlotEnum.bottom_gun).SetItem(instance);
 
-                if (GameJnG.GameMode == GameModeEnum.easy)
+                if (GameJnG.GameMode == GameModeEnum.Casual)
                 {
                     instance = new HeroItem(item);
 
@@ -2384,11 +2383,11 @@ namespace SyreVel.JnG
                         if (Cheat.NoDamage)
                         {
                             Vector2 safePosition = MyObject.MyLevel.GetNearestSafePosition(MyObject.WorldPosition.X);
-                            if (safePosition.Y + MyObject.VisibilityRect.Bottom >= MyObject.MyCamera.Position.Y + GameCore.VirtualScreenH)
+                            if (safePosition.Y + MyObject.VisibilityRect.Bottom >= MyObject.MyCamera.Position.Y + GameCore.VIRTUAL_SCREEN_HEIGHT)
                             {
                                 MyObject.CurrentHP -= 25;
 
-                                MyObject.MyCamera.Position.Y = safePosition.Y + MyObject.VisibilityRect.Bottom - GameCore.VirtualScreenH;
+                                MyObject.MyCamera.Position.Y = safePosition.Y + MyObject.VisibilityRect.Bottom - GameCore.VIRTUAL_SCREEN_HEIGHT;
                             }
                             else if (safePosition.Y + MyObject.VisibilityRect.Top <= MyObject.MyCamera.Position.Y)
                             {
@@ -2425,9 +2424,9 @@ namespace SyreVel.JnG
             {
                 _stuckOnViewEdge = 0;
                 // check right edge
-                if (MyObject.Position.X + MyObject.VisibilityRect.Right > position.X + GameCore.VirtualScreenW)
+                if (MyObject.Position.X + MyObject.VisibilityRect.Right > position.X + GameCore.VIRTUAL_SCREEN_WIDTH)
                 {
-                    MyObject.SetPosition(new Vector2((int)position.X + GameCore.VirtualScreenW - MyObject.VisibilityRect.Right, MyObject.Position.Y));
+                    MyObject.SetPosition(new Vector2((int)position.X + GameCore.VIRTUAL_SCREEN_WIDTH - MyObject.VisibilityRect.Right, MyObject.Position.Y));
 
                     MyObject.VelocityX = GameCore.CurrentLevel.ScrollSpeed.X;
                 }
@@ -2445,9 +2444,9 @@ namespace SyreVel.JnG
                     MyObject.VelocityY = GameCore.CurrentLevel.ScrollSpeed.Y;
                 }
                 //check bottom edge
-                else if (MyObject.Position.Y + MyObject.VisibilityRect.Bottom > position.Y + GameCore.VirtualScreenH)
+                else if (MyObject.Position.Y + MyObject.VisibilityRect.Bottom > position.Y + GameCore.VIRTUAL_SCREEN_HEIGHT)
                 {
-                    MyObject.SetPosition(new Vector2(MyObject.Position.X, position.Y + GameCore.VirtualScreenH - MyObject.VisibilityRect.Bottom));
+                    MyObject.SetPosition(new Vector2(MyObject.Position.X, position.Y + GameCore.VIRTUAL_SCREEN_HEIGHT - MyObject.VisibilityRect.Bottom));
 
                     MyObject.VelocityY = GameCore.CurrentLevel.ScrollSpeed.Y;
                 }
@@ -2899,7 +2898,7 @@ namespace SyreVel.JnG
             // Total DPS starts at collision damage (20 per factor unit) and sums dps and
             // collision_dps from weapon-type slots only; gems, equipment and devices are skipped.
             float result = this.GetCollisionDamage();
-            for (HeroSlotEnum index = HeroSlotEnum.front_gun; index < HeroSlotEnum.SLOT_COUNT; ++index)
+            for (HeroSlotEnum index = HeroSlotEnum.front_gun; index < HeroSlotEnum.MaxSlotCount; ++index)
             {
                 HeroSlot itemSlot = this.MyShip.Slots[index];
                 if (itemSlot.IsGemType == false && itemSlot.IsEquipType == false && itemSlot.IsDeviceType == false)
@@ -2927,7 +2926,7 @@ namespace SyreVel.JnG
         public float GetTotalHeatPS()
         {
             float result = 0f;
-            for (HeroSlotEnum index = HeroSlotEnum.front_gun; index < HeroSlotEnum.SLOT_COUNT; ++index)
+            for (HeroSlotEnum index = HeroSlotEnum.front_gun; index < HeroSlotEnum.MaxSlotCount; ++index)
             {
                 var item = MyShip.Slots[index].Item;
                 if (item != null)

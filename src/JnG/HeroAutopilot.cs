@@ -1,6 +1,4 @@
 using Microsoft.Xna.Framework;
-using SyreVel.Game;
-using SyreVel.Objects;
 
 namespace SyreVel.JnG
 {

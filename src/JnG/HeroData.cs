@@ -109,7 +109,8 @@ namespace SyreVel.JnG
 		/// </summary>
 		drone,
 
-		Undefined
+		Undefined,
+		ship
 	}
 
 	/// <summary>
@@ -198,18 +199,6 @@ namespace SyreVel.JnG
 		/// to 11.
 		/// </summary>
 		MaxStat					// 12
-	}
-
-	/// <summary>
-	///  DebriefingMissionScreen.java
-	/// </summary>
-	public enum MissionScreenStateEnum
-	{
-		Hidden,              
-		FlashToWhite,
-		Showing,     
-		Hidding,     
-		Visible
 	}
 
 	/// <summary>

@@ -147,7 +147,7 @@ namespace SyreVel.JnG
                     return false;
                 }
 
-                if (MySlot.SlotType == HeroSlotEnum.satelite_left && MySlot.MyHero.IsBlastProjectorEnabled && MySlot.MyHero.DroneList.Count > 0)
+                if (MySlot.SlotType == HeroSlotEnum.drone && MySlot.MyHero.IsBlastProjectorEnabled && MySlot.MyHero.DroneList.Count > 0)
                 {
                     return false; // can't use blast projector with reserve drone
                 }
@@ -262,7 +262,7 @@ namespace SyreVel.JnG
         public void CreateFreeLoadout()
         {
             // Only ship items get a loadout; for any other type this does nothing.
-            if (Data.ItemType == ItemTypeEnum.MyShip)
+            if (Data.ItemType == ItemTypeEnum.Loadout)
             {
                 int loId = GameJnG.GetFreeLoadoutNumber();
                 Loadout = new Loadout(loId);

@@ -320,7 +320,7 @@ namespace SyreVel.JnG
                         ItemIdToGetCount = iniFile.GetIdIntValue(1);
                         // A get_item line sets the action only if none was chosen yet, so its
                         // position relative to button_action matters.
-                        if (ShopAction == ItemShopActionEnum.Undefined) ShopAction = ItemShopActionEnum.GetItem;
+                        if (ShopAction == ItemShopActionEnum.None) ShopAction = ItemShopActionEnum.GetItem;
 
                         if (ShopActionButtonLabel == null) ShopActionButtonLabel = "button_get_item";
                         if (ShopActionButtonHint == null) ShopActionButtonHint = "hint_get_item";

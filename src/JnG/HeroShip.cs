@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using SyreVel.JnG.SlotActions;
 using SyreVel.Script;
 
 namespace SyreVel.JnG
@@ -20,7 +19,7 @@ namespace SyreVel.JnG
             Slots = new Dictionary<HeroSlotEnum, HeroSlot>();
             // Creates one slot for every enum value from front_gun up to MAX, so front_gun must
             // stay first and MAX last.
-            for (HeroSlotEnum slot = HeroSlotEnum.front_gun; slot < HeroSlotEnum.MAX; slot ++)
+            for (HeroSlotEnum slot = HeroSlotEnum.front_gun; slot < HeroSlotEnum.MaxSlotCount; slot ++)
             {
                 Slots.Add(slot, new HeroSlot(this, slot));
             }

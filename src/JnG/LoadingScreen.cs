@@ -125,7 +125,7 @@ namespace SyreVel.JnG {
 			_gameCore.GraphicsDevice.SetRenderTarget(GameCore.ScreenRenderTarget);
 			Color color = new Color(255, 255, 255, (int)(255f * _fadePercentage));
 			_spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, null, null, null, null, GameCore.ViewPortMatrix);
-			Transformation transf = Transformation.CreateByPosition(GameCore.DefaultScreenWidth/2, GameCore.DefaultScreenHeight/2);
+			Transformation transf = Transformation.CreateByPosition(GameCore.VIRTUAL_SCREEN_WIDTH/2, GameCore.VIRTUAL_SCREEN_HEIGHT/2);
 			// The loading image is drawn at frame 0, centred, with its alpha following the fade.
 			_spriteRenderer.Frame = 0;
 			_spriteRenderer.Color = color;

@@ -17,6 +17,7 @@ namespace SyreVel.JnG
     {
         Hidden,
         FlashToWhite,
+        ShowingFromHiden,
         Showing,
         Visible,
         Hidding,
@@ -185,7 +186,7 @@ namespace SyreVel.JnG
 
                     case LevelCompletedStatEnum.Cash:
 
-                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)UniqueCountableAchievementEnum.GoldCollectedAll];
+                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.Cash];
 
                         stat.MaxValue = stat.TargetValue;
 
@@ -193,8 +194,8 @@ namespace SyreVel.JnG
 
                     case LevelCompletedStatEnum.ManKill:
 
-                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)UniqueCountableAchievementEnum.ManKilled];
-                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAvailableCountArray[(int)UniqueCountableAchievementEnum.ManKilled];
+                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountMan];
+                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAvailableCountArray[(int)AchievementCountTypeEnum.KillCountMan];
 
                         break;
 
@@ -214,9 +215,9 @@ namespace SyreVel.JnG
 
                     case LevelCompletedStatEnum.EnemyAirKill:
 
-                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)UniqueCountableAchievementEnum.AirEnemyKilledAll];
+                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountAirEnemy];
 
-                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAvailableCountArray[(int)UniqueCountableAchievementEnum.AirEnemyKilledAll];
+                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAvailableCountArray[(int)AchievementCountTypeEnum.KillCountAirEnemy];
 
                         stat.ShowPercent = true;
 
@@ -224,9 +225,9 @@ namespace SyreVel.JnG
 
                     case LevelCompletedStatEnum.EnemyGroundKill:
 
-                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)UniqueCountableAchievementEnum.GroundEnemyKilledAll];
+                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountGroundEnemy];
 
-                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAvailableCountArray[(int)UniqueCountableAchievementEnum.GroundEnemyKilledAll];
+                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAvailableCountArray[(int)AchievementCountTypeEnum.KillCountGroundEnemy];
 
                         stat.ShowPercent = true;
 
@@ -234,23 +235,23 @@ namespace SyreVel.JnG
 
                     case LevelCompletedStatEnum.BuildingKill:
 
-                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)UniqueCountableAchievementEnum.BuildingDestroyedAll];
-                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAvailableCountArray[(int)UniqueCountableAchievementEnum.BuildingDestroyedAll];
+                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountBuilding];
+                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAvailableCountArray[(int)AchievementCountTypeEnum.KillCountBuilding];
 
                         break;
 
 
                     case LevelCompletedStatEnum.FiredShots:
 
-                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)UniqueCountableAchievementEnum.ShotFiredAll];
-                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)UniqueCountableAchievementEnum.ShotFiredAll];
+                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.FiredShots];
+                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.FiredShots];
 
                         break;
 
                     case LevelCompletedStatEnum.BonusCount:
 
-                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)UniqueCountableAchievementEnum.BonusCatchedAll];
-                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAvailableCountArray[(int)UniqueCountableAchievementEnum.BonusCatchedAll];
+                        stat.TargetValue = (float)GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.BonusCount];
+                        stat.MaxValue = (float)GameJnG.AchievementManager.LevelAvailableCountArray[(int)AchievementCountTypeEnum.BonusCount];
 
                         break;
 

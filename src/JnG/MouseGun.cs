@@ -119,7 +119,7 @@ namespace SyreVel.JnG
 		{
 			if (_myHero.MyObject != null)
 			{
-				if (_myHero.MyObject.MyLevel.CutsceneMode == CutsceneModeEnum.Off)
+				if (_myHero.MyObject.MyLevel.CutsceneMode == 0)
 				{
 					_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive, null, null, null, null, new Matrix?(_myHero.MyObject.MyLevel.Camera.WorldMatrixMainLayer));
 					_atlas.DrawFrame(_spriteBatch, 0, Color, this, BlendModeEnum.Normal);

@@ -72,7 +72,7 @@ namespace SyreVel.JnG {
 		}
 
 		public void Draw() {
-			var centerX = GameCore.DefaultScreenWidth/2;
+			var centerX = GameCore.VIRTUAL_SCREEN_WIDTH/2;
 			float num2 = 30;
 			_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, GameCore.ViewPortMatrix);
 			string str = Utils.FormatMoney(((long)_score));

@@ -455,7 +455,7 @@ namespace SyreVel.Menu
                 else if (CursorSlot != null && 
                     _shopMenu.KeyPressed(ShopMenuKeys.MoveLeftWithControl, true))
                 {
-                    if (_shopMenu.CurrentScreen == ShopScreenEnum.Bazaar)
+                    if (_shopMenu.CurrentScreen == ShopScreenEnum.Shop)
                     {
                         // Moves 36 pixels up so the neighbouring panel picks the row level with
                         // the slot's upper part.
@@ -469,7 +469,7 @@ namespace SyreVel.Menu
                 else if (CursorSlot != null && 
                     _shopMenu.KeyPressed(ShopMenuKeys.MoveRightWithControl, true))
                 {
-                    if (_shopMenu.CurrentScreen == ShopScreenEnum.Bazaar)
+                    if (_shopMenu.CurrentScreen == ShopScreenEnum.Shop)
                     {
                         _shopMenu.PanelShop.SetCursorSlotByY(bSlot.Position.Y - 36);
                     }
@@ -487,7 +487,7 @@ namespace SyreVel.Menu
                 else if (_shopMenu.KeyPressed(ShopMenuKeys.MoveUp, true))
                 {
                     if (CursorSlot != null && 
-                        CursorSlot.HeroSlot.SlotType == HeroSlotEnum.rear_gun && _shopMenu.CurrentScreen == ShopScreenEnum.Bazaar)
+                        CursorSlot.HeroSlot.SlotType == HeroSlotEnum.rear_gun && _shopMenu.CurrentScreen == ShopScreenEnum.Shop)
                     {
                         CancelCursorSelection();
                         _shopMenu.PanelCargo.SelectSortButton();
@@ -617,7 +617,7 @@ namespace SyreVel.Menu
                             SetCursorSlotByType(HeroSlotEnum.gem_bottom);
                             break;
                         case HeroSlotEnum.rear_gun:
-                            if (_shopMenu.CurrentScreen == ShopScreenEnum.Bazaar)
+                            if (_shopMenu.CurrentScreen == ShopScreenEnum.Shop)
                             {
                                 _shopMenu.PanelCargo.SetVisibleCursorSlot(6, 2);
                             }
@@ -729,7 +729,7 @@ namespace SyreVel.Menu
                             }
                             break;
                         case HeroSlotEnum.equipment_6:
-                            if (_shopMenu.CurrentScreen == ShopScreenEnum.Bazaar)
+                            if (_shopMenu.CurrentScreen == ShopScreenEnum.Shop)
                             {
                                 _shopMenu.PanelShop.SetCursorSlotByY(bSlot.Position.Y - 36);
                             }
@@ -800,7 +800,7 @@ namespace SyreVel.Menu
                     // The mouse hover hit box is 82×65 pixels from the slot's world position.
                     // Hover only counts once the panel has fully slid in.
                     if (_shopMenu.PanelTopButtons.SelectedButtonIndex < 0 &&
-                        _shopMenu.CurrentController == ControllerEnum.MouseKeyboard &&
+                        _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse &&
                         _shopMenu.Cursor.IsInRect(bigSlot.WorldPosition, 82, 65) &&
                        State == ShopMenuState.Visible)
                     {
@@ -810,7 +810,7 @@ namespace SyreVel.Menu
                 }
                 // Under mouse control the cursor follows the pointer, so leaving every slot clears
                 // it. Gamepad keeps the last slot.
-                if (!bCursorOnSlot && _shopMenu.CurrentController == ControllerEnum.MouseKeyboard)
+                if (!bCursorOnSlot && _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
                 {
                     CancelCursorSelection();
                 }

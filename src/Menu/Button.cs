@@ -125,7 +125,7 @@ namespace SyreVel.Menu
 
 			if (IsInputEnabled)
 			{
-				if (_shopMenu.CurrentController == ControllerSource.Mouse)
+				if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
 				{
 					// Hit box is centred on X and starts 5 pixels below the top of frame 0's
 					// pivot, so it follows the atlas art rather than the button origin.

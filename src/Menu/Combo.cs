@@ -103,7 +103,7 @@ namespace SyreVel.Menu
             base.Update(elapsedTime);
 
             // With a mouse, selection follows the cursor over a 260 by 45 box centred on Position.
-            if (_shopMenu.CurrentController == ControllerTypeEnum.Mouse)
+            if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
             {
                 IsSelected = false;
                 if (_shopMenu.Cursor.IsInRect(Position.X - 130, Position.Y - 22.5f, WIDTH, HEIGHT))

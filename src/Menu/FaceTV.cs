@@ -76,7 +76,7 @@ namespace SyreVel.Menu {
         if (GameJnG.IsCheater && CheckCheater) {
           // Centred and scaled to 0.65, with a limit of 130. Characters beyond the limit are
           // dropped, not wrapped.
-          _shopMenu.FontDefault.Write(_shopMenu.SpriteBatchLight, TextBundle.GetText("hero_profile_cheater"), Position.X, Position.Y - 30f, new Vector2(0.65f), new Color(255, 0, 0, 255), SyreVel.Font.BMFont.TextAlign.Center, 130);
+          _shopMenu.FontDefault.Write(_shopMenu.SpriteBatchLight, TextBundle.GetText("hero_profile_cheater"), Position.X, Position.Y - 30f, new Vector2(0.65f), new Color(255, 0, 0, 255), TextAlign.Center, 130);
         }
 
         _shopMenu.DrawGameModeSkull(GameMode, xform, this.Color.A);

@@ -118,7 +118,7 @@ namespace SyreVel.Menu
 				//calculate TargetPosition
 				if (MyItem.Place == ItemPlaceEnum.InShop)
 				{
-					if (_shopMenu.CurrentScreen == ShopMenu.ScreenEnum.MyShip)
+					if (_shopMenu.CurrentScreen == ShopScreenEnum.Shop)
 					{
 						TargetPosition = _shopMenu.PanelShop.GetSlotPosition(_shopMenu.PanelShop.GetSlotIndex(MyItem));
 					}
@@ -129,7 +129,7 @@ namespace SyreVel.Menu
 				}
 				else if (_targetCargoSlotIndex >= 0)
 				{
-					if (_shopMenu.CurrentScreen == ShopMenu.ScreenEnum.MyShip)
+					if (_shopMenu.CurrentScreen == ShopScreenEnum.Shop)
 					{
 						TargetPosition = _shopMenu.PanelCargo.GetSlotPosition(_targetCargoSlotIndex);
 						// Keeps cargo targets no lower than y 950.

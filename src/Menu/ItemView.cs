@@ -56,7 +56,7 @@ namespace SyreVel.Menu
                     _alpha = 1;
                     // With mouse input, panel buttons are unselected so none stays highlighted
                     // under the preview.
-                    if (_shopMenu.CurrentController == InputEnum.Mouse)
+                    if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
                     {
                         _shopMenu.PanelInfo.UnselectAllButtons();
                     }
@@ -153,7 +153,7 @@ namespace SyreVel.Menu
             {
                 GameCore.DrawLevelRenderTarget(false, Color.FromNonPremultiplied(255, 255, 255, (int)(255 * _alpha)));
                 GameCore.GraphicsDeviceStatic.SetRenderTarget(GameCore.LevelRenderTarget);
-                GameCore.GraphicsDeviceStatic.Clear(Color.TransparentBlack);
+                GameCore.GraphicsDeviceStatic.Clear(Color.Transparent);
             }
         }
     }

@@ -65,10 +65,10 @@ namespace SyreVel.Menu
         /// The welcome screen is created lazily, so it counts as visible only once it exists and is
         /// not Hidden.
         /// </summary>
-        bool IsWelcomeScreeVisible => _welcomeScreen != null && (_welcomeScreen.State) != WelcomeScreenStateEnum.Hidden;
+        bool IsWelcomeScreeVisible => _welcomeScreen != null && (_welcomeScreen.State) != WelcomeScreen.StateEnum.Hidden;
 
-        public bool IsAnyMainMenuScreenVisible => NewGameWizard.State != NewGameWizardStateEnum.Hidden
-                                               || ProfileSelector.State != StateEnum.Hidden
+        public bool IsAnyMainMenuScreenVisible => NewGameWizard.State != NewGameWizard.WizardStateEnum.Hidden
+                                               || ProfileSelector.State != ProfileSelectorStateEnum.Hidden
                                                || ScreenLeaderboard.State != ScreenLeaderBoardStateEnum.Hidden;
 
         public MainMenu(ShopMenu shopMenu)
@@ -207,7 +207,7 @@ namespace SyreVel.Menu
         /// </summary>
         private void OnQuitNoButtonPressed()
         {
-            if (_shopMenu.CurrentController != GameInput.ControllerTypeEnum.None)
+            if (_shopMenu.CurrentController != GameInput.ControllerTypeEnum.Mouse)
             {
                 SelectButton(_buttonList.IndexOf(_buttonQuit));
             }
@@ -625,7 +625,7 @@ namespace SyreVel.Menu
             _shopMenu.OnlyOneKeyPressedProtection = false;
 
 
-            if(GameJnG.PopupMenuOptions.State != OptionsMenuStateEnum.Hidden)
+            if(GameJnG.PopupMenuOptions.State != ShopMenuState.Hidden)
             {
                 GameJnG.PopupMenuOptions.Update(elapsedTime);
             }
@@ -646,7 +646,7 @@ namespace SyreVel.Menu
             // at 700 alpha per second, about 0.36 s from 255 to 0. Otherwise they wait out
             // _buttonFadeTimer and only fade once the heroes have started, at 500 per second,
             // about half a second.
-            if (Credits.State == CreditsStateEnum.Visible || ProfileSelector.State != StateEnum.Hidden || ScreenLeaderboard.State != ScreenLeaderBoardStateEnum.Hidden)
+            if (Credits.State == CreditsStateEnum.Visible || ProfileSelector.State != ProfileSelectorStateEnum.Hidden || ScreenLeaderboard.State != ScreenLeaderBoardStateEnum.Hidden)
             {
                 Utils.ChangeValueToTarget(ref _buttonFadeAlpha, 0f, 700f * elapsedTime);
             }
@@ -680,7 +680,7 @@ namespace SyreVel.Menu
                 }
             }
 
-            if (_buttonFadeAlpha > 0f && !GameCore.Console.IsActive && YesNoDialogQuitGame.State == YesNoDialogStateEnum.Hidden && !GameJnG.ShopMenu.IsAnyPopupMenuVisible && !IsAnyMainMenuScreenVisible)
+            if (_buttonFadeAlpha > 0f && !GameCore.Console.IsActive && YesNoDialogQuitGame.State == ShopMenuState.Hidden && !GameJnG.ShopMenu.IsAnyPopupMenuVisible && !IsAnyMainMenuScreenVisible)
             {
                 ParseInput();
             }
@@ -765,17 +765,17 @@ namespace SyreVel.Menu
 
 
             //Update screens
-            if (YesNoDialogQuitGame.State != YesNoDialogStateEnum.Hidden)
+            if (YesNoDialogQuitGame.State != ShopMenuState.Hidden)
             {
                 YesNoDialogQuitGame.Update(elapsedTime);
             }
 
-            if (NewGameWizard.State != NewGameWizardStateEnum.Hidden)
+            if (NewGameWizard.State != NewGameWizard.WizardStateEnum.Hidden)
             {
                 NewGameWizard.Update(elapsedTime);
             }
 
-            if (ProfileSelector.State != StateEnum.Hidden)
+            if (ProfileSelector.State != ProfileSelectorStateEnum.Hidden)
             {
                 ProfileSelector.Update(elapsedTime);
             }
@@ -977,7 +977,7 @@ namespace SyreVel.Menu
                 _welcomeScreen.Draw();
                 _shopMenu.SpriteBatchEnd(false);
 
-                if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.None)
+                if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
                 {
                     Cursor.Draw();
 				    Cursor.DrawSymbol(Cursor.Position + new Vector2(40f, 38f));
@@ -1046,7 +1046,7 @@ namespace SyreVel.Menu
 
             DrawRigLogo();
 
-            if (ProfileSelector.State != StateEnum.Hidden)
+            if (ProfileSelector.State != ProfileSelectorStateEnum.Hidden)
             {
                 ProfileSelector.Draw();
             }
@@ -1058,7 +1058,7 @@ namespace SyreVel.Menu
 
             DrawHintLine();
 
-            if (YesNoDialogQuitGame.State != YesNoDialogStateEnum.Hidden)
+            if (YesNoDialogQuitGame.State != ShopMenuState.Hidden)
             {
                 // Dividing by 350 keeps the dark backdrop partly transparent. A full dialog alpha
                 // of 255 gives about 0.73.
@@ -1066,13 +1066,13 @@ namespace SyreVel.Menu
                 YesNoDialogQuitGame.Draw();
             }
 
-            if (NewGameWizard.State != NewGameWizardStateEnum.Hidden)
+            if (NewGameWizard.State != NewGameWizard.WizardStateEnum.Hidden)
             {
                 _shopMenu.GameCore.DrawDarkBackground(NewGameWizard.Alpha / 350f);
                 NewGameWizard.Draw();
             }
 
-            if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.None)
+            if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
             {
                 Cursor.Draw();
 				Cursor.DrawSymbol(Cursor.Position + new Vector2(40f, 38f));

@@ -150,7 +150,7 @@ namespace SyreVel.Menu
 			_buttonBack.SetUnselected();
 			// With a pad or keyboard OK starts focused; with the mouse nothing is focused until
 			// hovered.
-			if (_shopMenu.CurrentController != ShopMenuController.Cursor)
+			if (_shopMenu.CurrentController != GameInput.ControllerTypeEnum.Mouse)
 			{
 				_buttonOK.Select(true);
 			}
@@ -317,7 +317,7 @@ namespace SyreVel.Menu
 			_faceTV.Position = new Vector2(-161, -50);
 			_faceTV.GameMode = _wizard.GameMode;
 
-			if (!_shopMenu.IsAnyPopupMenuVisible && _shopMenu.CurrentController == ShopMenuController.Cursor)
+			if (!_shopMenu.IsAnyPopupMenuVisible && _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
 			{
 				// The hover area is 130 by 180 and centered on the TV, reaching 65 to each side
 				// and 90 above and below.

@@ -14,8 +14,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 using SyreVel;
 using SyreVel.JnG;
 using Steamworks;
@@ -160,7 +158,7 @@ namespace SyreVel.Menu
                     GameJnG.Cargo.RemoveItem(slotItem);
                     _shopMenu.CancelSelection();
                 }
-                else if (slotItem.Data.ShopAction != ShopActionEnum.None)
+                else if (slotItem.Data.ShopAction != ItemShopActionEnum.None)
                 {
                     _shopMenu.PanelInfo.DoItemAction(slotItem);
                 }
@@ -293,7 +291,7 @@ namespace SyreVel.Menu
             _shopMenu.CancelSelection();
 
             // A ship bought without a loadout gets a free one before it is placed.
-            if (shopItem.Data.ItemType == ItemTypeEnum.ship && shopItem.Loadout == null)
+            if (shopItem.Data.ItemType == ItemTypeEnum.Loadout && shopItem.Loadout == null)
             {
                 shopItem.CreateFreeLoadout();
             }
@@ -370,7 +368,7 @@ namespace SyreVel.Menu
             _shopMenu.SetCursorItem(GetSlotItem(CursorSlotIndex));
             // Under mouse control the cursor follows hover, so scrolling here would move the slot
             // out from under the mouse.
-            if (GameCore.CurrentController != GameControllerEnum.Mouse)
+            if (GameCore.CurrentController != GameInput.ControllerTypeEnum.Mouse)
             {
                 ScrollToSlot(CursorSlotIndex);
             }
@@ -734,7 +732,7 @@ namespace SyreVel.Menu
 
             // With the mouse, hovering alone selects the sort button. With other controllers,
             // selection is only changed by navigation.
-            if (_shopMenu.CurrentController == GameControllerEnum.Mouse)
+            if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
             {
                 if (_shopMenu.Cursor.IsInRect(_sortButtonPosition.X - 32, _sortButtonPosition.Y - 32, 64, 64))
                 {
@@ -792,7 +790,7 @@ namespace SyreVel.Menu
 
             // Hover is tested only inside the grid area and only when no slider interaction or
             // popup is active. The first slot rectangle under the cursor wins.
-            if (_shopMenu.CurrentController == GameControllerEnum.Mouse 
+            if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse 
                 && !_isSliderDragged 
                 && !_isSliderUnderCursor 
                 && !_shopMenu.IsAnyPopupMenuVisible 
@@ -815,7 +813,7 @@ namespace SyreVel.Menu
 
             // When the mouse is over no slot, the cursor is cleared, unless an item is being
             // carried on the cursor.
-            if (_shopMenu.CurrentController == GameControllerEnum.Mouse && !isSlotHovered && _shopMenu.CursorItem == null)
+            if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse && !isSlotHovered && _shopMenu.CursorItem == null)
             {
                 CursorSlotIndex = -1;
             }

@@ -80,7 +80,7 @@ namespace SyreVel.Menu
 		{
 			// Sound and OnHide fire only on the first Hide, not on repeated calls while already
 			// hidden.
-			if (State != PanelState.Hidden)
+			if (State != ShopMenuState.Hidden)
 			{
 				GameCore.PlaySound("menu_yesno_hide", 100);
 				OnHide?.Invoke(this);
@@ -143,7 +143,7 @@ namespace SyreVel.Menu
 		private void UpdateSlider(float elapsedTime)
 		{
 			Vector2 sliderPos = GetSliderPosition();
-			if (_shopMenu.CurrentController == ControllerEnum.KeyboardMouse && _shopMenu.Cursor.IsInRect(sliderPos.X - 50, sliderPos.Y - 7, 100, 28))	//if under cursor
+			if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse && _shopMenu.Cursor.IsInRect(sliderPos.X - 50, sliderPos.Y - 7, 100, 28))	//if under cursor
 			{
 				_isSliderUnderCursor = true;
 				if (GameInput.MousePressed(GameInput.MouseButton.Left))  //if clicked
@@ -157,7 +157,7 @@ namespace SyreVel.Menu
 			}
 
 			//bar
-			if (!_isSliderUnderCursor && _shopMenu.CurrentController == ControllerEnum.KeyboardMouse && _shopMenu.Cursor.IsInRect(Position.X - (SLIDER_AREA_WIDTH / 2) - 45, sliderPos.Y - 7, SLIDER_AREA_WIDTH + 100, 28))	//if under cursor
+			if (!_isSliderUnderCursor && _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse && _shopMenu.Cursor.IsInRect(Position.X - (SLIDER_AREA_WIDTH / 2) - 45, sliderPos.Y - 7, SLIDER_AREA_WIDTH + 100, 28))	//if under cursor
 			{
 				_isSliderBarUnderCursor = true;
 			}
@@ -193,7 +193,7 @@ namespace SyreVel.Menu
 		/// <param name="elapsedTime"></param>
 		public override void Update(float elapsedTime)
 		{
-			if (State == PanelState.Hidden)
+			if (State == ShopMenuState.Hidden)
 			{
 				return;
 			}
@@ -217,7 +217,7 @@ namespace SyreVel.Menu
 			for (int faceIndex = _firstVisibleFace; faceIndex < _firstVisibleFace + VISIBLE_FACE_COUNT; faceIndex++)
 			{
 				Vector2 faceWorldPos = GetFacePosition(faceIndex);
-				if (_shopMenu.CurrentController == ControllerEnum.KeyboardMouse && !_isSliderDragged && _shopMenu.Cursor.IsInRect(faceWorldPos - new Vector2(55, 80), 111, 160))		//if cursor is on_face
+				if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse && !_isSliderDragged && _shopMenu.Cursor.IsInRect(faceWorldPos - new Vector2(55, 80), 111, 160))		//if cursor is on_face
 				{
 					SelectFace(faceIndex);
 					_shopMenu.ChangeFocus(this);
@@ -228,7 +228,7 @@ namespace SyreVel.Menu
 
 			// With mouse control, moving off every face clears the highlight. The next arrow press
 			// then starts from FaceNumber.
-			if (_shopMenu.CurrentController == ControllerEnum.KeyboardMouse && !cursorIsOnFace)
+			if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse && !cursorIsOnFace)
 			{
 				CursorFaceIndex = -1;
 			}
@@ -253,7 +253,7 @@ namespace SyreVel.Menu
 				GameCore.PlaySound("menu_item_tv_show", 100);
 				OnFaceChanged?.Invoke(CursorFaceIndex);
 				Hide();
-				if (_shopMenu.CurrentController != ControllerEnum.KeyboardMouse)
+				if (_shopMenu.CurrentController != GameInput.ControllerTypeEnum.Mouse)
 				{
 					_shopMenu.PanelHeroStats.SelectFaceTV(true);
 				}
@@ -299,7 +299,7 @@ namespace SyreVel.Menu
 		/// </summary>
 		public override void Draw()
 		{
-			if (State == PanelState.Hidden)
+			if (State == ShopMenuState.Hidden)
 			{
 				return;
 			}

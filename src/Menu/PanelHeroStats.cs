@@ -283,7 +283,7 @@ namespace SyreVel.Menu
             _faceTV.ResetPrecalculations();
             _faceTV.Position = new Vector2(Position.X + 158, Position.Y + 225);
             _faceTV.GameMode = GameJnG.GameMode;
-            if (!_shopMenu.IsAnyPopupMenuVisible && _shopMenu.CurrentController == ControllerTypeEnum.Mouse && _shopMenu.CurrentScreen != ShopScreenEnum.Mia)
+            if (!_shopMenu.IsAnyPopupMenuVisible && _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse && _shopMenu.CurrentScreen != ShopScreenEnum.Mia)
             {
                 // The hover box is 130 by 180 centred on the TV, that is 65 and 90 either side.
                 if (_shopMenu.Cursor.IsInRect(_faceTV.WorldPosition.X - 65, _faceTV.WorldPosition.Y - 90, 130, 180))
@@ -307,7 +307,7 @@ namespace SyreVel.Menu
         private void UpdateMedals(float elapsedTime)
         {
             bool bCursorWasInRect = false;
-            if (!_shopMenu.IsAnyPopupMenuVisible && _shopMenu.CurrentController == ControllerTypeEnum.Mouse)
+            if (!_shopMenu.IsAnyPopupMenuVisible && _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
             {
                 // Iterates all 30 slots, 0 through MAX_MEDAL_INDEX; the hit box is 40 by 20 around
                 // each medal centre, matching the 40 px column step.

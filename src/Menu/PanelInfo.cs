@@ -834,7 +834,7 @@ namespace SyreVel.Menu
         public override void Update(float elapsedTime)
         {
             // Hidden panels skip input, button state and TV switching entirely.
-            if (State == ShopMenuState.NonVisible)
+            if (State == ShopMenuState.Hidden)
                 return;
 
             base.Update(elapsedTime);
@@ -1580,7 +1580,7 @@ namespace SyreVel.Menu
 
         public override void Draw()
         {
-            if (State == ShopMenuState.NonVisible)
+            if (State == ShopMenuState.Hidden)
                 return;
 
             _shopMenu.SpriteBatchBegin(true);

@@ -252,7 +252,7 @@ namespace SyreVel.Menu
 					_shopMenu.MyHero.MyShip.PartMap.PartOffsetXPercentages["side_front"] = (((float)slider.Value) / 100f);
 					_shopMenu.MyHero.MyShip.PartMap.PartOffsetXPercentages["side_back"] = (((float)slider.Value) / 100f);
 					_shopMenu.MyHero.ActualizeSideOffsets();
-					_shopMenu.MyHero.UpdateState((int)ObjectState.Shop);
+					_shopMenu.MyHero.UpdateState(3);
 					break;
 			}
 	
@@ -420,7 +420,7 @@ namespace SyreVel.Menu
 					// range button.
 					if (CursorSliderIndex < 2)
 					{
-						_shopMenu.PanelTopButtons.SelectButton((int)ShopButtonGroupEnum.GoToShipParkBefore, true);
+						_shopMenu.PanelTopButtons.SelectButton(2, true);
 					}
 					else
 					{

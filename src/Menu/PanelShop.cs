@@ -583,14 +583,14 @@ namespace SyreVel.Menu
 
         public override void Update(float elapsedTime)
         {
-            if (State == PanelStateEnum.Off)
+            if (State == ShopMenuState.Hidden)
                 return;
 
             base.Update(elapsedTime);
 
             // When the cursor item has been cleared elsewhere while the shop is in control, the
             // cursor index is dropped here too.
-            if (_shopMenu.CursorItem == null && _shopMenu.CurrentController == ControllerTypeEnumTV.Shop)
+            if (_shopMenu.CursorItem == null && _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
                 CursorSlotIndex = -1;
 
             // The slider appears only when the last slot starts below Y offset 900, which means
@@ -794,7 +794,7 @@ namespace SyreVel.Menu
                 // 1070. The test is skipped while a popup is open, while the slider is in use, or
                 // while another controller has control.
                 if (!_shopMenu.IsAnyPopupMenuVisible && !_isSliderDragged && !_isSliderUnderCursor &&
-                    _shopMenu.CurrentController == ControllerTypeEnumTV.Shop &&
+                    _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse &&
                     slot.Position.Y > 50 && slot.Position.Y < 1070 &&
                     _shopMenu.Cursor.IsInRect(slot.Position.X - 3, slot.Position.Y - 1, 255, SLOT_Y_DISTANCE))
                 {
@@ -863,7 +863,7 @@ namespace SyreVel.Menu
 
         public override void Draw()
         {
-            if (State == PanelStateEnum.Off)
+            if (State == ShopMenuState.Hidden)
                 return;
 
             // Background, Slots

@@ -90,7 +90,7 @@ namespace SyreVel.Menu
    Position.Y = 540f;
 
    // Gamepad users get Continue preselected; keyboard users start with nothing selected.
-   if(_shopMenu.CurrentController == ControllerEnum.Keyboard)
+   if(_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Keyboard)
    {
     _buttonContinue.SetUnselected();
    }

@@ -495,7 +495,7 @@ namespace SyreVel.Menu
 
             // With a keyboard, nothing starts out selected. With a gamepad, Close starts selected
             // so the dialog can be used straight away.
-            if (_shopMenu.CurrentController == Controller.Keyboard)
+            if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Keyboard)
                 ButtonClose.SetUnselected();
             else
                 ButtonClose.SetSelected();
@@ -531,7 +531,7 @@ namespace SyreVel.Menu
             {
                 if (GameCore.IsMainMenuEnabled == true)
                 {
-                    if (_shopMenu.CurrentController != Controller.Keyboard)
+                    if (_shopMenu.CurrentController != GameInput.ControllerTypeEnum.Keyboard)
                         GameJnG.MainMenu.SelectButton(2, true);
                 }
                 else
@@ -541,13 +541,13 @@ namespace SyreVel.Menu
                         GameJnG.PopupMenuInLevel.Show();
                         GameJnG.PopupMenuInLevel.SetState(ShopMenuState.Visible);
 
-                        if (_shopMenu.CurrentController == Controller.Keyboard)
+                        if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Keyboard)
                             GameJnG.PopupMenuInLevel.ButtonOptions.SetUnselected();
                         else
                             GameJnG.PopupMenuInLevel.ButtonOptions.SetSelected();
                     }
                     else
-                        if (_shopMenu.CurrentController != Controller.Keyboard)
+                        if (_shopMenu.CurrentController != GameInput.ControllerTypeEnum.Keyboard)
                             _shopMenu.PanelTopButtons.SelectButton(3, false);
             }
 

@@ -26,8 +26,8 @@ namespace SyreVel.Menu
         {
             get
             {
-                return GameJnG.MainMenu.NewGameWizard.State != NewGameWizardStatesEnum.Hidden ||
-                    _yesNoDeleteProfile.State != YesNoDialogStateEnum.Hidden;
+                return GameJnG.MainMenu.NewGameWizard.State != NewGameWizard.WizardStateEnum.Hidden ||
+                    _yesNoDeleteProfile.State != ShopMenuState.Hidden;
             }
         }
 
@@ -413,7 +413,7 @@ namespace SyreVel.Menu
                         Clear();
                         GameJnG.IsFirstLevelTry = GameJnG.GetIsFirstLevelTry();
                         _mainMenu.SetTexts();
-                        if (_shopMenu.CurrentController != ControllerEnum.Mouse)
+                        if (_shopMenu.CurrentController != GameInput.ControllerTypeEnum.Mouse)
                         {
                             // Pad and keyboard users need a focused button on returning to the
                             // main menu; mouse users do not.
@@ -431,9 +431,9 @@ namespace SyreVel.Menu
                 Vector2 pos = GetProfilePos(i);
                 // Mouse hover selects a slot only when no popup is open. The slot rectangle is
                 // 384x250, starting at x = i*384 and y = 640.
-                if (_shopMenu.CurrentController == ControllerEnum.Mouse &&
-                    GameJnG.MainMenu.NewGameWizard.State == NewGameWizardStatesEnum.Hidden &&
-                    _yesNoDeleteProfile.State == YesNoDialogStateEnum.Hidden &&
+                if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse &&
+                    GameJnG.MainMenu.NewGameWizard.State == NewGameWizard.WizardStateEnum.Hidden &&
+                    _yesNoDeleteProfile.State == ShopMenuState.Hidden &&
                     _shopMenu.Cursor.IsInRect(pos, PROFILE_WIDTH, PROFILE_HEIGHT)
                     )
                 {
@@ -461,7 +461,7 @@ namespace SyreVel.Menu
             // leaving every slot clears the highlight.
             if (IsAnyPopupVisible)
                 _selectedProfile = EditedProfile;
-            else if (!isAnyProfileSelected && _shopMenu.CurrentController == ControllerEnum.Mouse)
+            else if (!isAnyProfileSelected && _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
                 _selectedProfile = -1;
 
             _buttonBack.IsInputEnabled = !IsAnyPopupVisible;
@@ -479,7 +479,7 @@ namespace SyreVel.Menu
                     GameJnG.MainMenu.SetHintText(TextBundle.GetControlText("hint_main_select_empty_profile", _shopMenu.CurrentController));
             }
 
-            if (_yesNoDeleteProfile.State != YesNoDialogStateEnum.Hidden)
+            if (_yesNoDeleteProfile.State != ShopMenuState.Hidden)
             {
                 _yesNoDeleteProfile.Update(elapsedTime);
             }
@@ -628,7 +628,7 @@ namespace SyreVel.Menu
             _buttonBack.Draw();
             _shopMenu.SpriteBatchEnd(true);
 
-            if (_yesNoDeleteProfile.State != YesNoDialogStateEnum.Hidden)
+            if (_yesNoDeleteProfile.State != ShopMenuState.Hidden)
             {
                 _shopMenu.GameCore.DrawDarkBackground(_yesNoDeleteProfile.Color.A / 400f);
                 _yesNoDeleteProfile.Draw();

@@ -350,7 +350,7 @@ namespace SyreVel.Menu
 					SetCursorLevelData(MouseSelectedLevelData);
 					// Keyboard or pad selection jumps to the start button. A mouse click only
 					// selects, and a double click starts the level.
-					if (_shopMenu.CurrentController != ShopMenuControllerEnum.Mouse)
+					if (_shopMenu.CurrentController != GameInput.ControllerTypeEnum.Mouse)
 					{
 						_shopMenu.ChangeFocus(_shopMenu.PanelInfo);
 						if (MouseSelectedLevelData != null)
@@ -544,7 +544,7 @@ namespace SyreVel.Menu
 					{
 						Vector2 levelPlanetPosition = this.GetPlanetPosition(levelData);
 
-						if (_shopMenu.CurrentController == ShopMenuControllerEnum.Mouse
+						if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse
 							&& _isCursorOnMap
 							&& Utils.GetDistance(_shopMenu.Cursor.Position, levelPlanetPosition) <= this.GetPlanetRadius(levelData))
 						{
@@ -558,7 +558,7 @@ namespace SyreVel.Menu
 
 			// With the mouse, hover selection is rebuilt every frame and cleared when no planet is
 			// under the cursor. Keyboard selection persists.
-			if (wasSelected == false && _shopMenu.CurrentController == ShopMenuControllerEnum.Mouse)
+			if (wasSelected == false && _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
 			{
 				MouseSelectedLevelData = null;
 			}
@@ -700,7 +700,7 @@ namespace SyreVel.Menu
 					// Info text starts at a per-level offset below the planet.
 					tf.Position.Y += levelData.PlanetInfoOffset;
 
-					if (levelData.DebriefingMode != DebriefingModeEnum.NotShown)
+					if (levelData.DebriefingMode != 0)
 					{
 						_atlasPlenetInfo.DrawFrame(_shopMenu.SpriteBatchNoLight, 0, color, tf, BlendModeEnum.Additive);
 					}
@@ -721,7 +721,7 @@ namespace SyreVel.Menu
 					}
 					// The completed line is shown only for levels finished in campaign that have
 					// debriefing shown.
-					if (GameJnG.TryGetLevelStats(levelData, out levelStats) && levelStats.FinishCountInCampaign > 0 && levelData.DebriefingMode != DebriefingModeEnum.NotShown)
+					if (GameJnG.TryGetLevelStats(levelData, out levelStats) && levelStats.FinishCountInCampaign > 0 && levelData.DebriefingMode != 0)
 					{
 						_shopMenu.FontDefault.Write(_shopMenu.SpriteBatchNoLight, TextBundle.GetText(string.Format("level_name_{0}", levelName)).ToUpper(), tf.Position.X + 10f, tf.Position.Y, fontScale, levelNameColor, TextAlign.Left, 0, alpha, -1f, BlendModeEnum.Additive);
 						tf.Position.Y += 18f;
@@ -736,7 +736,7 @@ namespace SyreVel.Menu
 						tf.Position.Y += 35f;
 					}
 
-					if (levelData.DebriefingMode != DebriefingModeEnum.NotShown)
+					if (levelData.DebriefingMode != 0)
 					{
 						// levelStats is null whenever TryGetLevelStats failed above.
 						if (levelStats != null)

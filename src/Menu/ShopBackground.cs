@@ -278,7 +278,7 @@ namespace SyreVel.Menu
         {
             // With the mouse, the monitor's selection follows hovering every frame over a 60×60
             // box centred on _gateTVOffset. Leaving the box deselects it without a sound.
-            if (_shopMenu.CurrentController == ControllerEnum.Mouse)
+            if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
             {
                 if (_shopMenu.Cursor.IsInRect(_shopMenu.Position.X + _gateTVOffset.X - 30,
                     _shopMenu.Position.Y + _gateTVOffset.Y - 30, 60, 60))

@@ -141,7 +141,7 @@ namespace SyreVel.Menu
             {
                 // Hiding is complete only once all three side panels are fully hidden, the fade
                 // has reached zero, and Draw has produced at least one frame at zero alpha.
-                if ((PanelCargo.State != PanelStateEnum.Hidden) || (PanelShop.State != PanelStateEnum.Hidden) || (PanelInfo.State != PanelStateEnum.Hidden))
+                if ((PanelCargo.State != ShopMenuState.Hidden) || (PanelShop.State != ShopMenuState.Hidden) || (PanelInfo.State != ShopMenuState.Hidden))
                 {
                     return false;
                 }
@@ -276,8 +276,8 @@ namespace SyreVel.Menu
             get
             {
                 return GameJnG.IsAnyPopupMenuVisible ||
-                       (YesNoEndCampaign.State != YesNoState.Hidden) ||
-                       (YesNoResetHeroProfiles.State != YesNoState.Hidden) ||
+                       (YesNoEndCampaign.State != ShopMenuState.Hidden) ||
+                       (YesNoResetHeroProfiles.State != ShopMenuState.Hidden) ||
                        (PanelFaceSelector.State != ShopMenuState.Hidden) ||
                        (ItemView.State != ItemViewStateEnum.Hidden) ||
                        (Atarix.State != AtarixStateEnum.Hidden);
@@ -835,7 +835,7 @@ namespace SyreVel.Menu
 
         private void UpdateSwapHero()
         {
-            if ((BigShip.State == ShopMenuState.Hidden) && (BigShipSlotSet.State == PanelStateEnum.Hidden))
+            if ((BigShip.State == ShopMenuState.Hidden) && (BigShipSlotSet.State == ShopMenuState.Hidden))
             {
                 SetHero(SwapToHero);
                 BigShip.Show();
@@ -884,7 +884,7 @@ namespace SyreVel.Menu
                     CancelSelection();
                     GameCore.PlaySound("menu_item_tv_hide", 100, 0, false);
                 }
-                else if ((GameJnG.PopupMenuOptions.State == PopupMenuInLevelStateEnum.Hidden) && (!PanelHeroStats.IsHeroNameEdited) && (PanelHeroStats.SelectedMedalIndex < 0))
+                else if ((GameJnG.PopupMenuOptions.State == ShopMenuState.Hidden) && (!PanelHeroStats.IsHeroNameEdited) && (PanelHeroStats.SelectedMedalIndex < 0))
                 {
                     GameJnG.PopupMenuOptions.Show();
                 }
@@ -1489,7 +1489,7 @@ namespace SyreVel.Menu
                     MyHero.RecreateSmallShip = true;                    
                 }                
             }
-            if ((ScreenMission.State != ShopMenuState.Visible) && (ShopBackground.GateState != ShopMenuState.Hidden))
+            if ((ScreenMission.State != ShopMenuState.Visible) && (ShopBackground.GateState != GateStateEnum.Closed))
             {
                 RenderHeroPreviewLevel(GameCore.ElapsedTime);
             }
@@ -1581,15 +1581,15 @@ namespace SyreVel.Menu
                     Utils.ChangeValueToTarget(ref _hintLinetAlphaFactor, _targetHintLineAlphaFactor, 10f * elapsedTime);
                 }
             }
-            if (GameJnG.PopupMenuOptions.State != PopupMenuInLevelStateEnum.Hidden)
+            if (GameJnG.PopupMenuOptions.State != ShopMenuState.Hidden)
             {
                 GameJnG.PopupMenuOptions.Update(elapsedTime);
             }
-            else if (YesNoEndCampaign.State != YesNoState.Hidden)
+            else if (YesNoEndCampaign.State != ShopMenuState.Hidden)
             {
                 YesNoEndCampaign.Update(elapsedTime);
             }
-            else if (YesNoResetHeroProfiles.State != YesNoState.Hidden)
+            else if (YesNoResetHeroProfiles.State != ShopMenuState.Hidden)
             {
                 YesNoResetHeroProfiles.Update(elapsedTime);
             }
@@ -2189,7 +2189,7 @@ namespace SyreVel.Menu
         /// </summary>
         public void DrawGameModeSkull(GameModeEnum gameMode, Transformation trans, int alpha)
         {
-            if (gameMode != GameModeEnum.Normal)
+            if (gameMode != GameModeEnum.Standard)
             {
                 int frame;
                 if (gameMode == GameModeEnum.HardCore)
@@ -2262,7 +2262,7 @@ namespace SyreVel.Menu
                 // again.
                 if ((CurrentScreen != ShopScreenEnum.Mission) || ((State != ShopMenuState.Hiding) && (State != ShopMenuState.HidingToLevelLoading) && (State != ShopMenuState.HidingToMainMenu)))
                 {
-                    if (ShopBackground.GateState != ShopMenuState.Hidden)
+                    if (ShopBackground.GateState != GateStateEnum.Closed)
                     {
                         DrawHeroPreviewLevel(new Vector2(1010, 123));
                     }
@@ -2316,19 +2316,19 @@ namespace SyreVel.Menu
                 PanelInfo.DrawParamBox(CursorItem);
             }
 
-            if (GameJnG.PopupMenuOptions.State != PopupMenuInLevelStateEnum.Hidden)
+            if (GameJnG.PopupMenuOptions.State != ShopMenuState.Hidden)
             {
                 // A dark backdrop is drawn at up to about 64% of the popup alpha (A / 400). Only
                 // one of these dialogs is drawn at a time.
                 GameCore.DrawDarkBackground(GameJnG.PopupMenuOptions.Color.A / 400f);
                 GameJnG.PopupMenuOptions.Draw();
             }
-            else if (YesNoEndCampaign.State != YesNoState.Hidden)
+            else if (YesNoEndCampaign.State != ShopMenuState.Hidden)
             {
                 GameCore.DrawDarkBackground(YesNoEndCampaign.Color.A / 400f);
                 YesNoEndCampaign.Draw();
             }
-            else if (YesNoResetHeroProfiles.State != YesNoState.Hidden)
+            else if (YesNoResetHeroProfiles.State != ShopMenuState.Hidden)
             {
                 GameCore.DrawDarkBackground(YesNoResetHeroProfiles.Color.A / 400f);
                 YesNoResetHeroProfiles.Draw();

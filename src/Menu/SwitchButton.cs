@@ -31,7 +31,7 @@ namespace SyreVel.Menu
         {
             get
             {
-                if (Type != ControlsButtonTypeEnum.Keyboard)
+                if (Type != ControlsButtonTypeEnum.Small)
                 {
                     return 244;
                 }
@@ -73,7 +73,7 @@ namespace SyreVel.Menu
         {
             base.Update(elapsedTime);
 
-            if (_shopMenu.CurrentController == ControllerTypeEnum.Mouse && IsSelectable)
+            if (_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse && IsSelectable)
             {
                 // The hit box is centred on the button: WIDTH wide and 42 high, reaching 21 above
                 // and below.
@@ -122,7 +122,7 @@ namespace SyreVel.Menu
         {
             _shopMenu.AtlasOptionsElement.DrawFrame(
                 _shopMenu.SpriteBatchLight,
-              Type == ControlsButtonTypeEnum.Keyboard ? 0 : 1,
+              Type == ControlsButtonTypeEnum.Small ? 0 : 1,
               this.Color,
               WorldTransformation,
               BlendModeEnum.Normal);
@@ -144,7 +144,7 @@ namespace SyreVel.Menu
             {
                 _shopMenu.AtlasSymbol.DrawFrame(
                     _shopMenu.SpriteBatchLight,
-                     Type == ControlsButtonTypeEnum.Keyboard ? 8 : 7,
+                     Type == ControlsButtonTypeEnum.Small ? 8 : 7,
                   this.Color,
                   WorldTransformation,
                   BlendModeEnum.Additive);

@@ -82,7 +82,7 @@ namespace SyreVel.Menu
         public void Update(float elapsedTime)
         {
             ResetPrecalculations();
-            if (!_shopMenu.IsAnyPopupMenuVisible && _shopMenu.CurrentController == ControllerEnum.Mouse)
+            if (!_shopMenu.IsAnyPopupMenuVisible && _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
             {
                 // The hit box is centred on WorldPosition: 244x42 starting at (-110, -21). Hover
                 // is ignored while editing so the field keeps focus.

@@ -142,7 +142,7 @@ namespace SyreVel.Menu
             _buttonBack.SetUnselected();
             // With a gamepad or mouse, Next starts out selected. With the keyboard nothing is
             // selected until the first arrow key press (see ParseInput).
-            if( _shopMenu.CurrentController != GameInput.PlayerControllerEnum.Keyboard )
+            if( _shopMenu.CurrentController != GameInput.ControllerTypeEnum.Keyboard )
             {
                 _buttonNext.Select( true );
             }
@@ -340,7 +340,7 @@ namespace SyreVel.Menu
             // The key is "game_mode_" plus the lower-cased mode name plus "_desc", for example
             // Casual gives "game_mode_casual_desc".
             string desc = TextBundle.GetText( string.Format( "{0}{1}", "game_mode_", Utils.ToLowerLazy( _wizard.GameMode.ToString() ) ) + "_desc" );
-            _shopMenu.FontDefault.WrapWrite( _shopMenu.SpriteBatchLight, desc, 1300, 440f, 500, ShopMenu.FONT_SCALE_LABEL, null, ( Color.A / 255f ), Anchor.Center );
+            _shopMenu.FontDefault.WrapWrite( _shopMenu.SpriteBatchLight, desc, 1300, 440f, 500, ShopMenu.FONT_SCALE_LABEL, null, ( Color.A / 255f ) );
 
             _shopMenu.SpriteBatchEnd();
         }

@@ -1,5 +1,4 @@
 using System;
-using SyreVel.Path;
 using Microsoft.Xna.Framework;
 
 namespace SyreVel.Script 

@@ -407,7 +407,7 @@ namespace SyreVel.Script
                 {
                     return null;
                 }
-                if (MySlot.SlotType == SlotType.Core && MyHero.IsJetPackActive)
+                if (MySlot.SlotType == HeroSlotEnum.ship && MyHero.IsJetPackActive)
                 {
                     return MyHero.JetPackSlotPart;
                 }
@@ -423,7 +423,7 @@ namespace SyreVel.Script
                 {
                     return null;
                 }
-                if (MySlot.SlotType == SlotType.Core && MyHero.IsJetPackActive)
+                if (MySlot.SlotType == HeroSlotEnum.ship && MyHero.IsJetPackActive)
                 {
                     return MyHero.JetPackMuzzlePart;
                 }

@@ -65,7 +65,7 @@ namespace SyreVel.Script
 			_scrollFactor = Param("scroll_factor", 0.0f) / 100.0f;
 			_parentAngle = ParamBool("parent_angle", true);
 			_parentArc = ParamBool("parent_arc", _parentArc);
-			_color = ParamColor("color", Color.TransparentBlack);
+			_color = ParamColor("color", Color.Transparent);
 			// -999 means the damage is left unchanged. Other negative values are a percentage of
 			// the parent's damage, so -50 gives half.
 			_damage = ParamInt("damage", -999);
@@ -207,7 +207,7 @@ namespace SyreVel.Script
 				GameObject createdObject = CreateObject(targetObject, fullOffset, layer);
 				if(createdObject != null)
 				{
-					if(_color != Color.TransparentBlack)
+					if(_color != Color.Transparent)
 					{
 						createdObject.SetColor(_color);
 						if(_color.A == 0)

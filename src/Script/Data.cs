@@ -42,7 +42,8 @@ namespace SyreVel.Script
 		/// <summary>
 		/// Gun will only fire if triggered externally.
 		/// </summary>
-		Manual
+		Manual,
+		Stubborn
 	};
 
 	/// <summary>

@@ -1,6 +1,5 @@
 using System.Linq;
 using Microsoft.Xna.Framework;
-using SyreVel.TiledMap;
 using SyreVel.Editor;
 
 namespace SyreVel.Script

@@ -1,4 +1,3 @@
-using System.Runtime.Remoting.Contexts;
 using Microsoft.Xna.Framework;
 using SyreVel;
 using SyreVel.JnG;

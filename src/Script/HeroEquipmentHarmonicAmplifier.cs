@@ -1,4 +1,3 @@
-using JnG2;
 using Microsoft.Xna.Framework;
 using SyreVel;
 using SyreVel.JnG;

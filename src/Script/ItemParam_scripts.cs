@@ -42,7 +42,7 @@ namespace SyreVel.Script
 				if (item != null) 
 				{
 					if (!(
-						(MyItem.MySlot.SlotType == HeroSlotEnum.gem_front && item.MySlot.SlotType == HeroSlotEnum.one_swivel) || 
+						(MyItem.MySlot.SlotType == HeroSlotEnum.gem_front && item.MySlot.SlotType == HeroSlotEnum.front_gun) || 
 						(MyItem.MySlot.SlotType == HeroSlotEnum.gem_top && item.MySlot.SlotType == HeroSlotEnum.top_gun) || 
 						(MyItem.MySlot.SlotType == HeroSlotEnum.gem_bottom && item.MySlot.SlotType == HeroSlotEnum.bottom_gun) || 
 						(MyItem.MySlot.SlotType == HeroSlotEnum.gem_rear && item.MySlot.SlotType == HeroSlotEnum.rear_gun))) 

@@ -13,7 +13,7 @@ namespace SyreVel.Script
 		{
 			// Turns this object into a random object_id at a random offset; destroy picks the
 			// Destroy kill mode.
-			MyObject.SwitchToObject(ParamRandomString("object_id", ""), true, ParamRandomVector2Range("offset"), ParamBool("destroy") ? SwitchObjectKillModeEnum.Destroy : SwitchObjectKillModeEnum.Undefined);
+			MyObject.SwitchToObject(ParamRandomString("object_id", ""), true, ParamRandomVector2Range("offset"), ParamBool("destroy") ? SwitchObjectKillModeEnum.Destroy : SwitchObjectKillModeEnum.None);
 		}
 	}
 }

@@ -92,7 +92,7 @@ namespace SyreVel.Script
 
 			// Read in RegisterEvents, after Init; a failed finish fades in 0.75 s by default, a
 			// finished one in 2 s.
-			_mode = ParamBool( "failed" , false ) ? SyreVel.JnG.FinishLevelModeEnum.Failed : SyreVel.JnG.FinishLevelModeEnum.Finished ;
+			_mode = ParamBool( "failed" , false ) ? SyreVel.JnG.FinishLevelModeEnum.Failed : SyreVel.JnG.FinishLevelModeEnum.WinAndFlyOut ;
 			
 			_fadeDelay = ( Param( "fade_delay" , _mode == SyreVel.JnG.FinishLevelModeEnum.Failed ? 750 : 2000 ) ) / 1000f ;
 		}

@@ -17,7 +17,7 @@ namespace SyreVel.Script
 
 		public override void RegisterEvents()
 		{	
-			Spine.BoneData boneData = PartData.FindBoneDataByName(_boneName, MyObject.GetMainPart().PartData);
+			global::Spine.BoneData boneData = PartData.FindBoneDataByName(_boneName, MyObject.GetMainPart().PartData);
 			if (boneData != null)
 			{
 				MyObject.ConnectBySpineData(boneData);

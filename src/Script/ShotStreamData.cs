@@ -1,4 +1,3 @@
-using JnG2;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using SyreVel;

@@ -341,7 +341,7 @@ namespace SyreVel.Script
 			}
 			else
 			{
-				var exitAll = ExitStateBehavior.GetExitPartList(ParamStringArray("exit_all"), MyObject, out _bExitStateToAll, ParamInt("root_mode", (int)ExitPartMode.MainPart)); 
+				var exitAll = ExitStateBehavior.GetExitPartList(ParamStringArray("exit_all"), MyObject, out _bExitStateToAll, ParamInt("root_mode", 2)); 
 				if (exitAll != null)
 				{
 					foreach (var obj in exitAll)
@@ -431,7 +431,7 @@ namespace SyreVel.Script
 				if (_useSpinePartList && exitPartIdList != null)
 				{
 					string [] spinePartIdList = exitPartIdList.Split(',');
-					_exitPartListAll = ExitStateBehavior.GetExitPartList(spinePartIdList, MyObject, out _bExitStateToAll, ParamInt("root_mode", (int)ExitPartMode.MainPart));
+					_exitPartListAll = ExitStateBehavior.GetExitPartList(spinePartIdList, MyObject, out _bExitStateToAll, ParamInt("root_mode", 2));
 
 					// Iterates backwards so RemoveAt does not shift items that have not been
 					// checked yet.
@@ -470,7 +470,7 @@ namespace SyreVel.Script
 		{
 			base.Init();
 			_eventName = ParamString("event", null);
-			_rootMode = ParamInt("root_mode", (int)ExitPartMode.MainPart);
+			_rootMode = ParamInt("root_mode", 2);
 		}
 
 		public void OnSpineAnimEvent(String eventString, Int32 intParam, Single floatParam, String stringParam)
@@ -530,7 +530,7 @@ namespace SyreVel.Script
 		{
 			base.Init();
 			_eventName = ParamString("event", null);
-			_rootMode = ParamInt("root_mode", (int)ExitPartMode.MainPart);
+			_rootMode = ParamInt("root_mode", 2);
 			_ignoreKilled = ParamBool("ignore_killed", false);
 		}
 

@@ -125,6 +125,15 @@ namespace SyreVel.Sound
             float _musicVolume;
             float _soundVolume;
 
+            public void Init(IntPtr windowHandle)
+            {
+                // -1 is the default output device.
+                if (!Bass.Init(-1, 44100, DeviceInitFlags.Default, windowHandle))
+                {
+                    GameCore.LogErr("Unable to init sound system - error code: {0}", Bass.LastError);
+                }
+            }
+
             public void Destroy()
             {
                 Bass.Stop();

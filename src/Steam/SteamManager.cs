@@ -755,11 +755,11 @@ namespace SyreVel.Steam
 			{
 				GameCore.Log("STEAM DUMP (AppId: {0}, User: {1}, Id :{2})", STEAM_APP_ID, UserName, UserId);
 				GameCore.Log(" State: {0}, {1}", IsInitialized ? "OK" : "Disabled", IsStatsStateValid ? "Valid" : "Invalid");
-				GameCore.Log(" Stats ({0}):", (int)SteamStatEnum.STAT_MAX_COUNT);
+				GameCore.Log(" Stats ({0}):", (int)SteamStatEnum.MAX_STAT);
 				int iStat;
 				// Assumes the stat enum values are contiguous from STAT_EARLY_ACCESS up to
 				// STAT_MAX_COUNT.
-				for (SteamStatEnum ste = SteamStatEnum.STAT_EARLY_ACCESS; ste < SteamStatEnum.STAT_MAX_COUNT; ++ste)
+				for (SteamStatEnum ste = SteamStatEnum.STAT_EARLY_ACCESS; ste < SteamStatEnum.MAX_STAT; ++ste)
 				{
 					SteamUserStats.GetStat(ste.ToString(), out iStat);
 					GameCore.Log("  - {0}: {1}", ste, iStat);

@@ -308,7 +308,7 @@ namespace SyreVel.Menu.Atarix
                 if(button.IsUnderCursor)
                 {
                     button.IsSelected = true;
-                    _shopMenu.CursorType = button == ButtonQuit ? CursorTypeEnum.Cancel : CursorTypeEnum.NoAction;
+                    _shopMenu.CursorType = button == ButtonQuit ? CursorTypeEnum.Unselect : CursorTypeEnum.NoAction;
 
                     if(GameInput.MousePressed(GameInput.MouseButton.Left))
                     {

@@ -123,7 +123,7 @@ namespace SyreVel.Menu.Atarix
 
             // Hover only counts while the mouse is the active controller, using the frame size
             // plus a 3 pixel margin on each side.
-            IsUnderCursor = _shopMenu.CurrentController == ControllerTypeEnum.Mouse && _shopMenu.Cursor.IsInRect(
+            IsUnderCursor = _shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse && _shopMenu.Cursor.IsInRect(
                 this.WorldPosition.X - frameRect.Width / 2 - 3,
                 this.WorldPosition.Y - frameRect.Height / 2 - 3,
                 frameRect.Width + 6,

@@ -79,7 +79,7 @@ namespace SyreVel.Menu.Atarix
         /// </summary>
         protected virtual void UpdateMouseInMenu()
         {
-            if(_shopMenu.CurrentController == ControllerTypeEnum.Mouse)
+            if(_shopMenu.CurrentController == GameInput.ControllerTypeEnum.Mouse)
             {
                 for (int i = 0; i < _menuItemList.Count; i++)
                 {

@@ -1024,7 +1024,7 @@ namespace SyreVel.Menu.Atarix
             {
                 for (x = 0; x < _effectPit.GetLength(1); x++)
                 {
-                    _effectPit[y, x] = Color.TransparentBlack;
+                    _effectPit[y, x] = Color.Transparent;
                 }
             }
 
@@ -1679,7 +1679,7 @@ namespace SyreVel.Menu.Atarix
                     {
                         for (var x = GetPitWidth() - 1; x >= 0; x--)
                         {
-                            if (_effectPit[y, x] != Color.TransparentBlack)
+                            if (_effectPit[y, x] != Color.Transparent)
                             {
                                 _pit[y, x] = _comboEffectReplaceBrick;
                                 foundBrick = true;
@@ -1701,7 +1701,7 @@ namespace SyreVel.Menu.Atarix
                     {
                         for (var x = GetPitWidth() - 1; x >= 0; x--)
                         {
-                            if (_effectPit[y, x] != Color.TransparentBlack)
+                            if (_effectPit[y, x] != Color.Transparent)
                             {
                                 RemoveSquare(y, x);
                             }
@@ -1725,7 +1725,7 @@ namespace SyreVel.Menu.Atarix
                     {
                         for (var x = GetPitWidth() - 1; x >= 0; x--)
                         {
-                            if (_effectPit[y, x] != Color.TransparentBlack)
+                            if (_effectPit[y, x] != Color.Transparent)
                             {
                                 // In the bottom two rows the marked cells become squares of color
                                 // 8 instead of being removed.
@@ -1747,7 +1747,7 @@ namespace SyreVel.Menu.Atarix
                     {
                         for (var x = GetPitWidth() - 1; x >= 0; x--)
                         {
-                            if (_effectPit[y, x] != Color.TransparentBlack && _pit[y, x] == 99)
+                            if (_effectPit[y, x] != Color.Transparent && _pit[y, x] == 99)
                             {
                                 RemoveSquare(y, x);
                             }
@@ -1761,7 +1761,7 @@ namespace SyreVel.Menu.Atarix
                     {
                         // Finds the marked column at the target row and removes every square below
                         // it down to the floor.
-                        if (_effectPit[_comboEffectTargetEndRow, x] != Color.TransparentBlack)
+                        if (_effectPit[_comboEffectTargetEndRow, x] != Color.Transparent)
                         {
                             for (var y = _comboEffectTargetEndRow + 1; y < GetPitHeight(); y++)
                             {
@@ -1819,7 +1819,7 @@ namespace SyreVel.Menu.Atarix
                 case TetrixBrick.TetrixBrickTypeEnum.drax:
                     for (var y = 0; y < GetPitHeight(); y++)
                     {
-                        if (_effectPit[y, 0] != Color.TransparentBlack)
+                        if (_effectPit[y, 0] != Color.Transparent)
                         {
                             RemovePitRow(y);
                         }

@@ -266,13 +266,13 @@ namespace SyreVel.Menu.Atarix
         private void ParseGameInput()
         {
             if (GameInput.KeyDown(GameInput.KeyTypeEnum.MoveUp))
-                _snake.ChangeMoveDirection(TronSnake.DirectionEnum.Up);
+                _snake.ChangeMoveDirection((int)TronSnake.DirectionEnum.Up);
             else if (GameInput.KeyDown(GameInput.KeyTypeEnum.MoveRight))
-                _snake.ChangeMoveDirection(TronSnake.DirectionEnum.Right);
+                _snake.ChangeMoveDirection((int)TronSnake.DirectionEnum.Right);
             else if (GameInput.KeyDown(GameInput.KeyTypeEnum.MoveDown))
-                _snake.ChangeMoveDirection(TronSnake.DirectionEnum.Down);
+                _snake.ChangeMoveDirection((int)TronSnake.DirectionEnum.Down);
             else if (GameInput.KeyDown(GameInput.KeyTypeEnum.MoveLeft))
-                _snake.ChangeMoveDirection(TronSnake.DirectionEnum.Left);
+                _snake.ChangeMoveDirection((int)TronSnake.DirectionEnum.Left);
         }
 
         private void UpdateAutoHacking(float elapsedTime)

@@ -64,6 +64,8 @@ namespace SyreVel.Menu.Atarix
 
 	public class TronSnake
 	{
+		public enum DirectionEnum { Up, Right, Down, Left }
+
 		private AtarixTron _tron;
 		private List<TronRect> _rectList;
 		private int _currMoveDirection;

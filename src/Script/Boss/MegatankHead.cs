@@ -91,7 +91,7 @@ namespace SyreVel.Script.Boss
             _state = state;
             switch(_state)
             {
-                case MegatankHeadStateEnum.None:
+                case MegatankHeadStateEnum.Idle:
                     if (MoveState != MegatankHeadMoveStateEnum.None)
                         SetMoveState(MegatankHeadMoveStateEnum.None);
                 break;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using SyreVel;
-using SyreVel.Script.HeroWeapon;
 
 namespace SyreVel.Script.HeroDrone
 {

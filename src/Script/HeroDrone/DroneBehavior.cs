@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using SyreVel.JnG;
-using SyreVel.Physics;
 using SyreVel.Script;
 
 namespace SyreVel.Script.HeroDrone

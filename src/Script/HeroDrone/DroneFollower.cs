@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using SyreVel;
 using SyreVel.JnG;
-using SyreVel.Script.HeroWeapon;
 
 namespace SyreVel.Script.HeroDrone
 {
@@ -55,7 +54,7 @@ namespace SyreVel.Script.HeroDrone
 			}
 			// Outside autopilot the target is kept within a 1920-wide band from the camera's left
 			// edge and the level height.
-			if (this.MyObject.MyHero != null && this.MyObject.MyHero.AutopilotMode == SyreVel.JnG.Hero.AutopilotModeEnum.Off)
+			if (this.MyObject.MyHero != null && this.MyObject.MyHero.AutopilotMode == HeroAutopilotMode.None)
 				dronePosition = Utils.Clamp(dronePosition, new Vector2(this.MyLevel.Camera.Position.X, 0f), new Vector2(this.MyLevel.Camera.Position.X + 1920f, this.MyLevel.Size.Y));
 			float angle = Utils.GetRotationTo(this.MyObject.WorldPosition, dronePosition, 0f);
 			float distanceNorm = Utils.GetDistance(this.MyObject.WorldPosition, dronePosition);

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Spine;
 using SyreVel;
 using SyreVel.JnG;
-using SyreVel.Script.HeroWeapon;
 
 namespace SyreVel.Script.HeroDrone
 {

@@ -1,7 +1,6 @@
 using System;
 using SyreVel;
 using Microsoft.Xna.Framework;
-using SyreVel.Script.HeroWeapon;
 
 namespace SyreVel.Script.HeroDrone
 {

@@ -1,6 +1,5 @@
 using SyreVel;
 using Microsoft.Xna.Framework;
-using SyreVel.Script.HeroWeapon;
 
 namespace SyreVel.Script.HeroDrone
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 
-using SyreVel.Physics;
 using SyreVel.JnG;
 
 namespace SyreVel.Script.HeroShot {

@@ -1,6 +1,4 @@
 using SyreVel.Script;
-using SyreVel.Join;
-using SyreVel.Physics;
 
 using Microsoft.Xna.Framework;
 

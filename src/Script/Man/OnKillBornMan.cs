@@ -1,14 +1,5 @@
 using SyreVel;
 using SyreVel.JnG;
-using SyreVel.JnG.HeroItem;
-using SyreVel.JnG.HeroSub;
-using SyreVel.JnG.HeroWeapon;
-using SyreVel.JnG.Upgrade;
-using SyreVel.JnG.Gui;
-using SyreVel.JnG.Reward;
-using SyreVel.JnG.Gui.Controls;
-using SyreVel.Physics;
-using SyreVel.Join;
 using SyreVel.Script;
 
 using Microsoft.Xna.Framework;
