@@ -136,7 +136,7 @@ namespace SyreVel
             }
         }
 
-        public void ZoomTo(float targetZoom, float zoomSpeed, bool useFrameTime)
+        public void ZoomTo(float targetZoom, float zoomSpeed, bool useFrameTime = true)
         {
             _targetZoom = targetZoom;
             _zoomSpeed = zoomSpeed;

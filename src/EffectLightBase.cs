@@ -132,7 +132,7 @@ namespace SyreVel
     /// Binds either the shop menu's light maps or the global ones. Both are indexed by the global
     /// count, so the shop array must be at least that long.
     /// </summary>
-    public void SetLightMaps(bool bUseShopMaps)
+    public void SetLightMaps(bool bUseShopMaps = false)
     {
       if (bUseShopMaps)
       {

@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using FarseerPhysics;
-using FarseerPhysics.Controllers;
 using FarseerPhysics.DebugView;
 using Microsoft.Xna.Framework;
 
@@ -1045,7 +1044,7 @@ namespace SyreVel
                             Editor.SaveLevelOnHide = false;
                         }
 
-                        GameJnG.ShopMenu.Hide(false);
+                        GameJnG.ShopMenu.Hide(false, null);
 
                         GameJnG.MainMenu.SetState(MainMenuStateEnum.Hidden);
                         Editor.Popup();
@@ -1618,7 +1617,7 @@ namespace SyreVel
 
         public void DrawDarkBackground(float alpha)
         {
-            TriangleBatch.Begin(blendState: BlendState.NonPremultiplied);
+            TriangleBatch.Begin(blendState: BlendState.NonPremultiplied, worldMatrix: Matrix.Identity);
             TriangleBatch.DrawRect(new Vector2(-2f, -2f), new Vector2(Window.ClientBounds.Width + 2, Window.ClientBounds.Height + 2), new Color(0f, 0f, 0f, alpha));
             TriangleBatch.End();
         }

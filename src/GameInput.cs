@@ -231,7 +231,7 @@ public static class GameInput
         return TextBundle.GetText("options_controller_gamepad") + $" {gamePadNumber}";
 	}
 
-	public static int GetFirstConnectedGamePad(int[] ignoreNumberArray = null)
+	public static int GetFirstConnectedGamePad(params int[] ignoreNumberArray)
 	{
 		for (int i = 0; i < GamePad.MaximumGamePadCount; i++)
 		{

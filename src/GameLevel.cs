@@ -744,7 +744,7 @@ namespace SyreVel
         /// <returns>The hitted objects on the list</returns>
         public List<GameObject> ShockHit(GameObject hittingObject, List<GameObject> objectsInRange, Vector2 epicentrumPos,
             TargetClass targetClasses, DamageTypeEnum damageType, float damage, float physForce,
-            List<GameObject> ignoreList, bool onlyHitable, bool wantResult)
+            List<GameObject> ignoreList = null, bool onlyHitable = false, bool wantResult = true)
         {
             List<GameObject> hittedObject;
 
@@ -856,7 +856,7 @@ namespace SyreVel
         /// <param name="wantResults">True to get results</param>
         /// <returns>The hitted objects on the list</returns>
         public List<GameObject> ShockHit(GameObject hittingObject, Vector2 epicentrumPos, float maxDistance,
-            TargetClass targetClasses, DamageTypeEnum damageType, float damage, float physForce, List<GameObject> ignoreList, bool onlyHitable, bool wantResults)
+            TargetClass targetClasses, DamageTypeEnum damageType, float damage, float physForce, List<GameObject> ignoreList = null, bool onlyHitable = false, bool wantResults = true)
         {
             List<GameObject> affectedObjects = GetPhysPartsInRangeInAllPhsLayers(epicentrumPos, targetClasses, maxDistance, ignoreList, onlyHitable);
             List<GameObject> hittedObject = ShockHit(hittingObject, affectedObjects, epicentrumPos, targetClasses, damageType,
@@ -2775,7 +2775,7 @@ namespace SyreVel
         /// Reloads a level from a given undoable lines
         /// </summary>
         /// <param name="lines">Undoable lines</param>
-        internal void Reload(string[] lines, bool useChecpoint = false)
+        internal void Reload(string[] lines = null, bool useChecpoint = false)
         {
             if (GameJnG.IsTestRangeEnabled)
             {

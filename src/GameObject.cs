@@ -1373,11 +1373,11 @@ namespace SyreVel
                 childObject.ChildZOder = zorder;
             }
         }
-        public GameObject CreateChildByPartData(string partDataId, bool createPhysBody)
+        public GameObject CreateChildByPartData(string partDataId, bool createPhysBody = true)
         {
             return CreateChildByPartData(GameCore.GetPartData(partDataId, true), createPhysBody);
         }
-        public GameObject CreateChildByPartData(PartData data, bool createPhysBody)
+        public GameObject CreateChildByPartData(PartData data, bool createPhysBody = true)
         {
             GameObject newPart = CreateByPartDataSimple(data, createPhysBody, this, null);
             if (newPart != null)
@@ -3571,7 +3571,7 @@ namespace SyreVel
         /// A link may reach an object that has not been updated yet, so level init and activation
         /// are forced first.
         /// </summary>
-        public void DoOnLink(GameObject senderObject, string eventName, int value, bool bApplyChildren)
+        public void DoOnLink(GameObject senderObject, string eventName, int value = 0, bool bApplyChildren = false)
         {
             if (IsDestroyed)
                 return;
@@ -3603,7 +3603,7 @@ namespace SyreVel
             }
         }
         public void SendLinkToAll(GameObject senderObject, List<GameObject> objectList,
-            string eventName, int value, bool bApplyToChildren)
+            string eventName, int value, bool bApplyToChildren = true)
         {
             if (objectList == null)
                 return;
@@ -3611,7 +3611,7 @@ namespace SyreVel
                 try { o.DoOnLink(senderObject ?? this, eventName, value, bApplyToChildren); }
                 catch (Exception e) { GameCore.LogErr("OnLink script exception: {0} in object '{1}'", e, o.Id); }
         }
-        public void SendLinkToAll(GameObject senderObject, string eventName, int value, bool bApplyToChildren = true)
+        public void SendLinkToAll(GameObject senderObject, string eventName, int value = 0, bool bApplyToChildren = true)
         {
             SendLinkToAll(senderObject, LinkedObjectList, eventName, value, bApplyToChildren);
         }
@@ -3792,7 +3792,7 @@ namespace SyreVel
                     KillChildren();
                 CancelHitEffectWithChildren(this);
                 if (LastHittingObject != null && LastHittingObject.MyHero != null)
-                    LastHittingObject.MyHero.AddMana(1, LastHittingObject.WorldPosition);
+                    LastHittingObject.MyHero.AddMana(1, LastHittingObject.WorldPosition, false);
                 // Destroy comes last so OnKill, scoring and mana still see a live object.
                 if (_destroyOnKill)
                     Destroy();
@@ -4005,11 +4005,11 @@ namespace SyreVel
                 for (int i = ChildObjectListBack.Count, ind = 0; ind < i; ind++)
                     ChildObjectListBack[ind].SetColorToAll(r, g, b, a);
         }
-        public void SetColor(int? r, int? g, int? b, int? a = null)
+        public void SetColor(int? r, int? g = null, int? b = null, int? a = null)
         {
             SetColor(r ?? Color.R, g ?? Color.G, b ?? Color.B, a ?? Color.A);
         }
-        public void ChangeColor(int deltaR, int deltaG, int deltaB, int deltaA)
+        public void ChangeColor(int deltaR, int deltaG = 0, int deltaB = 0, int deltaA = 0)
         {
             SetColor((byte)Utils.Clamp(Color.R + deltaR, 0, 255),
                 (byte)Utils.Clamp(Color.G + deltaG, 0, 255),

@@ -222,7 +222,7 @@ namespace SyreVel
 		/// Spine data and bone data are shared references. ParentData is copied too, so callers
 		/// that keep their own parent must restore it afterwards, as TemplateByIniFile does.
 		/// </summary>
-		public void CopyValuesFrom(PartData partData, bool mergeStates)
+		public void CopyValuesFrom(PartData partData, bool mergeStates = false)
 		{
 			DefaultStateName = partData.DefaultStateName;
 

@@ -100,7 +100,7 @@ namespace SyreVel
               var offset = childData.TargetOffset;
 
               // Don't use prefab for this replacement ...
-              childData.CopyValuesFrom(partData, isCopyDataIdentifier: true);
+              childData.CopyValuesFrom(partData, mergeStates: false);
 
               // .. but target offsets are important
               childData.TargetOffset = offset;

@@ -139,7 +139,7 @@ namespace SyreVel
 
         }
 
-        public bool ChangeAnim(string id, float duration)
+        public bool ChangeAnim(string id, float duration = 0.5f)
         {
             if (Atlas.AnimFrames == null || Atlas.AnimFrames.ContainsKey(id))
             {

@@ -401,7 +401,7 @@ namespace SyreVel
         /// <summary>
         /// An empty or missing array gives defaultValue.
         /// </summary>
-        public static T GetRandomItem<T>(T[] array, T defaultValue = default)
+        public static T GetRandomItem<T>(this T[] array, T defaultValue = default)
         {
             return array.IsNullOrEmpty() ? defaultValue : array[Random.Shared.Next(array.Length)];
         }

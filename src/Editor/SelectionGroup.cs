@@ -34,7 +34,7 @@ namespace SyreVel.Editor
                 // Writes the world transform back to physics before detaching, so the object stays
                 // where it appears and its body wakes.
                 go.SetPhysicsTransformation(go.WorldTransformation);
-                if (go.RigidBody != null) go.RigidBody.WakeUp();
+                if (go.RigidBody != null) go.RigidBody.WakeUp(false);
                 SelectionObject.RemoveChild(go);
             }
         }
@@ -54,7 +54,7 @@ namespace SyreVel.Editor
                 foreach (var go in ObjectList)
                 {
                     go.ResetPrecalculations();
-                    foreach(var v in go.GetFrameVerices())
+                    foreach(var v in go.GetFrameVerices(true))
                     {
                         min.X = Math.Min(min.X, v.X);
                         min.Y = Math.Min(min.Y, v.Y);
@@ -71,7 +71,7 @@ namespace SyreVel.Editor
                 // width of 40.
                 float halfWidth = max.X - min.X;
                 float halfHeight = max.Y - min.Y;
-                SelectionObject.SetFrameRectangle((int)halfWidth, (int)halfHeight);
+                SelectionObject.SetFrameRectangle((int)halfWidth, (int)halfHeight, 0f, 0f);
             }
         }
 

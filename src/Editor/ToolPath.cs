@@ -118,8 +118,8 @@ namespace SyreVel.Editor
                     //
                     if (_editor.IsDragAvailable
                         && _editor.Cursor.IsInCircle(
-                            point: GameCore.CurrentLevel.Camera.CurrentLayerPosToScreen(path.ControlPointList[i]),
-                            radiusInt: 24))
+                            pos: GameCore.CurrentLevel.Camera.CurrentLayerPosToScreen(path.ControlPointList[i]),
+                            radius: 24))
                     {
                         // End points can be picked on any path. Handles and inner points can be
                         // picked only on the path being edited.
@@ -606,7 +606,7 @@ namespace SyreVel.Editor
                 );
             //
             Transformation trans = Transformation.CreateByPosition(
-                position: triggerScreenPoint
+                pos: triggerScreenPoint
                 );
             //
             if (go == _editor.SelectedTriggerPointObject

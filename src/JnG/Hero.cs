@@ -483,7 +483,7 @@ namespace SyreVel.JnG
         /// The ship's HP is clamped to 0..MaxHP. Text appears only for gains of at least 0.5. Mode
         /// 2 shows a warning instead. An active jetpack receives the same delta.
         /// </summary>
-        public void AddHP(float deltaHP, int textMode)
+        public void AddHP(float deltaHP, int textMode = 0)
         {
             if (!IsDestroyed)
             {

@@ -723,7 +723,7 @@ namespace SyreVel.JnG
         /// <summary>
         /// Each behaviour in turn adjusts the same modifier for the target item's param.
         /// </summary>
-        internal void UpdateParamModifier(ref ParamModifier modifier, string paramName, HeroItem item)
+        internal void UpdateParamModifier(ref ParamModifier modifier, string paramName, HeroItem item = null)
         {
             if (_behaviorList != null)
             {

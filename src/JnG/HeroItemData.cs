@@ -148,7 +148,7 @@ namespace SyreVel.JnG
             string suffix = null;
 
             // Reads lines until the next main section, which ends this item's block.
-            while (iniFile.NextLine(resolveAliases: true))
+            while (iniFile.NextLine())
             {
                 //params commands
                 if (!DataLoader.CheckParams(iniFile, content))

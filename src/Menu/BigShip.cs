@@ -64,7 +64,7 @@ namespace SyreVel.Menu
 			{
 				partData = MyHero.MyShip.PartMap.CreateModifiedData(partData, $"big_hero", $"big_");
 			}
-			MyObject = _shopMenu.GUILevel.MainLayer.CreateObjectByPartData(partData, Vector2.Zero, Vector2.One);
+			MyObject = _shopMenu.GUILevel.MainLayer.CreateObjectByPartData(partData, Vector2.Zero, Vector2.One, 0f);
 			MyObject.ActiveMode = ActiveModeEnum.AlwaysActive;
 			MyObject.Activate();
 

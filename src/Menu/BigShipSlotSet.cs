@@ -1110,7 +1110,7 @@ namespace SyreVel.Menu
                         }
                         else
                         {
-                            _shopMenu.FontDefault.Write(_shopMenu.SpriteBatchLight, TextBundle.GetText("shop_loadout_missing"), bigSlot.WorldTransformation.Position.X + 37, bigSlot.WorldTransformation.Position.Y + 21, new Vector2(0.45f), new Color(255, 0, 0, Color.A), TextAlign.Center);
+                            _shopMenu.FontDefault.Write(_shopMenu.SpriteBatchLight, TextBundle.GetText("shop_loadout_missing"), bigSlot.WorldTransformation.Position.X + 37, bigSlot.WorldTransformation.Position.Y + 21, new Vector2(0.45f), new Color(255, 0, 0, (int)Color.A), TextAlign.Center);
                         }
                     }
                 }

@@ -530,7 +530,7 @@ namespace SyreVel.Menu
 
             // This assumes SaveGame.Load repopulates GameJnG.HeroList, since the array below is
             // sized from it afterwards.
-            SaveGame.Load(number);
+            SaveGame.Load(number, true);
 
             MyHeroArray = new Hero[GameJnG.HeroList.Count];
 
@@ -753,7 +753,7 @@ namespace SyreVel.Menu
                         }
                         else
                         {
-                            GameJnG.LoadingScreen.Show(GameJnG.Campaign.StageDataList[0].LevelDataList[0]);
+                            GameJnG.LoadingScreen.Show(GameJnG.Campaign.StageDataList[0].LevelDataList[0], false);
                         }
                     }
                     else
@@ -946,7 +946,7 @@ namespace SyreVel.Menu
             _shopMenu.SpriteBatchBegin(false);
 
             string caption = TextBundle.GetText("main_menu_created_by") + " ";
-            var sizeStr = (_shopMenu.FontDefault.MeasureFont(caption, precitional: false) * ShopMenu.FONT_SCALE_TEXT_NORMAL).X;
+            var sizeStr = (_shopMenu.FontDefault.MeasureFont(caption) * ShopMenu.FONT_SCALE_TEXT_NORMAL).X;
             float sizeLogo = AtlasRigLogo.GetFrameRectangle(0).Width;
 
             var tr = Transformation.CreateByPosition(1920 - sizeStr - sizeLogo - 150, 930);

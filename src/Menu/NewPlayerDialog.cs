@@ -383,7 +383,7 @@ namespace SyreVel.Menu
 			_shopMenu.SpriteBatchBegin(true);
 			base.Draw();
 			_shopMenu.SpriteBatchEnd(true);
-			_faceTV.Color = new Color(255, 255, 255, Color.A);
+			_faceTV.Color = new Color(255, 255, 255, (int)Color.A);
 			_faceTV.Draw();
 			_shopMenu.SpriteBatchBegin(true);
 			_playerNameTextField.Draw();

@@ -3,8 +3,6 @@ using System.IO.Compression;
 using System.Linq;
 using FarseerPhysics;
 using FarseerPhysics.Common;
-using FarseerPhysics.Common.ConvexHull;
-using FarseerPhysics.Common.Decomposition;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Dynamics.Joints;
@@ -933,7 +931,7 @@ namespace SyreVel.Menu
                     transform.Position.Y += 25;
                     // The loadout marker frame is offset by player number, so each hero gets its
                     // own marker.
-                    _shopMenu.AtlasLoadout.DrawFrame(_shopMenu.SpriteBatchLight, 1 + h.PlayerNumber, new Color(255, 255, 255, Color.A), transform, BlendModeEnum.Normal);
+                    _shopMenu.AtlasLoadout.DrawFrame(_shopMenu.SpriteBatchLight, 1 + h.PlayerNumber, new Color(255, 255, 255, (int)Color.A), transform, BlendModeEnum.Normal);
                 }
             }
 

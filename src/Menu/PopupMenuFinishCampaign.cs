@@ -50,7 +50,7 @@ namespace SyreVel.Menu
   {
    SetState(ShopMenuState.Hidden);
 
-   GameJnG.LoadingScreen.Show();
+   GameJnG.LoadingScreen.Show(null, true);
   }
 
   void OnContinueButtonClick(Button button)
@@ -59,7 +59,7 @@ namespace SyreVel.Menu
    GameJnG.FinishCampaign();
    SetState(ShopMenuState.Hidden);
 
-   GameJnG.LoadingScreen.Show();
+   GameJnG.LoadingScreen.Show(null, true);
   }
 
   public void SetTexts()

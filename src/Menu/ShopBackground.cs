@@ -111,7 +111,7 @@ namespace SyreVel.Menu
             partData = GameCore.GetPartData("shop_random_spine");
             // The spine object lives on the front layer at the screen centre (960, 540). It is
             // drawn and faded through _layerFront rather than as a ShopObject.
-            _objHangarSpine = _layerFront.CreateObjectByPartData("shop_random_spine", new Vector2(960, 540));
+            _objHangarSpine = _layerFront.CreateObjectByPartData("shop_random_spine", new Vector2(960, 540), Vector2.One, 0f);
         }
 
         /// <summary>

@@ -838,7 +838,7 @@ namespace SyreVel.Menu
             if ((BigShip.State == ShopMenuState.Hidden) && (BigShipSlotSet.State == ShopMenuState.Hidden))
             {
                 SetHero(SwapToHero);
-                BigShip.Show();
+                BigShip.Show(0f);
                 BigShipSlotSet.Show();
                 SwapToHero = null;
                 PanelShipParams.OnSwapHero();
@@ -2023,7 +2023,7 @@ namespace SyreVel.Menu
             }            
         }
 
-        public void DrawSlot(SpriteAtlas atlasSlot, Transformation trans, HeroItem item, float alphaFactor, bool bAsLoadoutPreview)
+        public void DrawSlot(SpriteAtlas atlasSlot, Transformation trans, HeroItem item, float alphaFactor = 1f, bool bAsLoadoutPreview = false)
         {
             Color color = new Color(1f, 1f, 1f, alphaFactor);            
             atlasSlot.DrawFrame(SpriteBatchLight, bAsLoadoutPreview ? 8 : 0, color, trans);            
@@ -2149,7 +2149,7 @@ namespace SyreVel.Menu
             return factor;
         }
 
-        public void SpriteBatchBegin(bool bLight)
+        public void SpriteBatchBegin(bool bLight = true)
         {
             GameCore.SetViewScissorRectangle();
             if (bLight)
@@ -2172,7 +2172,7 @@ namespace SyreVel.Menu
             }
         }
 
-        public void SpriteBatchEnd(bool bLight)
+        public void SpriteBatchEnd(bool bLight = true)
         {
             if (bLight)
             {

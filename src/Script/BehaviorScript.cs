@@ -228,12 +228,12 @@ namespace SyreVel.Script
             return defaultValue;
         }
 
-        public float ParamRandom(string name, float defaultValue)
+        public float ParamRandom(string name, float defaultValue = 0f)
         {
             return Utils.GetRandomItem(ParamArray(name), defaultValue);
         }
 
-        public float ParamRandomRange(string name, float defaultValue)
+        public float ParamRandomRange(string name, float defaultValue = 0f)
         {
             return Utils.GetRandom(ParamRange(name, defaultValue));
         }

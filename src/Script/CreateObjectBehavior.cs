@@ -183,7 +183,7 @@ namespace SyreVel.Script
 			return gameObject;
 		}
 
-		protected List<GameObject> CreateAndReturnObjectList(GameObject targetObject, Vector2 offset, Layer layer = null, float rotation = -999.0f, Vector2? createVelocity = null)
+		protected List<GameObject> CreateAndReturnObjectList(GameObject targetObject = null, Vector2 offset = default, Layer layer = null, float rotation = -999.0f, Vector2? createVelocity = null)
 		{
 			List<GameObject> createdObjectList = GameCore.Allocator.GetGameObjectList();
 			int count = _countRange.GetRandom();
@@ -330,7 +330,7 @@ namespace SyreVel.Script
 			return createdObjectList;
 		}
 
-		protected void CreateObjectList(GameObject targetObject, Vector2 offset, Layer layer = null, float rotation = -999.0f, Vector2? createVelocity = null)
+		protected void CreateObjectList(GameObject targetObject = null, Vector2 offset = default, Layer layer = null, float rotation = -999.0f, Vector2? createVelocity = null)
 		{
 			List<GameObject> createdObjectList = CreateAndReturnObjectList(targetObject, offset, layer, rotation, createVelocity);
 			// Returns the list to the allocator.

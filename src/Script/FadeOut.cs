@@ -37,7 +37,7 @@ namespace SyreVel.Script
 				MyObject.OnUpdate -= new GameObject.OnUpdateHandler(Update);
 				StartExit();
 			} 
-			MyObject.SetFadeAlpha(_alphaPecent);
+			MyObject.SetFadeAlpha(_alphaPecent, true);
 		}
 	} 
 }

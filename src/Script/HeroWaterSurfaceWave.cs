@@ -20,7 +20,7 @@ namespace SyreVel.Script
 			_waveArray = new GameObject[GameJnG.HeroList.Count];
 			for (int i = 0; i < _waveArray.Length; i++)
 			{
-				_waveArray[i] = MyLayer.CreateObjectByPartData("hero_water_surface_wave", MyObject.Position);
+				_waveArray[i] = MyLayer.CreateObjectByPartData("hero_water_surface_wave", MyObject.Position, Vector2.One, 0f);
 			}
 		}
 

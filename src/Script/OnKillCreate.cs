@@ -22,7 +22,7 @@ namespace SyreVel.Script
 					int count = objectList.Count;
 					for (int i = 0; i < count; i++)
 					{
-						objectList[i].SetDestroyOnKill(false);
+						objectList[i].SetDestroyOnKill(false, false);
 					}
 				}
 			}

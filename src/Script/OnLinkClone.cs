@@ -15,7 +15,7 @@ namespace SyreVel.Script
 		protected override void DoAction(GameObject senderObject, string linkIn, int linkValue)
 		{
 			Vector2 position = senderObject.WorldPosition + _offset;
-			GameObject go = GameObject.CloneObject(MyObject, senderObject.MyLayer, position);
+			GameObject go = GameObject.CloneObject(MyObject, senderObject.MyLayer, position, true);
 			// The clone starts in the configured state, "idle" by default.
 			go.ChangePartState(_initSateId);
 		}

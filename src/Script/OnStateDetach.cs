@@ -14,7 +14,7 @@ namespace SyreVel.Script
             // Objects without a parent skip the detach but still exit.
             if (MyObject.ParentObject != null)
             {
-                MyObject.ParentObject.DetachChild(MyObject, MyLayer);                
+                MyObject.ParentObject.DetachChild(MyObject, MyLayer, true);                
             }
 
             StartExit();

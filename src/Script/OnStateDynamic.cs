@@ -8,7 +8,7 @@ namespace SyreVel.Script
         public override void RegisterEvents()
         {
             // The object becomes dynamic, but heroes are filtered out of its collisions below.
-            MyObject.SetDynamic(true);
+            MyObject.SetDynamic(true, 1f);
             MyObject.OnBeforeCollision += OnBeforeCollision; 
         }
 

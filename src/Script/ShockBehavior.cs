@@ -44,7 +44,7 @@ namespace SyreVel.Script
 			return d;
 		}
 
-		public void Shock(Vector2 epicentrumPos, List<GameObject> ignoreList)
+		public void Shock(Vector2 epicentrumPos, List<GameObject> ignoreList = null)
 		{
 			List<GameObject> goList = MyLevel.ShockHit(MyObject, epicentrumPos, _radius, _targetClass, _damageType,
 				GetShockDamage(), _physForce, ignoreList, false, true);

@@ -376,7 +376,7 @@ namespace SyreVel.Script
 			{
 				if (Utils.Equals(sound, "none"))
 				{
-					MyObject.StopSound();
+					MyObject.StopSound(false);
 				}
 				else
 				{

@@ -143,7 +143,7 @@ namespace SyreVel.Spine
 			SpineRenderer.SetSlotRotation(_spineSlotIndex, angle, bWorld);
 		}
 
-		public void SetAngle(float angle, bool bWorld)
+		public void SetAngle(float angle, bool bWorld = false)
 		{
 			if (MyBone != null)
 			{

@@ -476,7 +476,7 @@ namespace SyreVel.Menu.Atarix
             _shopMenu.TriangleBatch.Begin(BlendState.AlphaBlend, GameCore.ViewPortMatrix);
             // A 470 by 470 backdrop around the overlay position whose alpha follows the overlay
             // fade.
-            _shopMenu.TriangleBatch.DrawRect(Position.X - 235, Position.Y - 240, 470, 470, new Color(0, 0, 0, Color.A));
+            _shopMenu.TriangleBatch.DrawRect(Position.X - 235, Position.Y - 240, 470, 470, new Color(0, 0, 0, (int)Color.A));
             _shopMenu.TriangleBatch.End();
 
             _shopMenu.SpriteBatchBegin(false);

@@ -272,7 +272,7 @@ namespace SyreVel.Menu.Atarix
 
 				if (i == _selectedMenuItemIndex)
 				{
-					color = new Color(0, 200, 0, _atarix.Color.A);
+					color = new Color(0, 200, 0, (int)_atarix.Color.A);
 					_atarix.Atlas.DrawFrame(_shopMenu.SpriteBatchNoLight, 1, color, transformation, BlendModeEnum.Normal);
 
 					color = new Color(0, 0, 0);
@@ -375,11 +375,11 @@ namespace SyreVel.Menu.Atarix
 				transformation.Scale = new Vector2(GetHackTimePercentage(), 1.0f);
 				if (GetHackTimePercentage() < 0.3f)
 				{
-					color = new Color(255, 0, 0, _atarix.Color.A);
+					color = new Color(255, 0, 0, (int)_atarix.Color.A);
 				}
 				else
 				{
-					color = new Color(0, 255, 0, _atarix.Color.A);
+					color = new Color(0, 255, 0, (int)_atarix.Color.A);
 				}
 
 				_atarix.Atlas.DrawFrame(_shopMenu.SpriteBatchNoLight, 1, color, transformation);

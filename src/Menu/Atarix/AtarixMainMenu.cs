@@ -100,7 +100,7 @@ namespace SyreVel.Menu.Atarix
                 trans.Scale = new Vector2(1.5f, 1.6f);
                 if (i == _selectedMenuItemIndex)
                 {
-                    _atarix.Atlas.DrawFrame(_shopMenu.SpriteBatchNoLight, 1, new Color(0, 200, 0, _atarix.Color.A), trans);
+                    _atarix.Atlas.DrawFrame(_shopMenu.SpriteBatchNoLight, 1, new Color(0, 200, 0, (int)_atarix.Color.A), trans);
                     _font.Write(_shopMenu.SpriteBatchNoLight, _menuItemList[i], trans.Position.X, trans.Position.Y - 9, Atarix.FONT_SCALE_DEFAULT, new Color(0, 0, 0), TextAlign.Center, 700, _shopMenu.ShowHidePercentage);
                 }
                 else

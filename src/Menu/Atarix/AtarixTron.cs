@@ -362,7 +362,7 @@ namespace SyreVel.Menu.Atarix
                     str = _menuItemList[i];
                 if (i == _selectedMenuItemIndex)
                 {
-                    _atarix.Atlas.DrawFrame(_shopMenu.SpriteBatchNoLight, 1, new Color(0, 200, 0, _atarix.Color.A), trans);
+                    _atarix.Atlas.DrawFrame(_shopMenu.SpriteBatchNoLight, 1, new Color(0, 200, 0, (int)_atarix.Color.A), trans);
                     _font.Write(_shopMenu.SpriteBatchNoLight, str, trans.Position.X, trans.Position.Y - 9, Atarix.FONT_SCALE_DEFAULT, new Color(0, 0, 0), TextAlign.Center, 700, _shopMenu.ShowHidePercentage);
                 }
                 else
@@ -412,11 +412,11 @@ namespace SyreVel.Menu.Atarix
 
             Color color;
             if (progress < 0.3f)
-                color = new Color(255, 0, 0, _atarix.Color.A);
+                color = new Color(255, 0, 0, (int)_atarix.Color.A);
             else if (progress < 0.5f)
-                color = new Color(255, 255, 0, _atarix.Color.A);
+                color = new Color(255, 255, 0, (int)_atarix.Color.A);
             else
-                color = new Color(0, 255, 0, _atarix.Color.A);
+                color = new Color(0, 255, 0, (int)_atarix.Color.A);
             _atarix.Atlas.DrawFrame(_shopMenu.SpriteBatchNoLight, 1, color, trans);
 
             if (progress > 0f)

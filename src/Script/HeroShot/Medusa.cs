@@ -13,7 +13,7 @@ namespace SyreVel.Script.HeroShot {
             var shotData = MyObject.BehaviorData as HeroShotData;
             if (shotData == null) return;
 
-            MyObject.MyPath = new BezierPath("path");
+            MyObject.MyPath = new BezierPath("path", MyObject);
             MyObject.MyPath.AddCurve(shotData.StartObject.WorldPosition, false, MyObject.Rotation);
 
             GameObject targetObject = MyLevel.FindNearestObject(shotData.StartObject.WorldPosition, TargetClass.Enemy | TargetClass.Boss | TargetClass.Corpse | TargetClass.Pickable, 1000f);

@@ -154,7 +154,7 @@ namespace SyreVel.Script.Man {
 
         protected void OnUpdate(float elapsedTime) {
             // hero
-            _nearestHeroObject = MyObject.FindNearestHeroObject();
+            _nearestHeroObject = MyObject.FindNearestHeroObject(0);
             _rotationToHero = MyObject.GetRotationToTarget(_nearestHeroObject);
 
             // eject mode
