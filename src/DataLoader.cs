@@ -98,14 +98,14 @@ namespace SyreVel
             DataLoader._spriteBatch.Begin(SpriteSortMode.Immediate, blendState, null, null, null, null, null);
             DataLoader._spriteBatch.Draw(texture, texture.Bounds, Color.White);
             DataLoader._spriteBatch.End();
-            // Second pass writes only the alpha channel; with zero source factors and a
-            // destination factor of one, it adds nothing to the alpha already written.
+            // Second pass writes only the alpha channel: it replaces the alpha of the black clear
+            // with the source alpha.
             BlendState blendState2 = new BlendState
             {
                 ColorWriteChannels = ColorWriteChannels.Alpha,
-                AlphaDestinationBlend = Blend.One,
+                AlphaDestinationBlend = Blend.Zero,
                 ColorDestinationBlend = Blend.One,
-                AlphaSourceBlend = Blend.Zero,
+                AlphaSourceBlend = Blend.One,
                 ColorSourceBlend = Blend.Zero
             };
             DataLoader._spriteBatch.Begin(SpriteSortMode.Immediate, blendState2, null, null, null, null, null);

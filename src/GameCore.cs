@@ -614,6 +614,8 @@ namespace SyreVel
                 {
                     TextBundle.Load("en");
                 }
+
+                GameJnG.CheckNoSaveGame();
             }
             catch (Exception ex)
             {
