@@ -25,6 +25,8 @@ namespace Game.Tests
         public GameCore Game { get; private set; }
         public string UserDir { get; }
         public string GameDir { get; }
+        /// <summary>The log's error lines at the end of the start, before any test ran.</summary>
+        public List<string> StartupErrors { get; }
 
         public GameFixture()
         {
@@ -45,6 +47,7 @@ namespace Game.Tests
             Do(() => Game = new GameCore());
             // Init runs over the first frames, then the intro splash; a key press skips it.
             Until(() => SyreVel.JnG.GameJnG.MainMenu != null && GameCore.IsMainMenuEnabled && !GameCore.IsSplashScreenEnabled, 600);
+            StartupErrors = ErrorLines();
         }
 
         private static string FindGameDir([System.Runtime.CompilerServices.CallerFilePath] string source = "")

@@ -29,7 +29,7 @@ namespace Game.Tests
                 Assert.Contains(TextBundle.GetText("button_quit_game"), captions);
                 Assert.True(captions.Count >= 6, string.Join(", ", captions));
             });
-            Assert.Empty(_game.ErrorLines());
+            Assert.Empty(_game.StartupErrors);
         }
     }
 
