@@ -65,7 +65,7 @@ namespace SyreVel.Editor {
       }
       // The same restore is done after drawing, for the same reason as in Update.
       _level.Camera.SetViewPort(GameCore.MainViewPort);
-      _level.Draw();
+      _level.Draw(false);
       GameCore.CurrentLevel = GameCore.GameLevel;
       if (MyObject != null) {
         //border

@@ -21,9 +21,8 @@ public class AchievementManager {
   public List<string> LevelUnhideList;
   
   public AchievementManager() {
-    // Both count arrays are indexed by (int)AchievementCountTypeEnum, so every enum value cast
-    // here must stay below 8.
-    int length = 8;
+    // Both count arrays are indexed by (int)AchievementCountTypeEnum, so they are sized by MaxCount.
+    int length = (int)AchievementCountTypeEnum.MaxCount;
     LevelAvailableCountArray = new int[length];
     LevelAchievedCountArray = new int[length];
     LevelUnhideList = new List<string>();

@@ -186,6 +186,8 @@ namespace SyreVel.JnG
             BossMeterList = new List<BossMeter>();
 
             BountyVillainSet = new HashSet<string>();
+
+            LevelStatsDictionary = new Dictionary<string, LevelStats>();
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace SyreVel.Menu
 		/// <summary>
 		/// Show Panel
 		/// </summary>
-		public void Show(int faceNumber, float showDelay)
+		public void Show(int faceNumber, float showDelay = 0f)
 		{
 			base.Show(showDelay);
 			Position = StartPos;

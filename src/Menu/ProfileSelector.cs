@@ -293,9 +293,7 @@ namespace SyreVel.Menu
         {
             if (_shopMenu.KeyPressed(ShopMenuKeys.CancelAll))
             {
-                Hide();
-                GameCore.PlaySound("menu_yesno_hide");
-
+                OnButtonBackClick(_buttonBack);
             }
 
             if (!_buttonBack.IsSelected)

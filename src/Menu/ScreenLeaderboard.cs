@@ -446,7 +446,11 @@ namespace SyreVel.Menu
 
         public void DoOnLeaderboardForMyUserDownloaded()
         {
-            MyEntry.Prepare(_mainMenu.Level.MainLayer);
+            // A user with no score on the board gets no entry back, and MyEntry stays unparsed.
+            if (MyEntry.Player1 != null)
+            {
+                MyEntry.Prepare(_mainMenu.Level.MainLayer);
+            }
         }
 
         void DrawEntryLine(LeaderboardEntry entry, int rowNumber)

@@ -251,6 +251,21 @@ namespace ManagedBass
             return Ok();
         }
 
+        /// <summary>
+        /// The value last set by Configure; -1 for an option never set.
+        /// </summary>
+        public static int GetConfig(Configuration Option)
+        {
+            int value;
+            if (!Config.TryGetValue(Option, out value))
+            {
+                LastError = Errors.Parameter;
+                return -1;
+            }
+            LastError = Errors.OK;
+            return value;
+        }
+
         public static int SampleLoad(byte[] Memory, long Offset, int Length, int MaxNoOfPlaybacks, BassFlags Flags)
         {
             if (!_init) return Fail0(Errors.Init);

@@ -31,33 +31,41 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Goes from the main menu to the shop as a Hardcore profile does, puts the given items into
-        /// the cargo, runs the body, then takes the items out and returns to the main menu.
+        /// A fresh profile entering the shop the way a Hardcore start does (the loading screen
+        /// fades to the shop), buys the given items into the cargo with the
+        /// info TV's Buy button, runs the body, then ends the campaign back to the main menu.
         /// </summary>
         private void InShopWith(string[] itemIds, System.Action<HeroItem[]> body)
         {
-            var mode = _game.Get(() => GameJnG.GameMode);
-            var cargoBefore = _game.Get(() => GameJnG.Cargo.Items.Values.ToList());
-            _game.Do(() => { GameJnG.GameMode = GameModeEnum.HardCore; GameJnG.MainMenu.Hide(); });
+            _game.Do(() =>
+            {
+                GameJnG.RestartHeroProfiles();
+                GameJnG.MainMenu.SetState(MainMenuStateEnum.Hidden);
+                GameJnG.LoadingScreen.Show(null, true);
+            });
             try
             {
                 _game.Until(() => Shop.State == ShopMenuState.Visible, 900);
-                body(_game.Get(() => itemIds.Select(id =>
+                var items = itemIds.Select(id =>
                 {
-                    var item = new HeroItem(GameCore.GetHeroItemData(id));
-                    GameJnG.Cargo.SetItem(-1, item);
+                    // The offer lists each item once; a rebuild (as the I key does) restocks it.
+                    var item = _game.Get(() =>
+                    {
+                        GameJnG.ShopOffer.Build(GameJnG.StageNumber, 999999);
+                        return GameJnG.ShopOffer.ItemList.First(i => i.Data.Id == id);
+                    });
+                    _game.Do(() => Shop.PanelShop.ClickToSlot(Shop.PanelShop.GetSlotIndex(item)));
+                    _game.Frames(1);
+                    _game.Do(() => Priv.Get<Button>(Shop.PanelInfo, "_buttonBuy").Click());
+                    Assert.Equal(ItemPlaceEnum.InCargo, _game.Get(() => item.Place));
                     return item;
-                }).ToArray()));
+                }).ToArray();
+                body(items);
             }
             finally
             {
-                _game.Do(() =>
-                {
-                    GameJnG.GameMode = mode;
-                    foreach (var item in GameJnG.Cargo.Items.Values.Except(cargoBefore).ToList())
-                        GameJnG.Cargo.RemoveItem(item);
-                    Shop.Hide(true, null);
-                });
+                // End campaign, Yes.
+                _game.Do(() => Shop.Hide(true, null));
                 _game.Until(() => GameJnG.MainMenu.State == MainMenuStateEnum.Visible && GameCore.IsMainMenuEnabled, 900);
             }
         }
@@ -132,7 +140,106 @@ namespace Game.Tests
                 Assert.Same(_game.Get(() => Handheld.ContentMainMenu), _game.Get(() => Handheld.CurrentContent));
                 SwitchOff();
             });
-            Assert.Equal(errors, _game.ErrorLines().Count);
+            // Nothing on the console's path logs an error (the shop's own sounds are not its business).
+            Assert.DoesNotContain(_game.ErrorLines().Skip(errors), l => !l.Contains("sound 'menu_"));
+        }
+
+        [Fact]
+        public void TetrixBestScoreGoesToTheBoardAndTenThousandUnlocksTheAchievement()
+        {
+            InShopWith(new[] { "other/atarix" }, items =>
+            {
+                StartTetrix(items[0]);
+                _game.Do(() => SetField(Tetrix, "_score", 9990));
+                ClearBottomRow();
+                Assert.True(_game.Get(() => SteamUserStats.GetAchievement("ACH_TETRIX_SCORE", out bool a) && a));
+
+                // Off in mid-game goes back to the Tetrix menu: the score is uploaded, the board downloaded.
+                _game.Do(() => { Tetrix.LeaderBoardEntryList = null; Handheld.ButtonQuit.Press(); });
+                Assert.Equal(AtarixTetrix.TetrixStateEnum.Menu, TetrixState);
+                _game.Until(() => Tetrix.LeaderBoardEntryList != null, 30);
+                _game.Do(() =>
+                {
+                    Assert.Equal(10002, Tetrix.TopScore);
+                    Assert.InRange(Tetrix.LeaderBoardEntryList.Count, 1, 10);
+                    Assert.Equal(10002, Tetrix.LeaderBoardEntryList.Single(e => e.IsMyUser).Score);
+                });
+                _game.Do(() => { Handheld.ButtonQuit.Press(); GameJnG.LockAchievement(GameAchievementEnum.ACH_TETRIX_SCORE); });
+                SwitchOff();
+            });
+        }
+
+        [Fact]
+        public void WonHackUnlocksTheCrateAndALostOneLeavesDebris()
+        {
+            InShopWith(new[] { "other/atarix", "other/crate_locked", "other/crate_locked" }, items =>
+            {
+                AtarixTron tron = _game.Get(() => Handheld.ContentTron);
+                int unlocks = _game.Get(() => TotalStats.CargoUnlockCount);
+                int chance = _game.Get(() => GameJnG.AtarixAutoHackChance);
+                int place = _game.Get(() => items[1].CargoIndex);
+
+                // Play, then the snake eats the five points.
+                DoAction(items[1]);
+                Assert.Same(tron, _game.Get(() => Handheld.CurrentContent));
+                _game.Do(() => Handheld.ButtonAction.Press());
+                Assert.Equal(AtarixTron.TronStateEnum.Play, _game.Get(() => tron.TronState));
+                _game.Do(() =>
+                {
+                    foreach (var point in Field<System.Collections.Generic.List<TronRect>>(tron, "_pointList").ToList())
+                        tron.RemovePoint(point);
+                    Assert.Equal(AtarixTron.TronStateEnum.Win, tron.TronState);
+                    HeroItem inside = GameJnG.Cargo.GetItem(place);
+                    Assert.Contains(inside.Data.Id, new[] { "weapon/start", "bomb/start", "device/energy_barrier" });
+                    Assert.DoesNotContain(items[1], GameJnG.Cargo.Items.Values);
+                    Assert.Equal(unlocks + 1, TotalStats.CargoUnlockCount);
+                    Assert.True(SteamUserStats.GetStat("STAT_CARGO_UNLOCK", out int stat) && stat == TotalStats.CargoUnlockCount);
+                    Assert.Equal(chance + 10, GameJnG.AtarixAutoHackChance);
+                });
+                _game.Do(() => Handheld.ButtonAction.Press());
+                _game.Until(() => Handheld.State == AtarixStateEnum.Hidden, 120);
+
+                // Play, then off in mid-game: the crate breaks.
+                place = _game.Get(() => items[2].CargoIndex);
+                DoAction(items[2]);
+                _game.Do(() => Handheld.ButtonAction.Press());
+                _game.Do(() => Handheld.ButtonQuit.Press());
+                _game.Do(() =>
+                {
+                    Assert.Equal(AtarixTron.TronStateEnum.Fail, tron.TronState);
+                    Assert.Equal("other/crate_debris", GameJnG.Cargo.GetItem(place).Data.Id);
+                    Assert.Equal(unlocks + 1, TotalStats.CargoUnlockCount);
+                });
+                SwitchOff();
+            });
+        }
+
+        [Fact]
+        public void AutoHackRollsAgainstTheHackChance()
+        {
+            InShopWith(new[] { "other/atarix", "other/crate_locked", "other/crate_locked" }, items =>
+            {
+                AtarixTron tron = _game.Get(() => Handheld.ContentTron);
+                foreach (var (crate, chance, won) in new[] { (items[1], 100, true), (items[2], 0, false) })
+                {
+                    int place = _game.Get(() => crate.CargoIndex);
+                    _game.Do(() => GameJnG.AtarixAutoHackChance = chance);
+                    DoAction(crate);
+                    // At full chance the menu starts on Auto-hack; otherwise step down to it.
+                    if (!won)
+                        _game.Do(() => Handheld.ButtonDown.Press());
+                    _game.Do(() => Handheld.ButtonAction.Press());
+                    Assert.Equal(AtarixTron.TronStateEnum.AutoHacking, _game.Get(() => tron.TronState));
+                    _game.Until(() => tron.TronState != AtarixTron.TronStateEnum.AutoHacking, 300);
+                    _game.Do(() =>
+                    {
+                        Assert.Equal(won ? AtarixTron.TronStateEnum.Win : AtarixTron.TronStateEnum.Fail, tron.TronState);
+                        Assert.Equal(won, GameJnG.Cargo.GetItem(place).Data.Id != "other/crate_debris");
+                        Assert.Equal(chance, GameJnG.AtarixAutoHackChance);
+                    });
+                    SwitchOff();
+                }
+            });
         }
     }
 }

@@ -15,6 +15,7 @@ namespace Game.Tests
     public class ConsoleTests
     {
         private readonly GameFixture _game;
+        private readonly int _errors;
 
         public ConsoleTests(GameFixture game)
         {
@@ -38,8 +39,6 @@ namespace Game.Tests
                     .SkipWhile(t => !t.StartsWith("~ " + line)).Skip(1).ToArray();
             });
         }
-
-        private int _errors;
 
         private void Restore(Action action)
         {

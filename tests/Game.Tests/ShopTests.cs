@@ -74,6 +74,7 @@ namespace Game.Tests
         [Fact]
         public void BuyingTakesTheCashAndTooDearIsRefusedEndCampaignSaves()
         {
+            int errors = _game.ErrorLines().Count;
             EnterShop();
             int cash = _game.Get(() => GameJnG.Cash);
             HeroItem vulcan = _game.Get(() => Offer("weapon/vulcan"));
@@ -111,10 +112,11 @@ namespace Game.Tests
             });
 
             string save = Path.Combine(_game.UserDir, "save", "save_" + _game.Get(() => Options.SaveGameNumber) + ".jsg");
-            File.Delete(save);
+            if (File.Exists(save))
+                File.Delete(save);
             EndCampaign();
             Assert.True(File.Exists(save));
-            Assert.DoesNotContain(_game.ErrorLines(), l => l.Contains("xception"));
+            Assert.Empty(_game.ErrorLines().Skip(errors));
         }
 
         [Fact]
@@ -237,8 +239,6 @@ namespace Game.Tests
             _game.Until(() => Shop.ItemView.State == ItemViewStateEnum.Visible, 300);
             _game.Do(() => Shop.ItemView.Hide());
             _game.Until(() => Shop.ItemView.State == ItemViewStateEnum.Hidden, 300);
-            // Only a shop show or an ended mission sobers the pilot up; other tests start levels.
-            _game.Do(() => GameJnG.IsDrunkenEffectEnabled = false);
             EndCampaign();
         }
 

@@ -335,11 +335,11 @@ namespace SyreVel.Menu.Atarix
         {
             // The sprite batch is ended so the triangle batch can draw the dimming rectangle
             // underneath, then restarted for the text.
-            _shopMenu.SpriteBatchEnd();
+            _shopMenu.SpriteBatchEnd(false);
             _shopMenu.TriangleBatch.Begin(BlendState.NonPremultiplied, GameCore.ViewPortMatrix);
             _shopMenu.TriangleBatch.DrawRect(GamePosition.X - 15, GamePosition.Y - 15, 420, 220, new Color(0, 0, 0, 150));
             _shopMenu.TriangleBatch.End();
-            _shopMenu.SpriteBatchBegin();
+            _shopMenu.SpriteBatchBegin(false);
             string str = TextBundle.GetText(id);
             Vector2 textPos = new Vector2(_atarix.Position.X, _atarix.Position.Y + 122);
             // The same text is drawn twice, offset by 4 px in dark translucent colour, to make a
