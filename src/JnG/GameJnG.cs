@@ -1459,7 +1459,7 @@ namespace SyreVel.JnG
         }
 
         /// <summary>
-        /// Only names from ACH_BOSS_ROXTEDY up to, but not including, ACH_COUNT are matched.
+        /// Only names from ACH_BOSS_ROXTEDY up to, but not including, MAX_ACH are matched.
         /// Anything else returns UNKNOWN.
         /// </summary>
         public static GameAchievementEnum GetAchievementIdByString(string idStr)
@@ -1508,7 +1508,7 @@ namespace SyreVel.JnG
         }
 
         /// <summary>
-        /// Values at or below UNKNOWN and the ACH_COUNT marker are skipped, so only real
+        /// Values at or below UNKNOWN and the MAX_ACH marker are skipped, so only real
         /// achievements are touched.
         /// </summary>
         public static void UnlockAllAchievements()

@@ -507,6 +507,9 @@ namespace SyreVel.JnG
                     _alpha = 255f;
                     _fadeAlpha = 0f;
                     _textAlphaFactor += elapsedTime * 5;
+                    // The frame loop turns hero updates back on each frame; the board keeps them
+                    // off, as the failure screen does.
+                    GameCore.UpdateHeroes = false;
 
                     if (GameCore.Console.IsActive == false && GameCore.Console.IsActive == false)
                     {

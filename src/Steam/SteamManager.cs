@@ -758,7 +758,7 @@ namespace SyreVel.Steam
 				GameCore.Log(" Stats ({0}):", (int)SteamStatEnum.MAX_STAT);
 				int iStat;
 				// Assumes the stat enum values are contiguous from STAT_EARLY_ACCESS up to
-				// STAT_MAX_COUNT.
+				// MAX_STAT.
 				for (SteamStatEnum ste = SteamStatEnum.STAT_EARLY_ACCESS; ste < SteamStatEnum.MAX_STAT; ++ste)
 				{
 					SteamUserStats.GetStat(ste.ToString(), out iStat);

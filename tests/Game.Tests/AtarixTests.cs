@@ -23,7 +23,8 @@ namespace Game.Tests
         private static Atarix Handheld => GameJnG.ShopMenu.Atarix;
         private static AtarixTetrix Tetrix => GameJnG.ShopMenu.Atarix.ContentTetrix;
 
-        private static T Field<T>(object target, string name) => Priv.Get<T>(target, name);
+        /// <summary>What a locked crate holds (its get_item line).</summary>
+        private static readonly string[] Inside = { "weapon/start", "bomb/start", "device/energy_barrier" };
 
         private static void SetField(object target, string name, object value)
         {
@@ -87,7 +88,9 @@ namespace Game.Tests
             _game.Until(() => Handheld.State == AtarixStateEnum.Hidden, 120);
         }
 
-        private AtarixTetrix.TetrixStateEnum TetrixState => _game.Get(() => Field<AtarixTetrix.TetrixStateEnum>(Tetrix, "_tetrixState"));
+        private static AtarixTetrix.TetrixStateEnum TetrixStateNow() => Priv.Get<AtarixTetrix.TetrixStateEnum>(Tetrix, "_tetrixState");
+
+        private AtarixTetrix.TetrixStateEnum TetrixState => _game.Get(TetrixStateNow);
 
         /// <summary>Opens the console from its cargo item and starts Tetrix from both menus.</summary>
         private void StartTetrix(HeroItem atarix)
@@ -101,30 +104,42 @@ namespace Game.Tests
             Assert.Equal(AtarixTetrix.TetrixStateEnum.Game, TetrixState);
         }
 
-        /// <summary>Fills the gap the first level leaves in its bottom row, and waits for that row to go.</summary>
+        /// <summary>Fills the gap of the bottom row of level 0, and waits for the row to go for 12 points.</summary>
         private void ClearBottomRow()
         {
-            int[,] pit = _game.Get(() => Field<int[,]>(Tetrix, "_pit"));
-            int before = _game.Get(() => Field<int>(Tetrix, "_score"));
+            int[,] pit = _game.Get(() => Priv.Get<int[,]>(Tetrix, "_pit"));
+            int before = _game.Get(() => Priv.Get<int>(Tetrix, "_score"));
             _game.Do(() => Assert.Equal(-1, pit[30, 10]));
             _game.Do(() => pit[30, 10] = 99);
-            _game.Until(() => Field<int>(Tetrix, "_score") != before, 120);
-            Assert.Equal(before + 12, _game.Get(() => Field<int>(Tetrix, "_score")));
+            _game.Until(() => Priv.Get<int>(Tetrix, "_score") != before, 120);
+            Assert.Equal(before + 12, _game.Get(() => Priv.Get<int>(Tetrix, "_score")));
         }
 
         [Fact]
-        public void TetrixClearsAFullLineForPointsAndAFullWellEndsTheGame()
+        public void TetrixClearsLinesForPointsMovesOnALevelAndAFullWellEndsTheGame()
         {
             int errors = _game.ErrorLines().Count;
             InShopWith(new[] { "other/atarix" }, items =>
             {
                 StartTetrix(items[0]);
-                int[,] pit = _game.Get(() => Field<int[,]>(Tetrix, "_pit"));
-                // Level 0 of ui/tetrix_level.txt: its bottom row has a gap in column 10.
+                int[,] pit = _game.Get(() => Priv.Get<int[,]>(Tetrix, "_pit"));
+                // Level 0 of ui/tetrix_level.txt: its bottom rows have a gap in column 10.
                 Assert.Equal((0, 11), _game.Get(() => (pit[30, 0], pit[30, 11])));
                 ClearBottomRow();
-                // The row above moved down in its place (level 0 has a gap in column 2 there).
-                Assert.Equal(-1, _game.Get(() => pit[30, 2]));
+                // The row above moved down in its place, and the top row came in empty.
+                Assert.Equal((0, -1, -1), _game.Get(() => (pit[30, 0], pit[30, 10], pit[0, 0])));
+
+                // With the last square of the level gone, level 1 comes in for 1000 points.
+                int score = _game.Get(() => Priv.Get<int>(Tetrix, "_score"));
+                _game.Do(() =>
+                {
+                    for (int row = 0; row < 31; row++)
+                        for (int col = 0; col < 12; col++)
+                            pit[row, col] = -1;
+                });
+                _game.Until(() => Tetrix.CurrentLevelNumber == 1 && TetrixStateNow() == AtarixTetrix.TetrixStateEnum.Game, 300);
+                pit = _game.Get(() => Priv.Get<int[,]>(Tetrix, "_pit"));
+                Assert.Equal((score + 1000, 5, -1), _game.Get(() => (Priv.Get<int>(Tetrix, "_score"), pit[30, 0], pit[30, 5])));
 
                 // Stack landed squares up to the top, each row short of one square.
                 _game.Do(() =>
@@ -133,7 +148,7 @@ namespace Game.Tests
                         for (int col = 0; col < 11; col++)
                             pit[row, col] = 99;
                 });
-                _game.Until(() => Field<AtarixTetrix.TetrixStateEnum>(Tetrix, "_tetrixState") == AtarixTetrix.TetrixStateEnum.GameOver, 300);
+                _game.Until(() => TetrixStateNow() == AtarixTetrix.TetrixStateEnum.GameOver, 300);
                 _game.Do(() => Handheld.ButtonAction.Press());
                 Assert.Equal(AtarixTetrix.TetrixStateEnum.Menu, TetrixState);
                 _game.Do(() => Handheld.ButtonQuit.Press());
@@ -186,11 +201,10 @@ namespace Game.Tests
                 Assert.Equal(AtarixTron.TronStateEnum.Play, _game.Get(() => tron.TronState));
                 _game.Do(() =>
                 {
-                    foreach (var point in Field<System.Collections.Generic.List<TronRect>>(tron, "_pointList").ToList())
+                    foreach (var point in Priv.Get<System.Collections.Generic.List<TronRect>>(tron, "_pointList").ToList())
                         tron.RemovePoint(point);
                     Assert.Equal(AtarixTron.TronStateEnum.Win, tron.TronState);
-                    HeroItem inside = GameJnG.Cargo.GetItem(place);
-                    Assert.Contains(inside.Data.Id, new[] { "weapon/start", "bomb/start", "device/energy_barrier" });
+                    Assert.Contains(GameJnG.Cargo.GetItem(place).Data.Id, Inside);
                     Assert.DoesNotContain(items[1], GameJnG.Cargo.Items.Values);
                     Assert.Equal(unlocks + 1, TotalStats.CargoUnlockCount);
                     Assert.True(SteamUserStats.GetStat("STAT_CARGO_UNLOCK", out int stat) && stat == TotalStats.CargoUnlockCount);
@@ -234,7 +248,8 @@ namespace Game.Tests
                     _game.Do(() =>
                     {
                         Assert.Equal(won ? AtarixTron.TronStateEnum.Win : AtarixTron.TronStateEnum.Fail, tron.TronState);
-                        Assert.Equal(won, GameJnG.Cargo.GetItem(place).Data.Id != "other/crate_debris");
+                        string id = GameJnG.Cargo.GetItem(place).Data.Id;
+                        Assert.True(won ? Inside.Contains(id) : id == "other/crate_debris", id);
                         Assert.Equal(chance, GameJnG.AtarixAutoHackChance);
                     });
                     SwitchOff();

@@ -4,27 +4,130 @@ using SyreVel;
 using SyreVel.JnG;
 using SyreVel.Menu;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
+    /// <summary>Playing level_1 (JOBS.md §4): loading, a kill, the finish and a failure.</summary>
     [Collection("Game")]
     public class LevelTests
     {
         private readonly GameFixture _game;
-        private readonly ITestOutputHelper _out;
 
-        public LevelTests(GameFixture game, ITestOutputHelper output)
+        public LevelTests(GameFixture game)
         {
             _game = game;
-            _out = output;
+        }
+
+        [Fact]
+        public void TheFirstLevelLoadsBehindTheLoadingScreenAndItsHeroSpawns()
+        {
+            int errors = _game.ErrorLines().Count;
+            _game.Do(() => Priv.Get<List<Button>>(GameJnG.MainMenu, "_buttonList")[0].Click());
+            _game.Until(() => GameJnG.LoadingScreen.State == MissionScreenStateEnum.Visible, 300);
+            StartLevel();
+            _game.Do(() =>
+            {
+                GameLevel level = GameCore.GameLevel;
+                Assert.Equal("level_1", level.LevelData.Id);
+                Assert.Equal(new[] { "sky", "hills", "main" }, level.LayerList.Select(l => l.Id));
+                Assert.Contains(level.MainLayer.GameObjectList, o => o.Id == "l1_boss");
+                Hero hero = GameJnG.HeroList[0];
+                Assert.Same(level.MainLayer, hero.MyObject.MyLayer);
+                Assert.NotNull(hero.MyObject.RigidBody);
+                Assert.Equal(3, hero.MaxBombCount);
+            });
+            Assert.Empty(_game.ErrorLines().Skip(errors));
+            EndMission();
+        }
+
+        [Fact]
+        public void HeroShotKillsADroneAndAddsItsScore()
+        {
+            int errors = _game.ErrorLines().Count;
+            StartLevel();
+            GameObject drone = null;
+            _game.Until(() => (drone = GameCore.GameLevel.MainLayer.GameObjectList.FirstOrDefault(o => o.Id == "l1_drone" && o.IsActivated && o.VirtualScreenPosition.X < 1700)) != null, 300);
+            int score = _game.Get(() => GameJnG.LevelScore);
+            Hero hero = _game.Get(() => GameJnG.HeroList[0]);
+            _game.Until(() =>
+            {
+                // The pilot holds the ship level with the drone and keeps the gun firing.
+                hero.MyObject.SetPosition(hero.MyObject.Position.X, drone.WorldPosition.Y);
+                hero.GetSlot(HeroSlotEnum.front_gun).Item.Activate();
+                return drone.IsKilled;
+            }, 200);
+            _game.Do(() =>
+            {
+                Assert.Equal("shot_start", drone.LastHittingObject.Id);
+                Assert.Equal(score + 100, GameJnG.LevelScore);
+                Assert.Equal(1, GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountAirEnemy]);
+                Assert.True(hero.Heat > 0);
+            });
+            Assert.Empty(_game.ErrorLines().Skip(errors));
+            EndMission();
+        }
+
+        [Fact]
+        public void FinishingTheLevelSavesAndAddsItsCashAndScore()
+        {
+            int errors = _game.ErrorLines().Count;
+            StartLevel();
+            string savePath = System.IO.Path.Combine(_game.UserDir, "save", "save_1.jsg");
+            var started = System.DateTime.Now.AddSeconds(-1);
+            int cash = _game.Get(() => GameJnG.Cash), total = _game.Get(() => TotalStats.Score);
+            bool first = _game.Get(() => GameJnG.GetLevelStatsForLevel(GameCore.GameLevel) == null);
+            // The boss's death makes the level's finish object.
+            _game.Do(() => Object("l1_boss").Kill());
+            Assert.Equal(5000, _game.Get(() => GameJnG.LevelScore));
+            _game.Until(() => GameJnG.MissionCompletedScreen.State == MissionScreenStateEnum.Visible, 900);
+            _game.Do(() =>
+            {
+                // A first finish pays the whole score, a later one only what beats the record.
+                Assert.Equal(cash + (first ? 5000 : 0), GameJnG.Cash);
+                Assert.Equal(total + (first ? 5000 : 0), TotalStats.Score);
+                Assert.True(GameJnG.LevelStatsDictionary["level_1"].FinishCountInCampaign >= 1);
+                Assert.True(System.IO.File.GetLastWriteTime(savePath) > started);
+                Assert.True(Steamworks.SteamUserStats.GetStat("STAT_LEVEL_WIN", out int wins) && wins >= 1);
+                // Any key leaves the debriefing.
+                GameJnG.MissionCompletedScreen.Hide();
+            });
+            _game.Until(() => GameCore.GameLevel.Id == "level_1_outro", 600);
+            Assert.Empty(_game.ErrorLines().Skip(errors));
+            BackToMainMenu();
+        }
+
+        [Fact]
+        public void LosingAllHeroesShowsTheFailureScreenAndRestartsAtTheCheckpoint()
+        {
+            int errors = _game.ErrorLines().Count;
+            StartLevel();
+            // The turret dies before the checkpoint, a drone after it; the scroll is moved on to the
+            // checkpoint flag, which saves when it passes mid-screen.
+            _game.Do(() => Object("l1_turret").Kill());
+            _game.Do(() => GameCore.GameLevel.Camera.Position.X = 2600);
+            _game.Until(() => GameJnG.CheckpointInfo.IsSaved, 100);
+            _game.Do(() => Object("l1_drone").Kill());
+            Assert.Equal(350, _game.Get(() => GameJnG.LevelScore));
+            _game.Do(() => GameJnG.HeroList[0].MyObject.Kill());
+            _game.Until(() => GameJnG.MissionFailedScreen.State == MissionScreenStateEnum.Visible, 300);
+            // Any key leaves the failure screen.
+            _game.Do(() => GameJnG.MissionFailedScreen.Hide());
+            _game.Until(() => GameJnG.MissionFailedScreen.State == MissionScreenStateEnum.Hidden && GameJnG.HeroList[0].IsAlive, 300);
+            _game.Do(() =>
+            {
+                Assert.InRange(GameCore.GameLevel.Camera.Position.X, 2540, 2700);
+                Assert.Equal(250, GameJnG.LevelScore);
+                Assert.Equal(1, GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountGroundEnemy]);
+            });
+            Assert.Empty(_game.ErrorLines().Skip(errors));
+            EndMission();
         }
 
         /// <summary>Main menu Continue; on a profile past its first try that leads to the shop,
         /// where the mission screen's Start level button is used.</summary>
         private void StartLevel()
         {
-            _game.Do(() => Priv.Get<List<Button>>(GameJnG.MainMenu, "_buttonList")[0].Click());
+            _game.Do(() => { if (GameCore.IsMainMenuEnabled) Priv.Get<List<Button>>(GameJnG.MainMenu, "_buttonList")[0].Click(); });
             _game.Until(() => IsPlaying() || GameJnG.ShopMenu.State == ShopMenuState.Visible, 900);
             if (_game.Get(() => GameJnG.ShopMenu.State == ShopMenuState.Visible))
             {
@@ -58,70 +161,9 @@ namespace Game.Tests
             _game.Until(() => GameCore.IsMainMenuEnabled && GameJnG.LoadingScreen.State == MissionScreenStateEnum.Hidden, 900);
         }
 
-        [Fact]
-        public void HeroShotKillsADroneAndAddsItsScore()
+        private static GameObject Object(string id)
         {
-            StartLevel();
-            GameObject drone = null;
-            _game.Until(() => (drone = GameCore.GameLevel.MainLayer.GameObjectList.FirstOrDefault(o => o.Id == "l1_drone" && o.IsActivated && o.VirtualScreenPosition.X < 1700)) != null, 300);
-            int score = _game.Get(() => GameJnG.LevelScore);
-            Hero hero = _game.Get(() => GameJnG.HeroList[0]);
-            _game.Until(() =>
-            {
-                // The pilot holds the ship level with the drone and keeps the guns firing.
-                hero.MyObject.SetPosition(hero.MyObject.Position.X, drone.WorldPosition.Y);
-                hero.GetSlot(HeroSlotEnum.front_gun).Item.Activate();
-                return drone.IsKilled;
-            }, 200);
-            _game.Do(() =>
-            {
-                Assert.Equal(score + 100, GameJnG.LevelScore);
-                Assert.Equal(1, GameJnG.AchievementManager.LevelAchievedCountArray[(int)AchievementCountTypeEnum.KillCountAirEnemy]);
-                Assert.True(hero.Heat > 0);
-            });
-            Assert.Empty(_game.ErrorLines());
-            EndMission();
-        }
-
-        [Fact]
-        public void FinishingTheLevelSavesAndAddsItsCashAndScore()
-        {
-            StartLevel();
-            string savePath = System.IO.Path.Combine(_game.UserDir, "save", "save_1.jsg");
-            var started = System.DateTime.Now.AddSeconds(-1);
-            int cash = _game.Get(() => GameJnG.Cash), total = _game.Get(() => TotalStats.Score);
-            // The boss's death makes the level's finish object.
-            _game.Do(() => GameCore.GameLevel.MainLayer.GameObjectList.First(o => o.Id == "l1_boss").Kill());
-            _game.Until(() => GameJnG.MissionCompletedScreen.State == MissionScreenStateEnum.Visible, 900);
-            _game.Do(() =>
-            {
-                Assert.Equal(5000, GameJnG.LevelScore);
-                Assert.Equal(cash + 5000, GameJnG.Cash);
-                Assert.Equal(total + 5000, TotalStats.Score);
-                Assert.True(GameJnG.LevelStatsDictionary["level_1"].FinishCountInCampaign >= 1);
-                Assert.True(System.IO.File.GetLastWriteTime(savePath) > started);
-                Assert.True(Steamworks.SteamUserStats.GetStat("STAT_LEVEL_WIN", out int wins) && wins >= 1);
-                GameJnG.MissionCompletedScreen.Hide();
-            });
-            Assert.Empty(_game.ErrorLines());
-            BackToMainMenu();
-        }
-
-        [Fact]
-        public void Scratch()
-        {
-            StartLevel();
-            _game.Do(() =>
-            {
-                var lvl = GameCore.GameLevel;
-                foreach (var layer in lvl.LayerList)
-                {
-                    _out.WriteLine($"layer {layer.Id} scroll={layer.ScrollFactor} n={layer.GameObjectList.Count}");
-                    foreach (var go in layer.GameObjectList.Take(3))
-                        _out.WriteLine($"  {go.Id} pos={go.WorldPosition} scale={go.WorldScale} vis={go.VisibilityRect} frame={go.FrameRectangle} tex={go.SpriteRenderer?.Atlas?.Texture?.Width}x{go.SpriteRenderer?.Atlas?.Texture?.Height}");
-                }
-            });
-            EndMission();
+            return GameCore.GameLevel.MainLayer.GameObjectList.First(o => o.Id == id && !o.IsKilled);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using SyreVel;
 using SyreVel.JnG;
 using SyreVel.Menu;
@@ -187,6 +188,26 @@ namespace Game.Tests
             {
                 Assert.Equal("weapon/start", Shop.MyHero.MyShip.GetSlot(HeroSlotEnum.front_gun).Item?.Data.Id);
                 Assert.Null(InCargo("weapon/start"));
+            });
+            EndCampaign();
+        }
+
+        [Fact]
+        public void SortingTheCargoGroupsItemsByTypeEachOnANewRow()
+        {
+            EnterShop();
+            foreach (string id in new[] { "other/beer", "other/crate", "weapon/vulcan" })
+            {
+                SelectInShop(_game.Get(() => Offer(id)));
+                _game.Do(() => InfoButton("_buttonBuy").Click());
+            }
+            // Ctrl+S and the Sort button both call the cargo panel's Sort.
+            _game.Do(() => typeof(PanelCargo).GetMethod("Sort", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Shop.PanelCargo, null));
+            _game.Do(() =>
+            {
+                Assert.Equal(0, InCargo("weapon/vulcan").CargoIndex);
+                Assert.Equal(3, InCargo("other/beer").CargoIndex);
+                Assert.Equal(4, InCargo("other/crate").CargoIndex);
             });
             EndCampaign();
         }
