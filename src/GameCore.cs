@@ -1093,6 +1093,7 @@ namespace SyreVel
             if (GameInput.AltDown && GameInput.SystemKeyPressed(Keys.Enter))
             {
                 ToggleFullScreen();
+                GameInput.CancelKeyPressed();
             }
 
             if (!GameInput.ControlDown)
