@@ -1749,7 +1749,7 @@ namespace SyreVel
 
                 foreach (GameObject go in layer.GameObjectList)
                 {
-                    if (go.IsLevelObject)
+                    if (go.IsLevelObject && !go.IsDestroyed)
                     {
                         string key;
 

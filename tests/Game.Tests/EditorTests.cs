@@ -192,6 +192,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACloneThatIsDeletedStaysDeletedAfterUndoAndRedoAndIsNotSaved()
+        {
+            InEditor(() =>
+            {
+                _game.DoWithoutErrors(() =>
+                {
+                    Click(600, 500);
+                    Key(Keys.C, true, 1300, 300);
+                    Assert.Equal(2, Boxes().Count);
+                    Click(1300, 300);
+                    Key(Keys.Delete);
+                    Key(Keys.Z, true);
+                    Assert.Equal(2, Boxes().Count);
+                    Key(Keys.Y, true);
+                    Key(Keys.S, true);
+                });
+                Assert.Equal(2, File.ReadAllLines(Loader).Count(l => l.StartsWith("p.et_box,")));
+            }, () => Assert.Equal(new[] { new Vector2(600, 500) }, Boxes()));
+        }
+
+        [Fact]
         public void AVertexPairAddedToAPolygonAndAPathDrawnForAnObjectAreSavedAndLoadedBack()
         {
             InEditor(() =>
