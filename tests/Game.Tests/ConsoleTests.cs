@@ -113,6 +113,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LanguageDeGivesAGermanTextForEveryEnglishKey()
+        {
+            var texts = (System.Collections.Generic.Dictionary<string, string>)typeof(TextBundle)
+                .GetField("_dictionary", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            try
+            {
+                Run("language de");
+                string[] german = _game.Get(() => texts.Keys.ToArray());
+                Assert.Equal("Zurueck", _game.Get(() => TextBundle.GetText("button_back")));
+                Run("language en");
+                Assert.Empty(_game.Get(() => texts.Keys.Except(german).ToArray()));
+            }
+            finally
+            {
+                Run("language en");
+            }
+        }
+
+        [Fact]
         public void UnknownCommandIsAnsweredAsSuch()
         {
             Assert.Equal(new[] { "! Unknown command: Fly_Me 2" }, Run("Fly_Me 2"));

@@ -68,10 +68,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FinishingTheLevelSavesAndAddsItsCashAndScore()
+        public void FinishingTheLevelSavesAndAddsItsCashAndScoreAndTheDebriefingShowsTheFindsProfitAndDamage()
         {
             int errors = _game.ErrorLines().Count;
             StartLevel();
+            Assert.True(Steamworks.SteamUserStats.GetAchievement("ACH_SECRET_ALL", out bool allSecrets) && !allSecrets);
+            // The ship flies through a cash crate, the secret spot and the hitchhiker, then shoots
+            // at the wall.
+            Hero hero = _game.Get(() => GameJnG.HeroList[0]);
+            foreach (string id in new[] { "l1_cash", "l1_secret", "l1_hitchhiker", "l1_wall" })
+            {
+                GameObject find = _game.Get(() => Object(id));
+                _game.Do(() => GameCore.GameLevel.Camera.Position.X = find.Position.X - 1200);
+                _game.Until(() =>
+                {
+                    hero.MyObject.SetPosition(id == "l1_wall" ? new Microsoft.Xna.Framework.Vector2(find.Position.X - 500, 830) : find.Position);
+                    hero.GetSlot(HeroSlotEnum.front_gun).Item.Activate();
+                    return find.IsKilled || (id == "l1_wall" && GameJnG.AchievementManager.DamageCaused > 0);
+                }, 200);
+            }
             string savePath = System.IO.Path.Combine(_game.UserDir, "save", "save_1.jsg");
             var started = System.DateTime.Now.AddSeconds(-1);
             int cash = _game.Get(() => GameJnG.Cash), total = _game.Get(() => TotalStats.Score);
@@ -88,6 +103,11 @@ namespace Game.Tests
                 int shown = (int)stats[(int)LevelCompletedStatEnum.Score].TargetValue;
                 int gain = first ? shown : System.Math.Max(0, shown - (int)stats[(int)LevelCompletedStatEnum.TopScore].TargetValue);
                 Assert.True(shown >= 5000);
+                Assert.Equal(1, stats[(int)LevelCompletedStatEnum.Cash].TargetValue);
+                Assert.Equal(1, stats[(int)LevelCompletedStatEnum.SecretCount].TargetValue);
+                Assert.True(stats[(int)LevelCompletedStatEnum.DamageCaused].TargetValue > 0);
+                Assert.Equal(1, GameJnG.LevelStatsDictionary["level_1"].GetValidFindCount("hitchhiker"));
+                Assert.True(Steamworks.SteamUserStats.GetAchievement("ACH_SECRET_ALL", out bool found) && found);
                 Assert.Equal(cash + gain, GameJnG.Cash);
                 Assert.Equal(total + gain, TotalStats.Score);
                 Assert.True(GameJnG.LevelStatsDictionary["level_1"].FinishCountInCampaign >= 1);
