@@ -60,6 +60,13 @@ namespace Game.Tests
             _game.Frames(1);
         }
 
+        /// <summary>Selects an item in the offer and presses the info TV's Buy button.</summary>
+        private void Buy(HeroItem item)
+        {
+            SelectInShop(item);
+            _game.Do(() => InfoButton("_buttonBuy").Click());
+        }
+
         private void SelectInCargo(HeroItem item)
         {
             _game.Do(() => Shop.PanelCargo.SelectItem(item));
@@ -92,8 +99,7 @@ namespace Game.Tests
             });
 
             // The Buy button puts it into the cargo.
-            SelectInShop(beer);
-            _game.Do(() => InfoButton("_buttonBuy").Click());
+            Buy(beer);
             _game.Do(() =>
             {
                 Assert.Equal(cash - 450, GameJnG.Cash);
@@ -101,8 +107,7 @@ namespace Game.Tests
             });
 
             // One too dear is refused with "too expensive".
-            SelectInShop(mega);
-            _game.Do(() => InfoButton("_buttonBuy").Click());
+            Buy(mega);
             _game.Do(() =>
             {
                 Assert.True(mega.Price > GameJnG.Cash);
@@ -166,8 +171,7 @@ namespace Game.Tests
         {
             EnterShop();
             HeroItem loadout = _game.Get(() => Offer("other/loadout"));
-            SelectInShop(loadout);
-            _game.Do(() => InfoButton("_buttonBuy").Click());
+            Buy(loadout);
             HeroItem worn = _game.Get(() => Shop.MyHero.CurrentLoadoutItem);
 
             // The bought loadout is empty: applying it moves the fitted items to the cargo.
@@ -197,10 +201,7 @@ namespace Game.Tests
         {
             EnterShop();
             foreach (string id in new[] { "other/beer", "other/crate", "weapon/vulcan" })
-            {
-                SelectInShop(_game.Get(() => Offer(id)));
-                _game.Do(() => InfoButton("_buttonBuy").Click());
-            }
+                Buy(_game.Get(() => Offer(id)));
             // Ctrl+S and the Sort button both call the cargo panel's Sort.
             _game.Do(() => typeof(PanelCargo).GetMethod("Sort", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Shop.PanelCargo, null));
             _game.Do(() =>
@@ -217,10 +218,7 @@ namespace Game.Tests
         {
             EnterShop();
             foreach (string id in new[] { "other/beer", "other/crate", "other/star_map" })
-            {
-                SelectInShop(_game.Get(() => Offer(id)));
-                _game.Do(() => InfoButton("_buttonBuy").Click());
-            }
+                Buy(_game.Get(() => Offer(id)));
 
             SelectInCargo(_game.Get(() => InCargo("other/beer")));
             _game.Do(() => InfoButton("_buttonAction").Click());
@@ -247,8 +245,7 @@ namespace Game.Tests
                 Assert.True(map.IsShopActionDisabled);
                 Assert.Equal(ItemViewStateEnum.Hidden, Shop.ItemView.State);
             });
-            SelectInShop(_game.Get(() => Offer("other/magnifier")));
-            _game.Do(() => InfoButton("_buttonBuy").Click());
+            Buy(_game.Get(() => Offer("other/magnifier")));
             SelectInCargo(map);
             _game.Do(() => InfoButton("_buttonAction").Click());
             _game.Do(() =>
