@@ -111,7 +111,7 @@ namespace SyreVel
         /// </summary>
         public void CalculateLength()
         {
-            CurveCount = ControlPointList.Count / 3;
+            CurveCount = (ControlPointList.Count - 1) / 3;
             _segmentCount = _segmentCountPerCurve * CurveCount;
             _lengthArray = new float[_segmentCount];
             Length = 0;
