@@ -111,9 +111,9 @@ namespace SyreVel
                     {
                         QuakeOffset.Y = Position.Y;
                     }
-                    else if (Position.Y + 1080 + QuakeOffset.Y > MyLevel.Size.Y)
+                    else if (Position.Y + 1080 - QuakeOffset.Y > MyLevel.Size.Y)
                     {
-                        QuakeOffset.Y = MyLevel.Size.Y - Position.Y - 1080;
+                        QuakeOffset.Y = Position.Y + 1080 - MyLevel.Size.Y;
                     }
                 }
             }
@@ -186,9 +186,9 @@ namespace SyreVel
             return Matrix.CreateTranslation(new Vector3(-Origin, 0f)) *
                    Matrix.CreateScale(1 / Scale.X, 1 / Scale.Y, 1) *
                    Matrix.CreateScale(1 / Zoom, 1 / Zoom, 1) *
-                   Matrix.CreateTranslation(new Vector3(Position * layer.ScrollFactor - GameCore.ScreenCenterOffset / Scale, 0)) *
-                   Matrix.CreateRotationZ(Rotation) *
-                   Matrix.CreateTranslation(new Vector3(Origin / Scale, 0f));
+                   Matrix.CreateRotationZ(-Rotation) *
+                   Matrix.CreateTranslation(new Vector3(Origin / Scale, 0f)) *
+                   Matrix.CreateTranslation(new Vector3(Position * layer.ScrollFactor - GameCore.ScreenCenterOffset / Scale, 0));
         }
 
         private void UpdateMatrices(Layer layer)

@@ -35,7 +35,15 @@ namespace Game.Tests
                 Assert.Same(level.MainLayer, hero.MyObject.MyLayer);
                 Assert.NotNull(hero.MyObject.RigidBody);
                 Assert.Equal(3, hero.MaxBombCount);
+                level.Camera.AddQuake(100);
             });
+            // The shake keeps the 1080-high view inside the level as it swings up and down.
+            for (int i = 0; i < 30; i++)
+            {
+                _game.Frames(1);
+                _game.Do(() => Assert.InRange(GameCore.GameLevel.Camera.Position.Y - GameCore.GameLevel.Camera.QuakeOffset.Y,
+                    0, GameCore.GameLevel.Size.Y - 1080));
+            }
             Assert.Empty(_game.ErrorLines().Skip(errors));
             EndMission();
         }
