@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SyreVel
 {
@@ -63,10 +64,10 @@ namespace SyreVel
     {
       if (text.IndexOf('%') >= 0)
       {
-        foreach (var pair in _constDictionary)
+        foreach (var pair in _constDictionary.OrderByDescending(p => p.Key.Length))
         {
-          // Matching is case-sensitive against lowercased keys, and pairs apply in dictionary
-          // order, so inserted values can be matched by a later key.
+          // Matching is case-sensitive against lowercased keys, and pairs apply longest key
+          // first, so inserted values can be matched by a later key.
           text = text.Replace('%' + pair.Key, pair.Value);
         }
       }
