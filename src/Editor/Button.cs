@@ -169,7 +169,7 @@ namespace SyreVel.Editor
 
             // The modifier states must match exactly, so Ctrl+S does not fire a shortcut set up
             // for plain S. This check runs even when the button is not under the cursor.
-            if (IsVisible && Editor.IsKeyboardFree && !GameCore.Console.IsActive && ShortcutKey != Keys.None &&
+            if (IsVisible && IsEnabled && Editor.IsKeyboardFree && !GameCore.Console.IsActive && ShortcutKey != Keys.None &&
                 GameInput.SystemKeyPressed(ShortcutKey) && ShortCutControl == GameInput.ControlDown && 
                 ShortCutShift == GameInput.ShiftDown && ShortCutAlt == GameInput.AltDown)
             {
