@@ -136,6 +136,7 @@ namespace SyreVel.Editor
 	        // fewer atlases than rows this goes negative, and the slider then cannot scroll
 	        // forward.
 	        _slider.MaxIndex = _atlasList.Count - _maxVisibleCount;
+            _slider.CurrIndex = Math.Max(0, Math.Min(_slider.CurrIndex, _slider.MaxIndex));
             _slider.Update(elapsedTime);
 	        // The hover index is reset every frame, so it is -1 whenever the cursor is over no
 	        // row.
