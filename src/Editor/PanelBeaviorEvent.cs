@@ -50,7 +50,7 @@ namespace SyreVel.Editor
         /// </summary>
         private void SetEventsByObject(GameObject go, ref int lineNumber)
         {
-            if (go.PartData.AvailableEventTypes != null)
+            if (go.PartData != null && go.PartData.AvailableEventTypes != null)
             {
                 foreach (var ev in go.PartData.AvailableEventTypes.Values)
                 {
