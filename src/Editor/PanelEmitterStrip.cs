@@ -118,6 +118,8 @@ namespace SyreVel.Editor
 
         private void OnComboValueChanged(ComboBox combo)
         {
+            if (_emitterData == null) return;
+
             // If the combo's value cannot be read, the blend mode falls back to Normal.
             try
             {
