@@ -299,7 +299,7 @@ namespace SyreVel.Editor {
     /// </summary>
     void OnGameModeChanged(TextField field, float delta) {
       if (_textFieldGameMode.ValueString.Length > 0) {
-        int[] list; Utils.TryGetIntArray(_textFieldGameMode.ValueString, 0, 99, out list);
+        int[] list; if (!Utils.TryGetIntArray(_textFieldGameMode.ValueString, 0, 99, out list) || list == null) return;
         // Each child gets its own new List, so group members never share one list instance.
         Editor.CurrentObject.GameModeList = new List<int>(list);
         if (IsGroupSelected) {
