@@ -121,7 +121,7 @@ namespace SyreVel.Editor
             
             // The current object is added only when the box caught something and no group is
             // active.
-            if(_editor.CurrentObject!=null && !_editor.IsGroupSelected && tempSelectedList.Count>0)
+            if(_editor.CurrentObject!=null && !_editor.IsGroupSelected && tempSelectedList.Count>0 && !tempSelectedList.Contains(_editor.CurrentObject))
             {
                 tempSelectedList.Add(_editor.CurrentObject);
             }
