@@ -394,9 +394,9 @@ namespace SyreVel.Editor
 		public void SetValue(float value, bool bCallEvents = true)
 		{
 			FloatValue = value;
-			// No division by ValueRoundFactor here, unlike SetStringValue; callers pass the
-			// already scaled value.
-			ValueString = value.ToString(Utils.FloatFI);
+			// Callers pass the stored value; the text holds it times ValueRoundFactor, which
+			// SetStringValue and OnFieldSet divide back out.
+			ValueString = (value * ValueRoundFactor).ToString(Utils.FloatFI);
 			if (bCallEvents)
 			{
 				OnFieldSet();
@@ -568,12 +568,12 @@ namespace SyreVel.Editor
 		private void CheckValueRange()
 		{
 			bool changed = false;
-			if (MinValue != null && GetFloatValue() < MinValue)
+			if (MinValue != null && GetFloatValue(0, false) < MinValue)
 			{
 				SetValue(MinValue.Value, false);
 				changed = true;
 			}
-			if (MaxValue != null && GetFloatValue() > MaxValue)
+			if (MaxValue != null && GetFloatValue(0, false) > MaxValue)
 			{
 				SetValue(MaxValue.Value, false);
 				changed = true;
@@ -627,6 +627,7 @@ namespace SyreVel.Editor
 							}
 							else // released from dragging
 								Editor.SetFocusComponent(null);
+							_bCanClickSetFocus = true;
 						}
 						// mouse over callback
 						if (!wasSelected)
