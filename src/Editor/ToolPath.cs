@@ -160,6 +160,7 @@ namespace SyreVel.Editor
                                 // Keeps the same Delete key press from also deleting the selected
                                 // object.
                                 _editor.DeleteObjectAllowed = false;
+                                break;
                             }
                             _editor.SelectedDragAction = DragAction.MovePathPoint;
                         }

@@ -103,6 +103,8 @@ namespace SyreVel.Editor
                         go.PolygonRenderer.RemoveVertex(rg);
                         go.PolygonRenderer.RemoveVertex(rg - 1);
                         go.PolygonRenderer.RecalculateData();
+                        SelectedVertexIndex = -1;
+                        CurrentVertexIndex = -1;
                     }
                 }
                 // Add new pair of vertex
