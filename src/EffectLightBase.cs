@@ -105,8 +105,7 @@ namespace SyreVel
 
     /// <summary>
     /// This always writes and bypasses the change check. It also stores the middle factor as
-    /// LightFactor and leaves _layer alone, so the next layer-based call may skip its update when
-    /// the factor and layer match.
+    /// LightFactor and clears _layer, so the next layer-based call always sends its update.
     /// </summary>
     public void SetLightFactor(float lightFactor0, float lightFactor1, float lightFactor2)
     {
@@ -115,6 +114,7 @@ namespace SyreVel
       MyEffect.Parameters[LightFactorNames[2]].SetValue(lightFactor2);
 
       LightFactor = lightFactor1;
+      _layer = null;
       TotalLightFactor = lightFactor0 + lightFactor1 + lightFactor2;
 
       DebugInfo.CurrentLayer.AddLightFactor(new Vector3(lightFactor0, lightFactor1, lightFactor2));
