@@ -76,10 +76,10 @@ namespace SyreVel
 
     public void SetTexture(Texture2D texture)
     {
-      // useTexture is set to true in both branches, even when the texture is null.
+      // useTexture is set to false when the texture is null, and true otherwise.
       if (texture == null)
       {
-        MyEffect.Parameters["useTexture"].SetValue(true);
+        MyEffect.Parameters["useTexture"].SetValue(false);
         MyEffect.Parameters["s0"].SetValue((Texture2D)null);
       }
       else
