@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using SyreVel;
 using SyreVel.Font.BMFont;
 using Xunit;
@@ -36,6 +38,25 @@ namespace Game.Tests
                 // A = 11, V = 10, kerned A-V -2; a line is lineHeight (18) high.
                 Assert.Equal(new Vector2(19, 18), font.MeasureFont("AV"));
                 Assert.Equal(new Vector2(21, 36), font.MeasureFont("VA\nA"));
+            });
+        }
+
+        [Fact]
+        public void WrapWriteWritesAWordWiderThanTheLineOnALineOfItsOwn()
+        {
+            _game.DoWithoutErrors(() =>
+            {
+                var font = new BMFont();
+                font.LoadFromFile(TestData.Path("font/test.fnt"));
+                using (var batch = new SpriteBatch(GameCore.GraphicsDeviceStatic))
+                {
+                    batch.Begin();
+                    // "AAAA" is 44 pixels wide, more than the 20-pixel line.
+                    var lines = Task.Run(() => font.WrapWrite(batch, "AAAA", 0, 0, 20, Vector2.One));
+                    Assert.True(lines.Wait(5000));
+                    Assert.Equal(1, lines.Result);
+                    batch.End();
+                }
             });
         }
 

@@ -319,12 +319,10 @@ namespace SyreVel.Font.BMFont {
         if (forceLineEnd) {
           // After a forced break, spaces at the start of the next line are skipped before that
           // line begins.
+          while (wordEnd < writeLength && text[wordEnd] == ' ') wordEnd += 1;
           if (wordEnd >= writeLength) break;
-          if (text[wordEnd] == ' ') wordEnd += 1;
-          else {
-            forceLineEnd = false;
-            wordStart = wordEnd;
-          }
+          forceLineEnd = false;
+          wordStart = wordEnd;
         }
 
         // find word end
@@ -342,6 +340,7 @@ namespace SyreVel.Font.BMFont {
         if (textLength >= lineWidth) {
           found = true;
           forceLineEnd = true;
+          if (wordEnd == wordStart) wordEnd = wordWrapStart;
         }
         else if (wordWrapStart >= writeLength || text[wordWrapStart] == '\n') {
           found = true;
