@@ -620,7 +620,7 @@ namespace SyreVel
             catch (Exception ex)
             {
                 LogErr("System exception: " + ex.ToString());
-                GameExit(0);
+                GameExit(-1);
             }
 
         }
@@ -1888,8 +1888,8 @@ namespace SyreVel
 
             Console.Draw();
 
-            // The first-frame flag is cleared only after a frame has drawn with a visible fade.
-            if (_fadeEffectAlpha > 0f)
+            // The first-frame flag is cleared once a frame has been drawn after SetFadeEffect.
+            if (_fadeEffectFirstFrame)
             {
                 _fadeEffectFirstFrame = false;
             }
