@@ -2252,6 +2252,7 @@ namespace SyreVel
 
                         pathNode = null;
                         timeNode = null;
+                        timeTimeLine = null;
                     }
                     else if (sgd != null)
                     {
