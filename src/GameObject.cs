@@ -1223,10 +1223,9 @@ namespace SyreVel
                     MyLayer?.Id);
                 return;
             }
-            // A child taken from another parent is only marked detached there; that parent removes
-            // it from its list on its next update.
+            // A child taken from another parent is removed from that parent's lists at once.
             if (childObject.ParentObject != null)
-                childObject.ParentObject.RemoveChild(childObject);
+                childObject.ParentObject.RemoveChildImediately(childObject);
             childObject.SetLayer(MyLayer);
             Vector2 offset = Vector2.Transform(new Vector2(offsetX, offsetY),
                 Matrix.CreateRotationZ(-Rotation) * Matrix.CreateScale(1f / Scale.X, 1f / Scale.Y, 1f));
@@ -1235,6 +1234,7 @@ namespace SyreVel
             childObject.SetScale(childObject.Scale / Scale);
             childObject.ParentObject = this;
             childObject.ChildZOder = zorder;
+            childObject.IsDetached = false;
             if (zorder >= 0)
             {
                 if (ChildObjectListFront == null)
