@@ -349,7 +349,7 @@ namespace SyreVel
 
 		public bool TryGetFloat(out float result)
 		{
-			if (float.TryParse(Value, out result) == false)
+			if (float.TryParse(Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result) == false)
 			{
 				LogErr("Wrong float value ('{0}')", Value);
 				return false;
@@ -719,8 +719,7 @@ namespace SyreVel
 		}
 
 		/// <summary>
-		/// Uses the invariant culture, so '.' is the decimal separator. TryGetFloat, by contrast,
-		/// parses with the current culture.
+		/// Uses the invariant culture, so '.' is the decimal separator, as TryGetFloat also does.
 		/// </summary>
 		public float GetFloatValue(float defaultValue = 0.0f)
 		{
@@ -845,7 +844,12 @@ namespace SyreVel
 			else
 			{
 				var folder = GameContent.GetFirstArchive(ContentArchiveTypeEnum.Directory);
-				fileName = Path.Combine(folder?.Name, fileName);
+				if (folder == null)
+				{
+					LogErr("No directory archive to save '{0}'", fileName);
+					return;
+				}
+				fileName = Path.Combine(folder.Name, fileName);
 			}
 
 			try
