@@ -64,10 +64,10 @@ public static class FactorManager {
   private static float GetHPFactor(LevelData levelData) {
     float factor = 0;
     if (GameJnG.IsTestRangeEnabled) {
-      // This test range value is overwritten by one of the branches below, so it never survives.
+      // This test range value takes precedence over the level and difficulty factors below.
       factor = Math.Max(0, GameJnG.Campaign.GetStageData(GameJnG.StageNumber).TestRangeHPFactor);
     }
-    if (levelData != null && levelData.HPFactor >= 0) {
+    else if (levelData != null && levelData.HPFactor >= 0) {
       factor = levelData.HPFactor;
     }
     else {
