@@ -610,7 +610,11 @@ namespace SyreVel.JnG
                     }
                 }
                 else {
-                    targetY = go1.Position.Y - 540;
+                    if (go1 != null) {
+                        targetY = go1.Position.Y - 540;
+                    } else {
+                        targetY = HeroList[0].GetControlledObject().Position.Y - 540;
+                    }
                 }
             }
             else {
