@@ -157,11 +157,11 @@ namespace SyreVel.JnG
             HeroItem itemFromCargo = GetItem(cargoIndex);
             HeroItem itemFromSlot = ship.Slots[slotType].Item;
 
-            // Writing a null slot item here empties the cargo cell; the slot is only refilled when
-            // it had an item to trade.
+            // Writing a null slot item here empties the cargo cell; the slot then takes the cargo
+            // item whenever either side held one.
             SetItem(cargoIndex, itemFromSlot);
 
-            if (itemFromSlot != null)
+            if (itemFromSlot != null || itemFromCargo != null)
                 ship.Slots[slotType].SetItem(itemFromCargo, true);
         }
 
