@@ -131,8 +131,12 @@ namespace SyreVel.JnG
                 if (detailsArray[i] > 0)
                 {
                     byte[] bytes = System.BitConverter.GetBytes(detailsArray[i]);
-                    hero.PlayerName += System.BitConverter.ToChar(
+                    char nameChar = System.BitConverter.ToChar(
                         bytes, hero.PlayerNumber == 0 ? 0 : 2);
+                    if (nameChar != '\0')
+                    {
+                        hero.PlayerName += nameChar;
+                    }
                 }
             }
         }
