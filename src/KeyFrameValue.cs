@@ -200,7 +200,7 @@ namespace SyreVel
 
       // The event fires once on reaching the end and rearms after the value leaves EndValue.
       // Handler exceptions are logged so they do not break the update.
-      if (CurrentValue == EndValue && TimeSource != TimeSourceEnum.Undefined)
+      if (CurrentValue == EndValue && TimeSource != TimeSourceEnum.Undefind)
       {
         if (!_endReached)
         {
