@@ -131,7 +131,7 @@ namespace SyreVel.Menu.Atarix
 					_hackermanState = HackermanStateEnum.ManualHacking;
 				}
 			}
-			else if (_hackermanState == HackermanStateEnum.ManualHacking)
+			else if (_hackermanState == HackermanStateEnum.ManualHacking && _waitTimer <= 0)
 			{
 				//Check
 				_waitTimer = 0.5f;
