@@ -318,7 +318,7 @@ namespace SyreVel.Menu.Atarix
                 }
                 GameCore.PlaySound("atarix_menu");
             }
-            else
+            else if (_tetrixState == TetrixStateEnum.Game)
             {
                 // While playing, up and down rotate the brick and also enter combo keys. The key
                 // codes are 0 up, 1 right, 2 down, 3 left, and they match ComboKeyArray and the
@@ -342,7 +342,7 @@ namespace SyreVel.Menu.Atarix
                 }
                 GameCore.PlaySound("atarix_menu");
             }
-            else
+            else if (_tetrixState == TetrixStateEnum.Game)
             {
                 TryRotateBrick(true);
                 PressComboKey(2);
