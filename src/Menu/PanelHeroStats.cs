@@ -253,7 +253,7 @@ namespace SyreVel.Menu
                         {
                             HighliteMedal(HighlitedMedalIndex + 6);
                         }
-                        else if (HighlitedMedalIndex < 0 && IsMedalSelectedAndReady)
+                        else if (HighlitedMedalIndex < 0 && SelectedMedalIndex <= 23 && IsMedalSelectedAndReady)
                         {
                             HighliteMedal(SelectedMedalIndex + 6);
                         }
