@@ -876,6 +876,7 @@ namespace SyreVel.Menu
                     case PanelInfoSwitchingModeEnum.Item:
                         SetTVObject(_switchToTVObject);
                         _medalIndex = -1;
+                        _switchToMedalIndex = -1;
                         break;
 
                     case PanelInfoSwitchingModeEnum.Medal:
@@ -889,6 +890,7 @@ namespace SyreVel.Menu
                     case PanelInfoSwitchingModeEnum.LevelData:
                         _levelData = _switchToLevelData;
                         _medalIndex = -1;
+                        _switchToMedalIndex = -1;
                         break;
                 }
 
@@ -1096,6 +1098,7 @@ namespace SyreVel.Menu
             if (medalIndex >= 0)
             {
                 _levelData = null;
+                _switchToLevelData = null;
             }
         }
 
