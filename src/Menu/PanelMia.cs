@@ -192,7 +192,7 @@ namespace SyreVel.Menu
 			// read, so HeroList must not be empty.
 			if (GameJnG.PlayerCount > 1)
 			{
-				text1 = TextBundle.GetText("mia_panel_desc_P1");
+				text1 = TextBundle.GetText("mia_panel_desc_P2");
 				// The rank is lowercased and put before the name, as in "<rank> <name>", replacing
 				// each player placeholder.
 				string lowerLazy1 = Utils.ToLowerLazy(TextBundle.GetText(string.Format("hero_rank_{0}", GameJnG.HeroList[1].GetRank())));
