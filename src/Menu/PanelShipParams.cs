@@ -171,7 +171,7 @@ namespace SyreVel.Menu
 							// Stored offsets are fractions; rounding to two places first gives
 							// whole percents, e.g. 0.305 becomes 0.31 and then 31 (0.3 alone could
 							// truncate to 29).
-							int value = (int)(Math.Round(tmpOffsetX, 2) * 100);
+							int value = (int)Math.Round(Math.Round(tmpOffsetX, 2) * 100);
 							_sliderArray[i].SetValue(value, bCallEvents);
 						}
 						else

@@ -580,7 +580,7 @@ namespace SyreVel.Steam
 			StoreShipChoiceIndex(valueList, hero, "body/jet");
 			float wingXValue;
 			if (hero.MyShip.PartMap.PartOffsetXPercentages.TryGetValue("side_front", out wingXValue))
-				valueList.Add((int)(Math.Round(wingXValue, 2) * 100));
+				valueList.Add((int)Math.Round(Math.Round(wingXValue, 2) * 100));
 			else
 				valueList.Add(30);
 		}
