@@ -355,7 +355,8 @@ namespace SyreVel.Menu
                 SetCursorSlot(selIndex);
                 // Unlike ScrollToSlot, this places the group start 36 pixels below the top so its
                 // divider stays visible.
-                _targetScrollOffsetY = -_slotList[selIndex].Offset.Y + 36;
+                if (selIndex < _slotList.Count)
+                    _targetScrollOffsetY = -_slotList[selIndex].Offset.Y + 36;
 
                 return;
             }
