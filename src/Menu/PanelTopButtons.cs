@@ -279,6 +279,7 @@ namespace SyreVel.Menu
     }
     else if(_shopMenu.CurrentScreen == ShopScreenEnum.HeroProfile)
     {
+     SelectButton(-1);
      _shopMenu.PanelShipParams.SelectSlider(0);
     }
     else
