@@ -87,6 +87,10 @@ namespace SyreVel
       MusicVolume = SoundUtils.GetExponentialVolume(80);
       SoundVolume = SoundUtils.GetExponentialVolume(50);
       SoundPanningLevel = 2;
+      LevelOfDetails = 3;
+      QuakeMode = 2;
+      MaxFPS = 200;
+      VSync = false;
     }
 
     public static void SetDefaultsGame()
@@ -95,10 +99,6 @@ namespace SyreVel
       WarningTexts = true;
       HUDMode = HUDModeEnum.Both;
       ShowHeroColisoid = false;
-      LevelOfDetails = 3;
-      QuakeMode = 2;
-      MaxFPS = 200;
-      VSync = false;
 
     }
 

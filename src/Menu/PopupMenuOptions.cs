@@ -226,7 +226,6 @@ namespace SyreVel.Menu
                     Options.SetDefaultsAudioVideo();
                     GameCore.SoundSystem.MusicVolume = Options.MusicVolume;
                     GameCore.SoundSystem.SoundVolume = Options.SoundVolume;
-                    Options.SetDefaultsGame();
                     // Passing false to SetValue skips the OnSetValue callbacks, so the refresh
                     // neither plays a sound nor writes values back to Options.
                     ActualizeValues();

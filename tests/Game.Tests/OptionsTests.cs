@@ -97,10 +97,13 @@ namespace Game.Tests
                 _popup.SliderSFXVolume.SetValue(10, true);
                 _popup.SliderLOD.SetValue(0, true);
                 GameInput.SetKeyCode(GameInput.KeyTypeEnum.FireGuns, Keys.K, 0);
+                Options.HUDMode = HUDModeEnum.MiniOnly;
                 _popup.ButtonReset.Click();
                 Assert.Equal(50, _popup.SliderSFXVolume.Value);
                 Assert.Equal(50f, SoundUtils.GetNormalVolume(Options.SoundVolume));
                 Assert.Equal(3, Options.LevelOfDetails);
+                Assert.Equal(HUDModeEnum.MiniOnly, Options.HUDMode);
+                Options.HUDMode = HUDModeEnum.Both;
                 Assert.Equal(Keys.K, GunsKey());
 
                 _popup.TabButtonControls.Click();
