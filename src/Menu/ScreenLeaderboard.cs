@@ -437,6 +437,10 @@ namespace SyreVel.Menu
         /// </summary>
         public void DoOnLeaderboardDownloaded()
         {
+            if (EntryList == null)
+            {
+                return;
+            }
             foreach (LeaderboardEntry entry in EntryList)
             {
                 entry.Prepare(_mainMenu.Level.MainLayer);
