@@ -605,10 +605,10 @@ namespace SyreVel.Menu
             {
                 GameJnG.IsDrunkenEffectEnabled = false;
             }
-            if (State == ShopMenuState.Hidden)
+            if ((State == ShopMenuState.Hidden) || (State == ShopMenuState.ShowingFromLevel))
             {
-                // The level camera zoom is saved only when coming from fully hidden, so calling
-                // Show during a transition does not overwrite the saved zoom with a shop zoom.
+                // The level camera zoom is saved only when coming from fully hidden or from the
+                // level fade, so calling Show during a transition does not overwrite the saved zoom with a shop zoom.
                 _originalCameraZoom = GameCore.GameLevel.Camera.Zoom;
             }
             _targetCameraZoom = 1f;            
