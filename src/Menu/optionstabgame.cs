@@ -116,7 +116,7 @@ namespace SyreVel.Menu
             {   // hrac 1
                 // While on a gamepad, each click moves to the next connected pad, skipping pads
                 // already taken. When none is found (a negative number) the controller falls to
-                // Mouse, and the next click goes on to Gamepad again.
+                // Mouse, and the next click goes on to Keyboard.
                 if( Options.PlayerController[ 0 ] == GameInput.PlayerControllerEnum.Gamepad )
                 {
                     // Passing the current pad number as well means the search does not return the
@@ -125,6 +125,8 @@ namespace SyreVel.Menu
                     if( Options.GamePadNumber[ 0 ] < 0 )
                     {
                         Options.PlayerController[ 0 ] = GameInput.PlayerControllerEnum.Mouse;
+                        if( Options.PlayerController[ 1 ] == GameInput.PlayerControllerEnum.Mouse )
+                            Options.PlayerController[ 1 ] = GameInput.PlayerControllerEnum.Keyboard;
                     }
                 }
                 else if( Options.PlayerController[ 0 ] < GameInput.PlayerControllerEnum.Gamepad )
@@ -154,6 +156,8 @@ namespace SyreVel.Menu
                     if( Options.GamePadNumber[ 1 ] < 0 )
                     {
                         Options.PlayerController[ 1 ] = GameInput.PlayerControllerEnum.Mouse;
+                        if( Options.PlayerController[ 0 ] == GameInput.PlayerControllerEnum.Mouse )
+                            Options.PlayerController[ 0 ] = GameInput.PlayerControllerEnum.Keyboard;
                     }
                 }
                 else if( Options.PlayerController[ 1 ] < GameInput.PlayerControllerEnum.Gamepad )
