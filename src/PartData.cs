@@ -1760,7 +1760,14 @@ namespace SyreVel
 					else if (iniFile.KeyEquals("path_template"))
 					{
 						PartData originalData = GameCore.GetPartData(iniFile.Value, true);
-						currentData.CopyValuesAsPathTemplate(originalData);
+						if (originalData != null)
+						{
+							currentData.CopyValuesAsPathTemplate(originalData);
+						}
+						else
+						{
+							iniFile.LogErr("Unable to find [path_template = {0}]", iniFile.Value);
+						}
 					}
 					else if (iniFile.KeyEquals("detach"))
 					{
@@ -2133,9 +2140,10 @@ namespace SyreVel
 						currentData.SetUsePolygonData(true);
 						currentData.PolygonData.TopAtlasId = iniFile.Value;
 					}
-					else if (iniFile.KeyEquals("poly_top_frame") && iniFile.TryGetIntArray(1, 999, out currentData.PolygonData.TopAtlasFrameArray))
+					else if (iniFile.KeyEquals("poly_top_frame") && iniFile.TryGetIntArray(1, 999, out intArray))
 					{
 						currentData.SetUsePolygonData(true);
+						currentData.PolygonData.TopAtlasFrameArray = intArray;
 					}
 					else if (iniFile.KeyEquals("poly_top_texture"))
 					{
