@@ -264,7 +264,7 @@ namespace SyreVel
                 else if (Data.ColorMode == ColorMode.ParentAlpha && ParentObject != null)
                     particle.StartupColor = new Color(255, 255, 255, (int)(Data.StartAlphaRange.GetRandom() * ParentObject.Alpha / 255f));
                 else if (Data.ColorMode == ColorMode.ParentRGB && ParentObject != null)
-                    particle.StartupColor = new Color(ParentObject.Color.R, (int)particle.StartupColor.G, (int)particle.StartupColor.B, Data.StartAlphaRange.GetRandom());
+                    particle.StartupColor = new Color(ParentObject.Color.R, (int)ParentObject.Color.G, (int)ParentObject.Color.B, Data.StartAlphaRange.GetRandom());
                 else
                     particle.StartupColor = new Color(255, 255, 255, Data.StartAlphaRange.GetRandom());
                 if (particle.BlendMode == BlendModeEnum.Additive)
