@@ -77,6 +77,7 @@ namespace SyreVel
             copy.SamplerState = SamplerState;
             copy.CreatePhysBody = CreatePhysBody;
             copy.PivotOffset = PivotOffset;
+            copy.UseAtlasPivot = UseAtlasPivot;
 
             if (VertextArray != null)
             {
