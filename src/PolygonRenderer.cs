@@ -311,7 +311,7 @@ namespace SyreVel
                 }
                 else if (i >= VertexList.Count - 3)
                 {
-                    average = VertexList[i + 1].Position - VertexList[i].Position;
+                    average = VertexList[i + 1 < VertexList.Count ? i + 1 : i - 1].Position - VertexList[i].Position;
                     if (average != Vector2.Zero) average.Normalize();
                     average = new Vector2(-average.Y, average.X);
                 }
@@ -508,7 +508,7 @@ namespace SyreVel
                             break;
                         case PolygonTextureMappingModeEnum.FixedHeight:
                             arrayVertices[i].TextureCoordinate.X = arrayVertices[i].Position.X / Data.Texture.Width;
-                            arrayVertices[i].TextureCoordinate.Y = i % 2 == 0 ? _frameUVBottomRight.X : _frameUVTopLeft.X;
+                            arrayVertices[i].TextureCoordinate.Y = i % 2 == 0 ? _frameUVBottomRight.Y : _frameUVTopLeft.Y;
                             break;
 
                         case PolygonTextureMappingModeEnum.FixedRect:
