@@ -73,6 +73,9 @@ namespace SyreVel
         {
             RigidBody rigidBody = null;
             rigidBody = new RigidBody(go);
+            rigidBody._physWorld = _physWorld;
+            rigidBody._isSensor = _isSensor;
+            rigidBody._localCenter = _localCenter;
             rigidBody.OnCollisionEnabled = OnCollisionEnabled;
 
             if (_body != null)
@@ -85,7 +88,7 @@ namespace SyreVel
             
             rigidBody.SetPhysClass(PhysClass);
             rigidBody.Scale = Scale;
-            rigidBody.Mass = _mass;
+            rigidBody.Mass = ConvertUnits.ToDisplayUnits(_mass);
             rigidBody.Friction = _friction;
             rigidBody.Restitution = _restitution;
             rigidBody.ResetDynamics();
@@ -204,8 +207,8 @@ namespace SyreVel
 
         internal void UpdateHitGroups()
         {
+            _body.CollisionCategories = _physClass;
             HitTo = _hitTo;
-            SetPhysClass(_physClass);
         }
 
         public PhysClass HitTo
@@ -500,8 +503,10 @@ namespace SyreVel
 
                 if (fix.Shape.ShapeType == ShapeType.Polygon)
                 {
-                    (newShape as PolygonShape).Vertices.Scale(new Vector2(scaleFactor.X, scaleFactor.Y));
-                    (newShape as PolygonShape).Vertices.ForceCounterClockWise();
+                    var scaledVertices = new Vertices((newShape as PolygonShape).Vertices);
+                    scaledVertices.Scale(new Vector2(scaleFactor.X, scaleFactor.Y));
+                    scaledVertices.ForceCounterClockWise();
+                    (newShape as PolygonShape).Vertices = scaledVertices;
                 }
                 else if (fix.Shape.ShapeType == ShapeType.Circle)
                 {
@@ -719,9 +724,10 @@ namespace SyreVel
             {
                 case JointType.Revolute:
                     // CollideConnected false stops the two joined bodies from colliding with each
-                    // other. Joint types not listed create nothing.
+                    // other. Joint types not listed create nothing. Revolute anchors come relative to
+                    // each body in simulation units; weld anchors are world points in display units.
                     JointFactory.CreateRevoluteJoint(_physWorld, _body, rigidBody._body,
-                        ConvertUnits.ToSimUnits(myLocalAnchor), ConvertUnits.ToSimUnits(otherLocalAnchor), true).CollideConnected
+                        myLocalAnchor, otherLocalAnchor, false).CollideConnected
                         = false;
                     break;
                 case JointType.Distance:

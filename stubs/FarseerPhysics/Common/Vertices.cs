@@ -1,4 +1,6 @@
 // Stand-in for the Farseer Physics Engine, handing the physics on to Aether.Physics2D.
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
 using AetherVertices = nkast.Aether.Physics2D.Common.Vertices;
 
 namespace FarseerPhysics.Common
@@ -8,5 +10,12 @@ namespace FarseerPhysics.Common
     /// </summary>
     public class Vertices : AetherVertices
     {
+        public Vertices()
+        {
+        }
+
+        public Vertices(IList<Vector2> vertices) : base(vertices)
+        {
+        }
     }
 }

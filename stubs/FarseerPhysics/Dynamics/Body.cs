@@ -10,7 +10,6 @@ using AetherBodyType = nkast.Aether.Physics2D.Dynamics.BodyType;
 using AetherCategory = nkast.Aether.Physics2D.Dynamics.Category;
 using AetherFixture = nkast.Aether.Physics2D.Dynamics.Fixture;
 using AetherJointEdge = nkast.Aether.Physics2D.Dynamics.Joints.JointEdge;
-using AetherPolygonShape = nkast.Aether.Physics2D.Collision.Shapes.PolygonShape;
 
 namespace FarseerPhysics.Dynamics
 {
@@ -250,13 +249,10 @@ namespace FarseerPhysics.Dynamics
         }
 
         /// <summary>
-        /// Attaches a copy of the shape. The game edits a polygon's vertices in place (scale,
-        /// winding), so Aether rebuilds the polygon's normals and mass from them first.
+        /// Attaches a copy of the shape.
         /// </summary>
         public Fixture CreateFixture(Shape shape)
         {
-            if (shape.Aether is AetherPolygonShape polygon)
-                polygon.Vertices = polygon.Vertices;
             return Attach(body => body.CreateFixture(shape.Aether));
         }
 

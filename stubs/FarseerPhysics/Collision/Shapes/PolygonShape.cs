@@ -14,8 +14,12 @@ namespace FarseerPhysics.Collision.Shapes
         }
 
         /// <summary>
-        /// The shape's own vertex list, so changes made to it in place reach the shape.
+        /// The shape's vertex list; setting it makes Aether rebuild the normals and mass.
         /// </summary>
-        public AetherVertices Vertices => ((AetherPolygonShape)Aether).Vertices;
+        public AetherVertices Vertices
+        {
+            get => ((AetherPolygonShape)Aether).Vertices;
+            set => ((AetherPolygonShape)Aether).Vertices = value;
+        }
     }
 }
