@@ -113,7 +113,7 @@ namespace SyreVel.Script
                 return;
             }
             float angleToHero = MyObject.GetRotationToNearestHero().RadToDeg();
-            float worldRotation = MyObject.ParentObject.WorldRotation.RadToDeg();
+            float worldRotation = MyObject.ParentObject != null ? MyObject.ParentObject.WorldRotation.RadToDeg() : 0f;
             // The arc is relative to the parent, so it is shifted by the parent's world rotation
             // every tick. For example, arc -90..90 with the parent at 30 gives -60..120.
             IntRange arc = _aimAngleRange + worldRotation;
