@@ -58,7 +58,7 @@ namespace SyreVel.Script
         private void Update(float elapsedTime)
         {
             GameObject mainPart = MyObject.GetMainPart();
-            float newRotationX = (MyObject.Velocity.X - (_compensateScroll ? MyLayer.ScrollSpeed.X : 0)) * Utils.Cos(mainPart.WorldRotation) - MyObject.Velocity.Y * Utils.Sin(mainPart.WorldRotation);
+            float newRotationX = (MyObject.Velocity.X - (_compensateScroll ? MyLayer.ScrollSpeed.X : 0)) * Utils.Cos(mainPart.WorldRotation) + MyObject.Velocity.Y * Utils.Sin(mainPart.WorldRotation);
 
             MyObject.SetRotation((newRotationX * _velocityFactor).DegToRad());
         }
