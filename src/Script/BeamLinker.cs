@@ -286,16 +286,22 @@ namespace SyreVel.Script
 				{
 					_fromEffectObject.IsVisible = MyObject.IsVisible;
 					_fromEffectObject.SetPosition(_fromObject.WorldPosition);
-					// The effects turn with the physics body, which needs _physObject. Having both
-					// effects and phys_id guarantees it exists.
-					_fromEffectObject.SetRotation(_physObject.WorldRotation);
+					// The effects turn with the physics body, which needs _physObject. Without it
+					// they keep their current rotation.
+					if (_physObject != null)
+					{
+						_fromEffectObject.SetRotation(_physObject.WorldRotation);
+					}
 				}
 
 				if (_toObject != null && _toEffectObject != null)
 				{
 					_toEffectObject.IsVisible = MyObject.IsVisible;
 					_toEffectObject.SetPosition(_toObject.WorldPosition);
-					_toEffectObject.SetRotation(_physObject.WorldRotation);
+					if (_physObject != null)
+					{
+						_toEffectObject.SetRotation(_physObject.WorldRotation);
+					}
 				}
 
 				UpdatePhys(elapsedTime);
