@@ -87,9 +87,9 @@ namespace SyreVel.Script
 
         public static BehaviorScript CreateFromType(GameObject gameObject, Type t)
         {
-            // Only the exact BehaviorScript type passes this check, and MyObject is not set on the
-            // result.
-            if (t != null && t == typeof(BehaviorScript))
+            // Only concrete types deriving from BehaviorScript pass this check, and MyObject is not
+            // set on the result.
+            if (t != null && !t.IsAbstract && typeof(BehaviorScript).IsAssignableFrom(t))
             {
                 return (BehaviorScript)Activator.CreateInstance(t);
             }
@@ -324,12 +324,12 @@ namespace SyreVel.Script
 
         /// <summary>
         /// One value is grey with full alpha, two are grey plus alpha, three are RGB, four or more
-        /// are RGBA; an empty array is not handled by any case.
+        /// are RGBA; an empty array uses the default.
         /// </summary>
         public Color ParamColor(string name, Color defaultValue)
         {
             var a = ParamArray(name);
-            if (a != null)
+            if (a != null && a.Length > 0)
             {
                 switch (a.Length)
                 {
