@@ -247,11 +247,12 @@ namespace SyreVel.Script
 						}
 					}
 					// Mirrored objects have their rotation negated.
+					float objectRotation = rotation;
 					if(_layer != 0 && createdObject.Scale.X < 0.0f)
 					{
-						rotation *= -1.0f;
+						objectRotation *= -1.0f;
 					}
-					createdObject.SetRotation(rotation);
+					createdObject.SetRotation(objectRotation);
 					if(_scaleXY == true)
 					{
 						// Uses a single random factor for both axes, taken between the FromX and
