@@ -51,9 +51,13 @@ namespace SyreVel.Script {
               go = mode0.GetChildByIdDeep(id);
               if (go == null) {
                 // Deep lookup misses are skipped. A flat lookup or a special id that gives null is
-                // still added.
+                // skipped below.
                 continue;
               }
+            }
+
+            if (go == null) {
+              continue;
             }
 
             if (!result.Contains(go)) {
