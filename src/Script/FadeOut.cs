@@ -33,8 +33,9 @@ namespace SyreVel.Script
 		{
 			if (Utils.ChangeValueToTarget(ref _alphaPecent, 0f, _fadeSpeed * elapsedTime))
 			{
-				// Only OnUpdate is removed here; the editor handler stays subscribed.
+				// Both the runtime and editor handlers are removed here.
 				MyObject.OnUpdate -= new GameObject.OnUpdateHandler(Update);
+				MyObject.OnEditorUpdate -= new GameObject.OnUpdateHandler(Update);
 				StartExit();
 			} 
 			MyObject.SetFadeAlpha(_alphaPecent, true);
