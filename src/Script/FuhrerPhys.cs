@@ -57,7 +57,7 @@ namespace SyreVel.Script
         {
             // In the editor, dragging this object with Control held moves the linked objects by
             // the same offset.
-            if (_oldTrans != null && editor.CurrentObject == MyObject && _oldTrans.Position != MyObject.Position && GameInput.ControlDown)
+            if (_oldTrans != null && MyObject.LinkedObjectList != null && editor.CurrentObject == MyObject && _oldTrans.Position != MyObject.Position && GameInput.ControlDown)
             {
                 foreach (GameObject o in MyObject.LinkedObjectList)
                 {
