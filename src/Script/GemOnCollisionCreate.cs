@@ -18,6 +18,7 @@ public class GemOnCollisionCreate : ItemBehaviorCreateBase
     {
         if (item != null)
         {
+            item.OnHitCollision -= OnHitCollision;
             item.OnHitCollision += OnHitCollision;
         }
     }
