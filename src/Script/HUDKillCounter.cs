@@ -30,8 +30,8 @@ namespace SyreVel.Script
 		/// </summary>
 		private void OnObjectKill( GameObject go )
 		{
-			// Throws until OnActivate has created the counter, if a matching kill comes first.
-			if ( go.PartData == _wantedPartData && _hudCounter.RaiseValue( 1 ) )
+			// Matching kills before OnActivate has created the counter are ignored.
+			if ( go.PartData == _wantedPartData && _hudCounter != null && _hudCounter.RaiseValue( 1 ) )
 			{
 				StartExit() ;
 			}
