@@ -23,6 +23,7 @@ namespace SyreVel.Script
             // Re-applies the stored mode; SetMode does nothing when the mode is unchanged, so no
             // sound plays here for a repeated value.
             SetMode(_mode);
+            _targetOffset = _mode == 0 ? new Vector2(0, 0) : new Vector2(500, 0);
 
             if (_centerObject != null)
                 _centerObject.Destroy();
