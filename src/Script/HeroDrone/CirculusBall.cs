@@ -74,7 +74,9 @@ namespace SyreVel.Script.HeroDrone
 		private void DoHit(GameObject go)
 		{
 			// The push follows the drone's last movement direction, with strength 1000.
-			go.ApplyLinearImpulse(Vector2.Normalize(this.MyObject.Position - this.MyObject.OldPosition) * 1000f);
+			Vector2 move = this.MyObject.Position - this.MyObject.OldPosition;
+			if (move != Vector2.Zero)
+				go.ApplyLinearImpulse(Vector2.Normalize(move) * 1000f);
 			if (!go.IsImmortal && !go.IsKilled)
 			{
 				// The timer resets only when damage is dealt, so immortal or killed objects do not
