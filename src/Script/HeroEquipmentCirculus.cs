@@ -106,6 +106,9 @@ namespace SyreVel.Script
             _ballList = GameCore.Allocator.GetGameObjectList(_ballCount);
 
             MyObject.IsRotationFixed = true;
+            // The group starts back at the hero origin so growth positions carry the drone
+            // centre offset only once.
+            MyObject.SetPosition(Vector2.Zero);
 
             for (int i = 0; i < _ballCount; i++)
             {
