@@ -93,6 +93,7 @@ public abstract class GemableItemBehavior : ItemBehaviorScript
         BonusChanceToLightning  = 0;
         BonusChanceToWave       = 0;
         DynamoCount       = 0;
+        DynamoDamageFromTotalDPS = 0f;
         BonusCriterionFactor     = 0f;
         BonusAnglerManglerFactor = 0f;
         StreamAngleRandom = 0;

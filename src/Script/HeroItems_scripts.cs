@@ -48,8 +48,9 @@ namespace SyreVel.Script
 				behavior.StreamAngleRandom += Utils.DegToRad(Param("stream_angle_random"));
 
 				behavior.DynamoCount += ParamInt("dynamo_count");
-				// Plain assignment, not addition: the last item applied sets the value.
-				behavior.DynamoDamageFromTotalDPS = Param("dynamo_damage_from_total_dps") / 100;
+				// Plain assignment, not addition: the last item applied that has the parameter sets the value.
+				if (HasParam("dynamo_damage_from_total_dps"))
+					behavior.DynamoDamageFromTotalDPS = Param("dynamo_damage_from_total_dps") / 100;
 				behavior.BonusCriterionFactor += Param("criterion_factor") / 100;
 				behavior.BonusAnglerManglerFactor += Param("angler_mangler_factor") / 100;
 				behavior.BonusChanceToBurn += ParamInt("chance_to_burn");
