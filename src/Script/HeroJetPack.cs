@@ -269,6 +269,7 @@ namespace SyreVel.Script
 			{
 				this._state = HeroJetPack.StateEnum.ControledByPlayer;
 				this.MyObject.PhysClass = PhysClass.JetPack;
+				this._isWaitingToShip = false;
 			}
 			else
 			{
