@@ -13,9 +13,9 @@ namespace SyreVel.Script.HeroShot {
             _hitTo = PhysClass.Wall | PhysClass.Enemy | PhysClass.Shield | PhysClass.Pickable | PhysClass.Weapon | PhysClass.Movable | PhysClass.Corpse;
             if (MyObject.MyItem != null) {
                 // The as-cast yields null if the item has no ItemWeapon, and the next line
-                // dereferences it.
+                // checks for that.
                 var itemWeapon = MyObject.MyItem.GetBehaviorByType(typeof(ItemWeapon)) as ItemWeapon;
-                if (itemWeapon.ExtraHitTo != PhysClass.Undefined) {
+                if (itemWeapon != null && itemWeapon.ExtraHitTo != PhysClass.Undefined) {
                     _hitTo = _hitTo | itemWeapon.ExtraHitTo;
                 }
             }
