@@ -469,7 +469,7 @@ namespace SyreVel.Script
             float myRot;
             if (MyObject.SpineConnector != null)
             {
-                myRot = Utils.DegToRad(MyObject.SpineConnector.GetWorldAngle());
+                myRot = Utils.DegToRad(MyObject.SpineConnector.GetWorldAngle() - 90);
             }
             else
             {
@@ -492,7 +492,7 @@ namespace SyreVel.Script
             if (MyObject.SpineConnector != null)
             {
                 MyObject.SpineConnector.SetAngle(
-                    Utils.RadToDeg(myRot - MyObject.ParentObject.WorldRotation), false);
+                    Utils.RadToDeg(myRot - MyObject.ParentObject.WorldRotation) + 90, false);
 
             }
             else
