@@ -574,9 +574,9 @@ public class ScreenBounce : BehaviorScript
                 Bounce(new Vector2(-1, 0));
             }
         }
-        else if (MyObject.WorldPosition.X <= MyObject.MyCamera.ViewTopLeftInWorld.X - _bounceRadius)
+        else if (MyObject.WorldPosition.X <= MyObject.MyCamera.ViewTopLeftInWorld.X + _bounceRadius)
         {
-            MyObject.SetPosition(MyObject.MyCamera.ViewTopLeftInWorld.X - _bounceRadius, MyObject.WorldPosition.Y);
+            MyObject.SetPosition(MyObject.MyCamera.ViewTopLeftInWorld.X + _bounceRadius, MyObject.WorldPosition.Y);
             if (MyObject.Velocity.X < 0)
             {
                 MyObject.SetVelocity(MyObject.Velocity.X * -1, MyObject.Velocity.Y);
@@ -791,7 +791,7 @@ public class OnCollisionCreate : CreateObjectBehavior
                 rotation = Utils.GetRotationTo(MyObject.GetMainPart().WorldPosition, contactPoint);
                 break;
             case 4: //collision rot + 180
-                rotation = collisionObject.Rotation + MathHelper.Pi;
+                rotation = collisionObject != null ? collisionObject.Rotation + MathHelper.Pi : -999;
                 break;
             default:
                 // Passed on unchanged to the create call when no normal mode applies.
