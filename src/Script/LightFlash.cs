@@ -20,7 +20,7 @@ namespace SyreVel.Script
 				MyObject.OnEditorUpdate += new GameObject.OnUpdateHandler(Update);
 			}
 			_timer = 0;
-			if (_fadeInTime >= 0)
+			if (_fadeInTime > 0)
 			{
 				MyObject.Alpha = 0;
 			}
@@ -61,7 +61,7 @@ namespace SyreVel.Script
 			{
 				if (!_bFadeOutByLifeTime)
 				{
-					float alpha = MyObject.CurrentState.Color.A - (_timer / _fadeOutTime);
+					float alpha = MyObject.CurrentState.Color.A * (1f - (_timer / _fadeOutTime));
 					if (alpha <= 0)
 					{
 						if (_bDestroyOnFadeOut)
