@@ -115,7 +115,10 @@ namespace SyreVel.Script
 				for (int i = 0; i < amount - 1; i++)
 				{
 					p += vect * len2;
-					particle = MyObject.Emitter.Emit();
+					Particle next = MyObject.Emitter.Emit();
+					if (next == null)
+						break;
+					particle = next;
 					particle.Position = p;
 
 					particle.Position +=
@@ -126,11 +129,14 @@ namespace SyreVel.Script
 				}
 			}
 			Particle endParticle = MyObject.Emitter.Emit();
-			endParticle.Position = endPos;
-			endParticle.SpriteColor = new Color(endParticle.SpriteColor, 0);
-			// Uses the last emitted particle's velocity; with amount of 1 or less that is the
-			// transparent start particle.
-			endParticle.StartupVelocity = particle.StartupVelocity * 1.2f;
+			if (endParticle != null)
+			{
+				endParticle.Position = endPos;
+				endParticle.SpriteColor = new Color(endParticle.SpriteColor, 0);
+				// Uses the last emitted particle's velocity; with amount of 1 or less that is the
+				// transparent start particle.
+				endParticle.StartupVelocity = particle.StartupVelocity * 1.2f;
+			}
 			MyObject.Emitter.StripLine.ParentTransformation = null;
 			MyObject.Emitter.StripLine.IsTextureCoordYFixed = true;
 			_isBuilded = true;
