@@ -337,7 +337,10 @@ namespace SyreVel.Script.Man
                 GameObject newObject = MyObject.SwitchToObject("man_drown", false, _switchOffset, SwitchObjectKillModeEnum.Destroy);
                 // The drowning body keeps its momentum at 40 percent, e.g. a speed of 250 becomes
                 // 100.
-                newObject.SetVelocity(newObject.Velocity / 2.5f);
+                if (newObject != null)
+                {
+                    newObject.SetVelocity(newObject.Velocity / 2.5f);
+                }
             }
         }
     }

@@ -179,7 +179,8 @@ namespace SyreVel.Script.Man
                     if (Utils.GetRandom(5) == 0)
                     {
                         var jetObject = MyObject.SwitchToObject(_jetpackId, true, _switchOffset, SwitchObjectKillModeEnum.Destroy);
-                        jetObject.Position.Y -= 16f;
+                        if (jetObject != null)
+                            jetObject.Position.Y -= 16f;
                         return;
                     }
                     else

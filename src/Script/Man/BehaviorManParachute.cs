@@ -85,7 +85,7 @@ namespace SyreVel.Script.Man {
                 // The new object appears 70 units above; Parachute undoes this with a +70 offset
                 // when landing.
                 _switchOffset = new Vector2(0, -70);
-                MyObject.SwitchToObject("man_parachute", true, _switchOffset, SwitchObjectKillModeEnum.Destroy).SetVelocity(
+                MyObject.SwitchToObject("man_parachute", true, _switchOffset, SwitchObjectKillModeEnum.Destroy)?.SetVelocity(
                     MyObject.VelocityX * 0.8f,
                     MyObject.VelocityY / 3f);
             }
@@ -145,7 +145,7 @@ namespace SyreVel.Script.Man {
 
             if (_state == ManStateEnum.Fall) {
                 if (MyObject.VelocityY >= 0) {
-                    MyObject.SwitchToObject("man_jetpack_gun", true, _switchOffset, SwitchObjectKillModeEnum.Destroy).SetVelocity(
+                    MyObject.SwitchToObject("man_jetpack_gun", true, _switchOffset, SwitchObjectKillModeEnum.Destroy)?.SetVelocity(
                         MyObject.VelocityX * 0.8f,
                         MyObject.VelocityY * 0.8f);
                 }
