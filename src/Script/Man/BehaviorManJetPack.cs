@@ -229,6 +229,8 @@ namespace SyreVel.Script.Man {
         }
 
         protected void OnShockHit(DamageTypeEnum damageType, Vector2 physForce, GameObject hittingObject) {
+            if (_ejectMode) return;
+
             // get salto force
             var strength = Math.Max(Math.Abs(physForce.X), Math.Abs(physForce.Y));
             // Caps the knockback strength at 1000 so huge blasts don't throw bodies off-screen.
@@ -250,6 +252,11 @@ namespace SyreVel.Script.Man {
         }
 
         protected void OnHitBegin(ref float damage, DamageTypeEnum damageType, GameObject hittingObject) {
+            // The ejected soldier is immortal, so its damage is zeroed.
+            if (_ejectMode) {
+                damage = 0f;
+                return;
+            }
             // Zero or negative damage, such as from blocked hits, triggers no death.
             if (damage <= 0) return;
 
