@@ -98,7 +98,7 @@ namespace SyreVel.Script
 				if (dist > _startRadius || dist < _stopRadiusRange.To)
 					_speedMode = -1;
 			}
-			else if (dist <= _startRadius)
+			else if (dist <= _startRadius && dist >= _stopRadiusRange.To)
 			{
 				_speedMode = 1;
 				if (_moveState != null)
