@@ -66,7 +66,7 @@ namespace SyreVel.Script
                 }
                 else
                 {
-                    _targetRotation = _startRotation + _maxRotationLeft;
+                    _targetRotation = _startRotation - _maxRotationLeft;
                 }
 
                 if(_soundIdArray != null)
