@@ -17,7 +17,7 @@ namespace SyreVel.Script
 		{
 			base.Init();
 
-			// link_delay is in milliseconds; it is converted to seconds on the first delayed
+			// link_delay is in milliseconds; it is converted to seconds on each delayed
 			// trigger.
 			_timer = ParamRandom("link_delay");
 			_destroy = ParamBool("destroy");
@@ -54,6 +54,7 @@ namespace SyreVel.Script
 			{
 				SendLink();
 				MyObject.OnUpdate -= OnUpdate;
+				_timer = ParamRandom("link_delay");
 			}
 		}
 
