@@ -14,7 +14,7 @@ namespace SyreVel.Script
 		private void OnUpdate( float elapsedTime )
 		{
 			// A negative change speed snaps the scroll to the target at once. Either way, the
-			// handler unsubscribes after the target is reached, so later events have no effect.
+			// handler unsubscribes after the target is reached, until a later speed event resubscribes it.
 			if ( _changeSpeed < 0 || Utils.ChangeValueToTarget( ref MyObject.MyLayer.MyLevel.ScrollSpeed.X, _targetSpeed, _changeSpeed * elapsedTime ) )
 			{
 				MyObject.MyLayer.MyLevel.ScrollSpeed.X = _targetSpeed;
@@ -28,6 +28,8 @@ namespace SyreVel.Script
 			{
 				// Event values are integers, so the speeds are whole numbers.
 				_targetSpeed = behEvent.ValueInt;
+				MyObject.OnUpdate -= OnUpdate;
+				MyObject.OnUpdate += OnUpdate;
 			}
 			else if ( Utils.Equals( behEvent.Name, "change_speed" ) )
 			{
