@@ -67,9 +67,9 @@ namespace SyreVel.Script
                 {
                     int rot = (int)Utils.RadToDeg(MyObject.GetRotationToTarget(targetList[i]));
                     // Makes the target angle relative to this object's own world rotation. The
-                    // result is not wrapped into 0..359, so angles that fall below 0 are out of
-                    // the arc.
+                    // result is wrapped into 0..359 before it is tested against the arc.
                     rot -= ((int)Utils.RadToDeg(MyObject.WorldRotation)) % 360;                    
+                    rot = ((rot % 360) + 360) % 360;
                     if (rot < _aimArcRange.From || rot > _aimArcRange.To)
                     {
                         targetList.RemoveAt(i);
