@@ -103,7 +103,7 @@ namespace SyreVel.Script
 				float deltaY = hero.MyObject.WorldPosition.Y - MyObject.WorldPosition.Y;
 				if ( deltaY < -huntSlowZone )
 				{
-					velocityToHero.Y -= huntAcceleration;
+					velocityToHero.Y -= _huntMaxSpeed.Y * 2 * elapsedTime;
 					if ( velocityToHero.Y < -_huntMaxSpeed.Y )
 					{
 						velocityToHero.Y = -_huntMaxSpeed.Y;
