@@ -82,6 +82,7 @@ namespace SyreVel.Script
 			}
 
 			HackPathZeroSpeed();
+			MyObject.SpeedKeyValue.OnEndValueReached -= OnSpeedReached;
 			MyObject.SpeedKeyValue.OnEndValueReached += OnSpeedReached;
 
 			if ( MyObject.AngleKeyValue == null )
@@ -111,6 +112,7 @@ namespace SyreVel.Script
 			{
 				MyObject.PathFollowMode = MyObject.PartData.PathFollowMode;
 				HackPathAngle();
+				MyObject.AngleKeyValue.OnEndValueReached -= OnAngleReached;
 				MyObject.AngleKeyValue.OnEndValueReached += OnAngleReached;
 			}
 			else
