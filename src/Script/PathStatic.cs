@@ -52,6 +52,12 @@ namespace SyreVel.Script
 		{
 			// A new path restarts the camera reference from the current position.
 			_startCameraX = MyObject.MyCamera.Position.X;
+
+			if ( MyObject.MyPath != null )
+			{
+				MyObject.OnUpdateBegin -= OnUpdateBegin;
+				MyObject.OnUpdateBegin += OnUpdateBegin;
+			}
 		}
 	}
 }
