@@ -125,6 +125,9 @@ namespace SyreVel.Script
             }
             else
             {
+                if (MyObject.PolygonRenderer.Data.Texture == null)
+                    return;
+
                 width = MyObject.PolygonRenderer.Data.Texture.Width;
                 height = MyObject.PolygonRenderer.Data.Texture.Height;
             }
