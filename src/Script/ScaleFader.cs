@@ -40,6 +40,8 @@ namespace SyreVel.Script
             // scale.
             if (_timer.ChangeValueToTarget(_duration, elapsedTime))
             {
+                MyObject.OnUpdate -= OnUpdate;
+                MyObject.OnEditorUpdate -= OnUpdate;
                 StartExit();
             }
             MyObject.SetScale(_originalScale + (_deltaScale * (_timer / _duration)));
