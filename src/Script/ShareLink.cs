@@ -50,6 +50,7 @@ namespace SyreVel.Script
 					// Unsubscribes on destroy so linked objects no longer call into a destroyed
 					// object.
 					MyObject.LinkedObjectList[i].OnLink -= OnSharedLink;
+					MyObject.LinkedObjectList[i].OnReRegisterEvents -= OnReRegisterEvents;
 				}
 			}
 		}
