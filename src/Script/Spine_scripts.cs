@@ -88,8 +88,8 @@ namespace SyreVel.Script
 		private bool _newLoop;
 
 		/// <summary>
-		/// The loop count and the first delay are drawn here, but StartNewLoop is called at once,
-		/// so the first play does not wait for begin_delay.
+		/// The loop count and the first delay are drawn here; the first play waits for begin_delay,
+		/// and starts at once when that delay is zero.
 		/// </summary>
 		public override void RegisterEvents()
 		{
@@ -97,7 +97,10 @@ namespace SyreVel.Script
 			MyObject.OnSpineAnimCompleted += OnSpineAnimCompleted;
 			_loopCount = _loopCountRange.GetRandom();
 			_loopTimer = _beginDelayRange.GetRandom();
-			StartNewLoop();
+			if (_loopTimer > 0)
+				_newLoop = true;
+			else
+				StartNewLoop();
 		}
 
 		public override void Init()
@@ -134,7 +137,7 @@ namespace SyreVel.Script
 
 		private void OnSpineAnimCompleted(Int32 trackIndex, Int32 loopCount)
 		{
-			if (trackIndex == MyObject.PartData.SpineTrack)
+			if (trackIndex == MyObject.PartData.SpineTrack && !_newLoop)
 			{
 				// Endless only when the range is the single value 999; a range such as 999..1000
 				// is counted down like any other. With a count of 3, the second and third
@@ -200,14 +203,16 @@ namespace SyreVel.Script
 		}
 
 		/// <summary>
-		/// The timer is never reset or unsubscribed here, so once it reaches zero DoAction runs on
-		/// every later update.
+		/// Once the timer reaches zero, DoAction runs once and the update is unsubscribed.
 		/// </summary>
 		public void OnUpdate(Single elapsedTime)
 		{
 			_safeTimer -= elapsedTime;
 			if (_safeTimer <= 0)
+			{
+				MyObject.OnUpdate -= OnUpdate;
 				DoAction();
+			}
 		}
 	}
 
