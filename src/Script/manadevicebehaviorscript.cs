@@ -245,9 +245,10 @@ namespace SyreVel.Script
 
 		public override void OnActivated()
 		{
+			bool wasActive = _isActive;
 			base.OnActivated();
 			// Heat is added only when this activation started a burst.
-			if (_isActive)
+			if (!wasActive && _isActive)
 			{
 				MyHero.AddHeat(100f);
 			}
