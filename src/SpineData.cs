@@ -54,7 +54,7 @@ namespace SyreVel
                     SkeletonBinary skeletonBinary = new SkeletonBinary(new Atlas[] { Atlas });
                     using (Stream stream = GameContent.GetFileStream(SkeletonFileName))
                     {
-                        SkeletonData = skeletonBinary.ReadSkeletonData(SkeletonFileName); 
+                        SkeletonData = skeletonBinary.ReadSkeletonData(stream); 
                     } 
                 }
                 else

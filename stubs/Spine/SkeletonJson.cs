@@ -271,9 +271,9 @@ namespace Spine
         }
 
         /// <summary>Binary skeletons are not read by this stand-in: always throws.</summary>
-        public SkeletonData ReadSkeletonData(string path)
+        public SkeletonData ReadSkeletonData(Stream input)
         {
-            throw new NotSupportedException("Binary Spine skeletons are not read (export the skeleton as JSON): " + path);
+            throw new NotSupportedException("Binary Spine skeletons are not read (export the skeleton as JSON).");
         }
     }
 }
