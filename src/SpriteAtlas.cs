@@ -335,10 +335,10 @@ namespace SyreVel
                         iniFile.LogErr("Unefined Id");
                     else
                     {
-                        int[] intArray = new int[atlas.FrameCount];
                         int startFrame = iniFile.GetIntValue();
+                        int[] intArray = new int[Math.Max(0, atlas.FrameCount - startFrame)];
                         for (int i = startFrame; i < atlas.FrameCount; i++)
-                            intArray[i] = i;
+                            intArray[i - startFrame] = i;
                         atlas.AddAnim(iniFile.Id, intArray);
                     }  
                 }
