@@ -148,7 +148,7 @@ namespace SyreVel
                     if (Atlas.AnimFrames != null)
                         CreateAnimator(Atlas.AnimFrames[id], duration, true);
                 }
-                else
+                else if (Atlas.AnimFrames != null)
                     Animator.SetFrames(Atlas.AnimFrames[id], duration);
                 return true;
             }
@@ -173,7 +173,7 @@ namespace SyreVel
                 }
             }
 
-            Atlas.DrawFrame(spriteBatch, Frame, Color, matrix, Texture, lightFactor, blendMode);
+            Atlas?.DrawFrame(spriteBatch, Frame, Color, matrix, Texture, lightFactor, blendMode);
         }
 
         public void Draw(Transformation transform, SpriteBatch spriteBatch, BlendModeEnum blendMode = BlendModeEnum.Default)
