@@ -18,7 +18,7 @@ namespace SyreVel
 
         static TextBundle()
         {
-            _regex = new Regex("\\\\u(?<Value>[a-zA-Z0-9]{4})", RegexOptions.Compiled);
+            _regex = new Regex("\\\\u(?<Value>[a-fA-F0-9]{4})", RegexOptions.Compiled);
             _dictionary = new Dictionary<string, string>();
         }
 

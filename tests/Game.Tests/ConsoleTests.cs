@@ -122,6 +122,8 @@ namespace Game.Tests
                 Run("language de");
                 string[] german = _game.Get(() => texts.Keys.ToArray());
                 Assert.Equal("Zurueck", _game.Get(() => TextBundle.GetText("button_back")));
+                // Only a backslash-u with four hex digits is an escape; other text stays as written.
+                Assert.Equal("C:\\users \u00e9", TextBundle.Decoder("C:\\users \\u00e9"));
                 Run("language en");
                 Assert.Empty(_game.Get(() => texts.Keys.Except(german).ToArray()));
             }
