@@ -208,7 +208,9 @@ namespace SyreVel
             {
                 Transformation parentTransform = ParentTransformation.WorldTransformation;
                 _precalculatedWorldTransformation = GameCore.Allocator.GetTransformation();
-                _precalculatedWorldTransformation.Position = Vector2.Transform(Position, ParentTransformation.WorldMatrix);
+                _precalculatedWorldTransformation.Position = IsRotationFixed
+                    ? Position * parentTransform.Scale + parentTransform.Position
+                    : Vector2.Transform(Position, ParentTransformation.WorldMatrix);
                 _precalculatedWorldTransformation.Rotation = Rotation;
                 if (IsRotationFixed == false)
                 {
@@ -264,6 +266,7 @@ namespace SyreVel
 
         public Transformation(Transformation transformation)
         {
+            ClearTransformation(true);
             SetTransformation(transformation);
         }
 
