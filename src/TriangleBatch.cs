@@ -96,7 +96,7 @@ namespace SyreVel
                 }
 
                 _vertexArray[_vertexCount++] = new VertexPositionColor(
-                    new Vector3(vertices[i].X, vertices[i].Y, 0), new Color(i * 4, i * 4, i * 4));
+                    new Vector3(vertices[i].X, vertices[i].Y, 0), color);
             }
         }
 
