@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The Atarix handheld from the shop's cargo: Tetrix and the crate hack (JOBS.md 3.7e-g).</summary>
+    /// <summary>The Atarix handheld from the shop's cargo: Tetrix and the crate hack.</summary>
     [Collection("Game")]
     public class AtarixTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The debug console (JOBS.md §8-10, 12, 13): lines go through the console's own batch entry,
+    // The debug console: lines go through the console's own batch entry,
     // the path the ini `console =` lines take, and are parsed as if typed and run with Enter.
     [Collection("Game")]
     public class ConsoleTests

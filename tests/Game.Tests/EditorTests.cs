@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The level editor (JOBS.md §11) on a copy of Data/editor: opened with F12 in master mode,
+    // The level editor on a copy of Data/editor: opened with F12 in master mode,
     // driven by the keys and mouse clicks GameInput reads, one editor update per input frame.
     [Collection("Game")]
     public class EditorTests : IDisposable

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Leaderboards, achievements, medals and Steam stats (JOBS.md 2.6 and 7), with Steam up.</summary>
+    /// <summary>Leaderboards, achievements, medals and Steam stats, with Steam up.</summary>
     [Collection("Game")]
     public class LeaderboardTests
     {

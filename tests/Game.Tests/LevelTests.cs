@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Playing level_1 (JOBS.md §4): loading, a kill, the finish and a failure.</summary>
+    /// <summary>Playing level_1: loading, a kill, the finish and a failure.</summary>
     [Collection("Game")]
     public class LevelTests
     {

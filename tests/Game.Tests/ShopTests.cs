@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The shop (JOBS.md 3): buying, selling, upgrades, loadouts, item actions, the Mission screen,
+    // The shop: buying, selling, upgrades, loadouts, item actions, the Mission screen,
     // the test range, the MIA panel and End campaign, each through the handler its button calls.
     [Collection("Game")]
     public class ShopTests
