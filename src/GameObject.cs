@@ -1498,7 +1498,7 @@ namespace SyreVel
         }
         public void DefaultSprite(string atlasId, int frame = 0)
         {
-            CreateSpriteRenderer(atlasId, (string)null);
+            CreateSpriteRenderer(atlasId);
             Frame = frame;
         }
         public void DestroySpineRenderer()

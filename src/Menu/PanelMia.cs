@@ -51,12 +51,12 @@ namespace SyreVel.Menu
 			_atlasFrame = GameCore.GetSpriteAtlas("shop_panel");
 			_atlasBackground = GameCore.GetSpriteAtlas("shop_panel_bgr");
 			_buttonRestart = new Button(_shopMenu, ShopButtonType.Normal);
-			_buttonRestart.ParentTransformation = (Transformation)this;
+			_buttonRestart.ParentTransformation = this;
 			_buttonRestart.HasPressEffectEnabled = true;
 			_buttonRestart.OnClick += new Button.OnEventHandler(DoOnButtonRestartClick);
 			_buttonRestart.Position = new Vector2(50f, 460f);
 			_buttonExit = new Button(_shopMenu, ShopButtonType.Normal);
-			_buttonExit.ParentTransformation = (Transformation)this;
+			_buttonExit.ParentTransformation = this;
 			_buttonExit.HasPressEffectEnabled = true;
 			_buttonExit.OnClick += new Button.OnEventHandler(DoOnButtonExitClick);
 			_buttonExit.Position = new Vector2(50f, 500f);
@@ -176,33 +176,33 @@ namespace SyreVel.Menu
 			if (State == ShopMenuState.Hidden)
 				return;
 			_shopMenu.SpriteBatchBegin(true);
-			_atlasBackground.DrawFrame(_shopMenu.SpriteBatchLight, 0, Color.White, (Transformation)this, BlendModeEnum.Default);
-			_spriteRenderer.SetAtlas(_atlasFrame, (string)null);
+			_atlasBackground.DrawFrame(_shopMenu.SpriteBatchLight, 0, Color.White, this, BlendModeEnum.Default);
+			_spriteRenderer.SetAtlas(_atlasFrame);
 			// Frames 0 to 4 of the frame atlas are drawn in layers to make the panel border.
 			for (int index = 0; index <= 4; ++index)
 			{
 				_spriteRenderer.Frame = index;
-				_spriteRenderer.Draw((Transformation)this, _shopMenu.SpriteBatchLight, BlendModeEnum.Normal);
+				_spriteRenderer.Draw(this, _shopMenu.SpriteBatchLight, BlendModeEnum.Normal);
 			}
 			Transformation transformation = Transformation.CreateByPosition(Position + new Vector2(-160f, 45f));
-			_shopMenu.FontDefault.Write(_shopMenu.SpriteBatchLight, TextBundle.GetGameModeName(GameJnG.GameMode).ToUpper(), transformation.Position.X, transformation.Position.Y - 11f * Options.FontScale, ShopMenu.FONT_SCALE_PRICE_TV, new Color?(), TextAlign.Center, 0, 1f, -1f);
-			_shopMenu.FontDefault.Write(_shopMenu.SpriteBatchLight, TextBundle.GetText("mission_stat_title_mia"), transformation.Position.X, transformation.Position.Y + 100f, ShopMenu.FONT_SCALE_PRICE_TV, new Color?(), TextAlign.Center, 0, 1f, -1f);
-			string text1;
+			_shopMenu.FontDefault.Write(_shopMenu.SpriteBatchLight, TextBundle.GetGameModeName(GameJnG.GameMode).ToUpper(), transformation.Position.X, transformation.Position.Y - 11f * Options.FontScale, ShopMenu.FONT_SCALE_PRICE_TV, null, TextAlign.Center, 0, 1f, -1f);
+			_shopMenu.FontDefault.Write(_shopMenu.SpriteBatchLight, TextBundle.GetText("mission_stat_title_mia"), transformation.Position.X, transformation.Position.Y + 100f, ShopMenu.FONT_SCALE_PRICE_TV, null, TextAlign.Center, 0, 1f, -1f);
+			string description;
 			// Only the second hero is read when there are two players; the first hero is always
 			// read, so HeroList must not be empty.
 			if (GameJnG.PlayerCount > 1)
 			{
-				text1 = TextBundle.GetText("mia_panel_desc_P2");
+				description = TextBundle.GetText("mia_panel_desc_P2");
 				// The rank is lowercased and put before the name, as in "<rank> <name>", replacing
 				// each player placeholder.
-				string lowerLazy1 = Utils.ToLowerLazy(TextBundle.GetText(string.Format("hero_rank_{0}", GameJnG.HeroList[1].GetRank())));
-				text1 = text1.Replace("|player_name_2|", string.Format("{0} {1}", lowerLazy1, GameJnG.HeroList[1].PlayerName));
+				string rank2 = Utils.ToLowerLazy(TextBundle.GetText(string.Format("hero_rank_{0}", GameJnG.HeroList[1].GetRank())));
+				description = description.Replace("|player_name_2|", string.Format("{0} {1}", rank2, GameJnG.HeroList[1].PlayerName));
 			}
 			else
-				text1 = TextBundle.GetText("mia_panel_desc_P1");
-			string lowerLazy2 = Utils.ToLowerLazy(TextBundle.GetText(string.Format("hero_rank_{0}", GameJnG.HeroList[0].GetRank())));
-			string text2 = text1.Replace("|player_name_1|", string.Format("{0} {1}", lowerLazy2, GameJnG.HeroList[0].PlayerName));
-			_shopMenu.FontDefault.WrapWrite(_shopMenu.SpriteBatchLight, text2, transformation.Position.X - 120f, transformation.Position.Y + 150f, 235, ShopMenu.FONT_SCALE_LABEL, new Color?(), 1f, (int)(20f * Options.FontScale));
+				description = TextBundle.GetText("mia_panel_desc_P1");
+			string rank1 = Utils.ToLowerLazy(TextBundle.GetText(string.Format("hero_rank_{0}", GameJnG.HeroList[0].GetRank())));
+			description = description.Replace("|player_name_1|", string.Format("{0} {1}", rank1, GameJnG.HeroList[0].PlayerName));
+			_shopMenu.FontDefault.WrapWrite(_shopMenu.SpriteBatchLight, description, transformation.Position.X - 120f, transformation.Position.Y + 150f, 235, ShopMenu.FONT_SCALE_LABEL, null, 1f, (int)(20f * Options.FontScale));
 			_buttonRestart.Draw(_shopMenu.SpriteBatchLight);
 			_buttonExit.Draw(_shopMenu.SpriteBatchLight);
 			_shopMenu.SpriteBatchEnd(true);
