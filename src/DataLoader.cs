@@ -122,18 +122,18 @@ namespace SyreVel
         /// </summary>
         private static byte ApplyAlpha(byte color, byte alpha)
         {
-            float num = color / 255f;
-            float num2 = alpha / 255f;
-            int num3 = (int)(255f * num * num2);
-            if (num3 < 0)
+            float colorFactor = color / 255f;
+            float alphaFactor = alpha / 255f;
+            int value = (int)(255f * colorFactor * alphaFactor);
+            if (value < 0)
             {
-                num3 = 0;
+                value = 0;
             }
-            if (num3 > 255)
+            if (value > 255)
             {
-                num3 = 255;
+                value = 255;
             }
-            return (byte)num3;
+            return (byte)value;
         }
 
         /// <summary>
@@ -302,18 +302,18 @@ namespace SyreVel
                 DataLoader.TextureFileName = null;
                 // When false, the line that ended the previous section is reused as the next
                 // header instead of reading another one.
-                bool flag = true;
+                bool readNextLine = true;
                 for (;;)
                 {
-                    if (flag && !iniFile.NextLine(true))
+                    if (readNextLine && !iniFile.NextLine(true))
                     {
                         break;
                     }
-                    flag = true;
+                    readNextLine = true;
                     if (!DataLoader.CheckParams(iniFile, content))
                     {
                         // With idOnly set, only the main section whose value equals it is handled.
-                        bool flag2 = iniFile.ValueType == IniFileValueType.MainSection && (idOnly == null || Utils.Equals(idOnly, iniFile.Value));
+                        bool isWantedSection = iniFile.ValueType == IniFileValueType.MainSection && (idOnly == null || Utils.Equals(idOnly, iniFile.Value));
                         if (idOnly == null && iniFile.ValueType == IniFileValueType.MainSection && iniFile.KeyEquals("data"))
                         {
                             // Includes are followed only for full loads, and the recursive call
@@ -323,7 +323,7 @@ namespace SyreVel
                         }
                         else
                         {
-                            if (flag2 && (dataType == DataType.All || dataType == DataType.Part) && iniFile.KeyEquals("main"))
+                            if (isWantedSection && (dataType == DataType.All || dataType == DataType.Part) && iniFile.KeyEquals("main"))
                             {
                                 PartData partData = content.CreatePartData(iniFile.Value);
                                 partData.EditorColor = DataLoader.EditorColor;
@@ -336,45 +336,45 @@ namespace SyreVel
                                 {
                                     break;
                                 }
-                                flag = false;
+                                readNextLine = false;
                             }
-                            else if (flag2 && (dataType == DataType.All || dataType == DataType.Emitter) && iniFile.KeyEquals("emitter"))
+                            else if (isWantedSection && (dataType == DataType.All || dataType == DataType.Emitter) && iniFile.KeyEquals("emitter"))
                             {
                                 content.CreateParticleEmitterData(iniFile.Value).LoadFromIniFile(iniFile, content);
                                 if (iniFile.EOF)
                                 {
                                     break;
                                 }
-                                flag = false;
+                                readNextLine = false;
                             }
-                            else if (flag2 && (dataType == DataType.All || dataType == DataType.Emitter) && iniFile.KeyEquals("emt"))
+                            else if (isWantedSection && (dataType == DataType.All || dataType == DataType.Emitter) && iniFile.KeyEquals("emt"))
                             {
                                 content.CreateParticleEmitterData(iniFile.Value).LoadFromIniFileEmt(iniFile, content);
                                 if (iniFile.EOF)
                                 {
                                     break;
                                 }
-                                flag = false;
+                                readNextLine = false;
                             }
-                            else if (flag2 && (dataType == DataType.All || dataType == DataType.Item) && iniFile.KeyEquals("item"))
+                            else if (isWantedSection && (dataType == DataType.All || dataType == DataType.Item) && iniFile.KeyEquals("item"))
                             {
                                 content.CreateHeroItemData(iniFile.Value).LoadFromIniFile(iniFile, content);
                                 if (iniFile.EOF)
                                 {
                                     break;
                                 }
-                                flag = false;
+                                readNextLine = false;
                             }
-                            else if (flag2 && (dataType == DataType.All || dataType == DataType.Spine) && iniFile.KeyEquals("spine"))
+                            else if (isWantedSection && (dataType == DataType.All || dataType == DataType.Spine) && iniFile.KeyEquals("spine"))
                             {
                                 content.CreateSpineData(iniFile.Value).LoadFromIniFile(iniFile, content);
                                 if (iniFile.EOF)
                                 {
                                     break;
                                 }
-                                flag = false;
+                                readNextLine = false;
                             }
-                            else if (flag2 && (dataType == DataType.All || dataType == DataType.Sound) && iniFile.KeyEquals("sound"))
+                            else if (isWantedSection && (dataType == DataType.All || dataType == DataType.Sound) && iniFile.KeyEquals("sound"))
                             {
                                 // Sound is keyed by the line id, unlike the other sections, which
                                 // use the value.
@@ -383,9 +383,9 @@ namespace SyreVel
                                 {
                                     break;
                                 }
-                                flag = false;
+                                readNextLine = false;
                             }
-                            else if (flag2 && (dataType == DataType.All || dataType == DataType.Spine) && iniFile.KeyEquals("font"))
+                            else if (isWantedSection && (dataType == DataType.All || dataType == DataType.Spine) && iniFile.KeyEquals("font"))
                             {
                                 SyreVel.Font.BMFont.BMFont bmfont = content.CreateBMFont(iniFile.Value);
                                 if (bmfont != null)
@@ -403,9 +403,9 @@ namespace SyreVel
                                 {
                                     break;
                                 }
-                                flag = false;
+                                readNextLine = false;
                             }
-                            else if (flag2 && (dataType == DataType.All || dataType == DataType.Atlas) && iniFile.KeyEquals("atlas"))
+                            else if (isWantedSection && (dataType == DataType.All || dataType == DataType.Atlas) && iniFile.KeyEquals("atlas"))
                             {
                                 if (DataLoader.TextureFileName == null)
                                 {
@@ -424,18 +424,18 @@ namespace SyreVel
                                 {
                                     break;
                                 }
-                                flag = false;
+                                readNextLine = false;
                             }
-                            else if (flag2 && (dataType == DataType.All || dataType == DataType.Path) && iniFile.KeyEquals("path"))
+                            else if (isWantedSection && (dataType == DataType.All || dataType == DataType.Path) && iniFile.KeyEquals("path"))
                             {
                                 content.CreateBezierPath(iniFile.Value).LoadFromIniFile(iniFile, content);
                                 if (iniFile.EOF)
                                 {
                                     break;
                                 }
-                                flag = false;
+                                readNextLine = false;
                             }
-                            else if (dataType == DataType.All && flag2)
+                            else if (dataType == DataType.All && isWantedSection)
                             {
                                 if (!iniFile.KeyEquals("end"))
                                 {
@@ -445,7 +445,7 @@ namespace SyreVel
                             }
                         }
                         // Once the requested id has been loaded, the rest of the file is skipped.
-                        if (!string.IsNullOrEmpty(idOnly) && !flag)
+                        if (!string.IsNullOrEmpty(idOnly) && !readNextLine)
                         {
                             break;
                         }
