@@ -559,7 +559,7 @@ namespace SyreVel.Menu
 		private void UpdateWaitingToButton()
 		{
 			// Profile index passed to GameInput: 0 for the first profile, 1 for the second.
-			int num = 0;
+			int playerIndex = 0;
 			switch (this.WaitingToButton.ControlsGroup)
 			{
 			case ControlsGroupEnum.Keyboard_1:
@@ -567,17 +567,17 @@ namespace SyreVel.Menu
 			{
 				if (this.WaitingToButton.ControlsGroup == ControlsGroupEnum.Keyboard_2)
 				{
-					num = 1;
+					playerIndex = 1;
 				}
 				// Polled every frame; Keys.None means nothing new was pressed yet, so the capture
 				// simply stays open.
 				Keys keys = GameInput.SystemGetPressedKey(false);
 				if (keys != Keys.None)
 				{
-					GameInput.SetKeyCode(this.WaitingToButton.KeyType, keys, num);
+					GameInput.SetKeyCode(this.WaitingToButton.KeyType, keys, playerIndex);
 					// After binding, duplicates in the same profile are cleared so one key does
 					// not trigger two actions.
-					GameInput.RemoveKeyCodesDuplicity(this.WaitingToButton.KeyType, num);
+					GameInput.RemoveKeyCodesDuplicity(this.WaitingToButton.KeyType, playerIndex);
 					this.SetButtonValues();
 					this.DeactivateControlsButtons();
 					// The accepted key is consumed so it is not processed again as menu input once
@@ -594,72 +594,72 @@ namespace SyreVel.Menu
 			{
 				if (this.WaitingToButton.ControlsGroup == ControlsGroupEnum.Gamepad_2)
 				{
-					num = 1;
+					playerIndex = 1;
 				}
-				bool flag = true;
+				bool gamepadButtonPressed = true;
 				// Buttons are checked in a fixed order, so if several are held at once the first
 				// match in this chain is the one bound.
 				if (GameInput.SystemGPButtonPressedAll(Buttons.A))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.A, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.A, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.B))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.B, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.B, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.X))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.X, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.X, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.Y))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.Y, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.Y, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.BigButton))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.BigButton, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.BigButton, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.DPadUp))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.DPadUp, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.DPadUp, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.DPadDown))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.DPadDown, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.DPadDown, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.DPadLeft))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.DPadLeft, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.DPadLeft, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.DPadRight))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.DPadRight, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.DPadRight, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.LeftShoulder))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.LeftShoulder, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.LeftShoulder, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.RightShoulder))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.RightShoulder, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.RightShoulder, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.LeftTrigger))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.LeftTrigger, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.LeftTrigger, playerIndex);
 				}
 				else if (GameInput.SystemGPButtonPressedAll(Buttons.RightTrigger))
 				{
-					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.RightTrigger, num);
+					GameInput.SetGamePadButtonCode(this.WaitingToButton.KeyType, Buttons.RightTrigger, playerIndex);
 				}
 				else
 				{
-					flag = false;
+					gamepadButtonPressed = false;
 				}
 				// Every path that binds ends the capture with the same sequence: dedupe, refresh
 				// captions, deactivate, consume input and clear WaitingToButton.
-				if (flag)
+				if (gamepadButtonPressed)
 				{
-					GameInput.RemoveButtonCodesDuplicity(this.WaitingToButton.KeyType, num);
+					GameInput.RemoveButtonCodesDuplicity(this.WaitingToButton.KeyType, playerIndex);
 					this.SetButtonValues();
 					this.DeactivateControlsButtons();
 					this._shopMenu.ShopInput.CancelKeyPressed();
@@ -674,36 +674,36 @@ namespace SyreVel.Menu
 			{
 				if (this.WaitingToButton.ControlsGroup == ControlsGroupEnum.Mouse_2)
 				{
-					num = 1;
+					playerIndex = 1;
 				}
-				bool flag2 = true;
+				bool mouseButtonPressed = true;
 				if (GameInput.MousePressed(GameInput.MouseButton.Left))
 				{
-					GameInput.SetMouseButtonCode(this.WaitingToButton.KeyType, GameInput.MouseButton.Left, num);
+					GameInput.SetMouseButtonCode(this.WaitingToButton.KeyType, GameInput.MouseButton.Left, playerIndex);
 				}
 				else if (GameInput.MousePressed(GameInput.MouseButton.Right))
 				{
-					GameInput.SetMouseButtonCode(this.WaitingToButton.KeyType, GameInput.MouseButton.Right, num);
+					GameInput.SetMouseButtonCode(this.WaitingToButton.KeyType, GameInput.MouseButton.Right, playerIndex);
 				}
 				else if (GameInput.MousePressed(GameInput.MouseButton.Middle))
 				{
-					GameInput.SetMouseButtonCode(this.WaitingToButton.KeyType, GameInput.MouseButton.Middle, num);
+					GameInput.SetMouseButtonCode(this.WaitingToButton.KeyType, GameInput.MouseButton.Middle, playerIndex);
 				}
 				else if (GameInput.MousePressed(GameInput.MouseButton.X1))
 				{
-					GameInput.SetMouseButtonCode(this.WaitingToButton.KeyType, GameInput.MouseButton.X1, num);
+					GameInput.SetMouseButtonCode(this.WaitingToButton.KeyType, GameInput.MouseButton.X1, playerIndex);
 				}
 				else if (GameInput.MousePressed(GameInput.MouseButton.X2))
 				{
-					GameInput.SetMouseButtonCode(this.WaitingToButton.KeyType, GameInput.MouseButton.X2, num);
+					GameInput.SetMouseButtonCode(this.WaitingToButton.KeyType, GameInput.MouseButton.X2, playerIndex);
 				}
 				else
 				{
-					flag2 = false;
+					mouseButtonPressed = false;
 				}
-				if (flag2)
+				if (mouseButtonPressed)
 				{
-					GameInput.RemoveMouseButtonCodesDuplicity(this.WaitingToButton.KeyType, num);
+					GameInput.RemoveMouseButtonCodesDuplicity(this.WaitingToButton.KeyType, playerIndex);
 					this.SetButtonValues();
 					this.DeactivateControlsButtons();
 					this._shopMenu.ShopInput.CancelKeyPressed();
@@ -741,8 +741,8 @@ namespace SyreVel.Menu
 					// Only the keyboard exposes all eight actions; gamepad and mouse rows update
 					// and draw just the first four, so the remaining buttons stay hidden and
 					// inert.
-					int num = (this._currentController == GameInput.ControllerTypeEnum.Keyboard) ? array.Length : 4;
-					for (int j = 0; j < num; j++)
+					int visibleButtonCount = (this._currentController == GameInput.ControllerTypeEnum.Keyboard) ? array.Length : 4;
+					for (int j = 0; j < visibleButtonCount; j++)
 					{
 						SwitchButton switchButton = array[j];
 						switchButton.Update(elapsedTime);
@@ -775,22 +775,22 @@ namespace SyreVel.Menu
 		public void Draw()
 		{
 			// Overlay and text alpha follow the popup's fade so the tab fades with it.
-			float num = (float)this.Color.A / 255f;
+			float alphaFactor = this.Color.A / 255f;
 			float y = this.WorldPosition.Y - 109f;
 			if (this._currentController == GameInput.ControllerTypeEnum.Keyboard)
 			{
-				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_keyboard_profile") + " 1", this.WorldPosition.X - 26f, y, ShopMenu.FONT_SCALE_LABEL, new Microsoft.Xna.Framework.Color?(ShopMenu.FONT_COLOR_LABEL), TextAlign.Center, 0, num);
-				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_keyboard_profile") + " 2", this.WorldPosition.X + 134f, y, ShopMenu.FONT_SCALE_LABEL, new Microsoft.Xna.Framework.Color?(ShopMenu.FONT_COLOR_LABEL), TextAlign.Center, 0, num);
+				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_keyboard_profile") + " 1", this.WorldPosition.X - 26f, y, ShopMenu.FONT_SCALE_LABEL, ShopMenu.FONT_COLOR_LABEL, TextAlign.Center, 0, alphaFactor);
+				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_keyboard_profile") + " 2", this.WorldPosition.X + 134f, y, ShopMenu.FONT_SCALE_LABEL, ShopMenu.FONT_COLOR_LABEL, TextAlign.Center, 0, alphaFactor);
 			}
 			else if (this._currentController == GameInput.ControllerTypeEnum.GamePad)
 			{
-				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_gamepad_profile") + " 1", this.WorldPosition.X - 26f, y, ShopMenu.FONT_SCALE_LABEL, new Microsoft.Xna.Framework.Color?(ShopMenu.FONT_COLOR_LABEL), TextAlign.Center, 0, num);
-				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_gamepad_profile") + " 2", this.WorldPosition.X + 134f, y, ShopMenu.FONT_SCALE_LABEL, new Microsoft.Xna.Framework.Color?(ShopMenu.FONT_COLOR_LABEL), TextAlign.Center, 0, num);
+				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_gamepad_profile") + " 1", this.WorldPosition.X - 26f, y, ShopMenu.FONT_SCALE_LABEL, ShopMenu.FONT_COLOR_LABEL, TextAlign.Center, 0, alphaFactor);
+				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_gamepad_profile") + " 2", this.WorldPosition.X + 134f, y, ShopMenu.FONT_SCALE_LABEL, ShopMenu.FONT_COLOR_LABEL, TextAlign.Center, 0, alphaFactor);
 			}
 			else
 			{
-				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_mouse_profile") + " 1", this.WorldPosition.X - 26f, y, ShopMenu.FONT_SCALE_LABEL, new Microsoft.Xna.Framework.Color?(ShopMenu.FONT_COLOR_LABEL), TextAlign.Center, 0, num);
-				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_mouse_profile") + " 2", this.WorldPosition.X + 134f, y, ShopMenu.FONT_SCALE_LABEL, new Microsoft.Xna.Framework.Color?(ShopMenu.FONT_COLOR_LABEL), TextAlign.Center, 0, num);
+				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_mouse_profile") + " 1", this.WorldPosition.X - 26f, y, ShopMenu.FONT_SCALE_LABEL, ShopMenu.FONT_COLOR_LABEL, TextAlign.Center, 0, alphaFactor);
+				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, TextBundle.GetText("options_mouse_profile") + " 2", this.WorldPosition.X + 134f, y, ShopMenu.FONT_SCALE_LABEL, ShopMenu.FONT_COLOR_LABEL, TextAlign.Center, 0, alphaFactor);
 			}
 			this.CurrentControllerButton.Draw();
 			if (this._currentController == GameInput.ControllerTypeEnum.Mouse)
@@ -800,8 +800,8 @@ namespace SyreVel.Menu
 			for (int i = 0; i < 2; i++)
 			{
 				SwitchButton[] array = this.ControlsButtonArray[(int)this._currentController * 2 + i];
-				int num2 = (this._currentController == GameInput.ControllerTypeEnum.Keyboard) ? array.Length : 4;
-				for (int j = 0; j < num2; j++)
+				int visibleButtonCount = (this._currentController == GameInput.ControllerTypeEnum.Keyboard) ? array.Length : 4;
+				for (int j = 0; j < visibleButtonCount; j++)
 				{
 					array[j].Draw();
 				}
@@ -813,7 +813,7 @@ namespace SyreVel.Menu
 				this._shopMenu.SpriteBatchEnd(true);
 				this._shopMenu.SpriteBatchBegin(true);
 				this._shopMenu.TriangleBatch.Begin(BlendState.NonPremultiplied, GameCore.ViewPortMatrix);
-				this._shopMenu.TriangleBatch.DrawRect(this.WorldPosition.X - 230f, this.WorldPosition.Y - 204f, 460f, 572f, new Microsoft.Xna.Framework.Color(0, 0, 0, (int)(200f * num)));
+				this._shopMenu.TriangleBatch.DrawRect(this.WorldPosition.X - 230f, this.WorldPosition.Y - 204f, 460f, 572f, new Microsoft.Xna.Framework.Color(0, 0, 0, (int)(200f * alphaFactor)));
 				this._shopMenu.TriangleBatch.End();
 				string label;
 				if (this._currentController == GameInput.ControllerTypeEnum.Keyboard)
@@ -824,7 +824,7 @@ namespace SyreVel.Menu
 				{
 					label = TextBundle.GetText("controls_press_wanted_button");
 				}
-				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, label, 960f, 465f, Vector2.One, new Microsoft.Xna.Framework.Color?(new Microsoft.Xna.Framework.Color(255, 255, 255, (int)(255f * num))), TextAlign.Center, 0, 1f, -1f, BlendModeEnum.Normal);
+				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, label, 960f, 465f, Vector2.One, new Microsoft.Xna.Framework.Color?(new Microsoft.Xna.Framework.Color(255, 255, 255, (int)(255f * alphaFactor))), TextAlign.Center, 0, 1f, -1f, BlendModeEnum.Normal);
 			}
 		}
 	}
