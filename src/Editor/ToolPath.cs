@@ -902,13 +902,13 @@ namespace SyreVel.Editor
                 }
             }
 
-            float f = 0.0f;
+            float time = 0.0f;
             Vector2 v2 = Vector2.Zero;
-            bool flag = false;
-            float f3 = float.MaxValue;
+            bool isLastSample = false;
+            float nearestDistance = float.MaxValue;
 
             float offset;
-            float f2 = 0.0f;
+            float lengthSinceLine = 0.0f;
             // The path being edited is sampled in steps of 1 so nearest-point picking is
             // fine-grained. Other paths step by 20. Lines are still drawn only every 20 units:
             // with step 1, a line segment is drawn every 20th sample.
@@ -926,27 +926,27 @@ namespace SyreVel.Editor
             // curve reaches its end.
             for (int i = 0; i < 99999; i++)
             {
-                if (f >= 1.0f)
+                if (time >= 1.0f)
                 {
-                    flag = true;
-                    f = 1.0f;
+                    isLastSample = true;
+                    time = 1.0f;
                 }
-                Vector2 v3 = path.GetPosition(f);
-                v3 += path.MyObject.PathOscilation;
-                f2 += offset;
+                Vector2 point = path.GetPosition(time);
+                point += path.MyObject.PathOscilation;
+                lengthSinceLine += offset;
                 if (i == 0)
                 {
-                    v2 = v3;
+                    v2 = point;
                 }
-                else if (f2 >= PATH_DRAW_OFFSET || flag)
+                else if (lengthSinceLine >= PATH_DRAW_OFFSET || isLastSample)
                 {
-                    f2 = 0f;
+                    lengthSinceLine = 0f;
                     if (path.MyObject != null
-                        && path.MyObject.MyCamera.IsPointOnScreen(v3))
+                        && path.MyObject.MyCamera.IsPointOnScreen(point))
                     {
-                        _editor.LineBatch.DrawLine(v2, v3, lineColor);
+                        _editor.LineBatch.DrawLine(v2, point, lineColor);
                     }
-                    v2 = v3;
+                    v2 = point;
                 }
 
                 //
@@ -966,26 +966,26 @@ namespace SyreVel.Editor
                     }
                     else
                     {
-                        float num4;
+                        float distance;
                         if (_editor.DragAction == DragAction.MovePathNode && DraggedEventNode != null)
                         {
                             // While a node is dragged, distance is measured from the node's own
                             // position (cursor plus grab offset) rather than from the cursor.
-                            num4 = Vector2.Distance(_cursorWorldPos + _editor.DragOffset, v3);
+                            distance = Vector2.Distance(_cursorWorldPos + _editor.DragOffset, point);
                         }
                         else
                         {
-                            num4 = Vector2.Distance(_cursorWorldPos, v3);
+                            distance = Vector2.Distance(_cursorWorldPos, point);
                         }
-                        if (f3 > num4)
+                        if (nearestDistance > distance)
                         {
-                            f3 = num4;
+                            nearestDistance = distance;
                             // Takes the closest sample within the 20-unit radius. During a node
                             // drag there is no radius limit, so the node always follows the
                             // nearest point on the curve.
-                            if (f3 < NEAREST_NODE_RADIUS || DraggedEventNode != null)
+                            if (nearestDistance < NEAREST_NODE_RADIUS || DraggedEventNode != null)
                             {
-                                _nearestNodeTime = f;
+                                _nearestNodeTime = time;
                             }
                         }
                     }
@@ -995,8 +995,8 @@ namespace SyreVel.Editor
                     // Blocks picking on the current path while a panel or timeline drag is active.
                     _nearestNodeTime = -1f;
                 }
-                f = path.GetNextPositionTime(f, offset);
-                if (flag)
+                time = path.GetNextPositionTime(time, offset);
+                if (isLastSample)
                 {
                     break;
                 }
