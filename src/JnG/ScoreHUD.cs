@@ -73,24 +73,24 @@ namespace SyreVel.JnG {
 
 		public void Draw() {
 			var centerX = GameCore.VIRTUAL_SCREEN_WIDTH/2;
-			float num2 = 30;
+			float lineY = 30;
 			_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, GameCore.ViewPortMatrix);
 			string str = Utils.FormatMoney(((long)_score));
 			if (_scoreTimer > 0) {
-				_font.Write(_spriteBatch, string.Format("{0}: {1}", _strScoreTitle, str), centerX, num2 - (4f * _scoreTimer), new Vector2((1f + (0.1f * _scoreTimer)), (1f + (0.3f * _scoreTimer))), new Color?(new Color(1f, 1f, _scoreTimer)),TextAlign.Center, 0, _hideAlphaFactor, -1, BlendModeEnum.Normal);
+				_font.Write(_spriteBatch, string.Format("{0}: {1}", _strScoreTitle, str), centerX, lineY - (4f * _scoreTimer), new Vector2((1f + (0.1f * _scoreTimer)), (1f + (0.3f * _scoreTimer))), new Color?(new Color(1f, 1f, _scoreTimer)),TextAlign.Center, 0, _hideAlphaFactor, -1, BlendModeEnum.Normal);
 			} else {
-				_font.Write(_spriteBatch, string.Format("{0}: {1}", _strScoreTitle, str), centerX,  num2, new Vector2(1f, 1f), new Color?(Color.Yellow),TextAlign.Center, 0, _hideAlphaFactor, -1, BlendModeEnum.Normal);
+				_font.Write(_spriteBatch, string.Format("{0}: {1}", _strScoreTitle, str), centerX,  lineY, new Vector2(1f, 1f), new Color?(Color.Yellow),TextAlign.Center, 0, _hideAlphaFactor, -1, BlendModeEnum.Normal);
 			}
-			num2 += 35;
+			lineY += 35;
 			// The record line appears only once the level has been finished in the campaign, so a
 			// first run shows no comparison.
 			if (_levelStats != null && _levelStats.FinishCountInCampaign > 0) {
 				if (_levelStats.TopScore > _score) {
 					var remains = _levelStats.TopScore - _score;
-					_font.Write(_spriteBatch, string.Format("{0}: {1}", TextBundle.GetText("hud_score_remains_to_record"), Utils.FormatMoney(((long)remains))), centerX, num2, new Vector2(0.5f, 0.5f), new Color?(new Color(230, 190, 20)), TextAlign.Center, 0, _hideAlphaFactor, -1, BlendModeEnum.Normal);
+					_font.Write(_spriteBatch, string.Format("{0}: {1}", TextBundle.GetText("hud_score_remains_to_record"), Utils.FormatMoney(((long)remains))), centerX, lineY, new Vector2(0.5f, 0.5f), new Color?(new Color(230, 190, 20)), TextAlign.Center, 0, _hideAlphaFactor, -1, BlendModeEnum.Normal);
 				} else {
 					var remains = _score - _levelStats.TopScore;
-					_font.Write(_spriteBatch, string.Format("{0}: {1}", TextBundle.GetText("hud_score_over_record"), Utils.FormatMoney(((long)remains))), centerX, num2, new Vector2(0.5f, 0.5f), new Color?(new Color(40, 200, 255)), TextAlign.Center, 0, _hideAlphaFactor, -1, BlendModeEnum.Normal);
+					_font.Write(_spriteBatch, string.Format("{0}: {1}", TextBundle.GetText("hud_score_over_record"), Utils.FormatMoney(((long)remains))), centerX, lineY, new Vector2(0.5f, 0.5f), new Color?(new Color(40, 200, 255)), TextAlign.Center, 0, _hideAlphaFactor, -1, BlendModeEnum.Normal);
 				}				
 			}
 			_spriteBatch.End();

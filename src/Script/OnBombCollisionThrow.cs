@@ -37,15 +37,15 @@ namespace SyreVel.Script
 			float[] floats = this._behData.GetFloats("bomb_damage_percent");
 			if (floats != null && floats.Length != 0)
 			{
-				float num = floats[0] / 100f;
-				float num2 = (float)go.Damage * num;
+				float damageFactor = floats[0] / 100f;
+				float bounceDamage = go.Damage * damageFactor;
 				floats = this._behData.GetFloats("damage");
 				// The param is only rewritten when the value has changed.
-				if (floats == null || floats.Length != 1 || floats[0] != num2)
+				if (floats == null || floats.Length != 1 || floats[0] != bounceDamage)
 				{
 					this._behData.SetParam("damage", new float[]
 					{
-						num2
+						bounceDamage
 					});
 				}
 			}
