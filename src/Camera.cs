@@ -111,9 +111,9 @@ namespace SyreVel
                     {
                         QuakeOffset.Y = Position.Y;
                     }
-                    else if (Position.Y + 1080 - QuakeOffset.Y > MyLevel.Size.Y)
+                    else if (Position.Y + GameCore.VIRTUAL_SCREEN_HEIGHT - QuakeOffset.Y > MyLevel.Size.Y)
                     {
-                        QuakeOffset.Y = Position.Y + 1080 - MyLevel.Size.Y;
+                        QuakeOffset.Y = Position.Y + GameCore.VIRTUAL_SCREEN_HEIGHT - MyLevel.Size.Y;
                     }
                 }
             }
