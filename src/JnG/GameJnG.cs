@@ -610,11 +610,7 @@ namespace SyreVel.JnG
                     }
                 }
                 else {
-                    if (go1 != null) {
-                        targetY = go1.Position.Y - 540;
-                    } else {
-                        targetY = HeroList[0].GetControlledObject().Position.Y - 540;
-                    }
+                    targetY = (go1 ?? HeroList[0].GetControlledObject()).Position.Y - 540;
                 }
             }
             else {

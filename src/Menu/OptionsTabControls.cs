@@ -824,7 +824,7 @@ namespace SyreVel.Menu
 				{
 					label = TextBundle.GetText("controls_press_wanted_button");
 				}
-				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, label, 960f, 465f, Vector2.One, new Microsoft.Xna.Framework.Color?(new Microsoft.Xna.Framework.Color(255, 255, 255, (int)(255f * alphaFactor))), TextAlign.Center, 0, 1f, -1f, BlendModeEnum.Normal);
+				this._shopMenu.FontDefault.Write(this._shopMenu.SpriteBatchLight, label, 960f, 465f, Vector2.One, new Microsoft.Xna.Framework.Color(255, 255, 255, (int)(255f * alphaFactor)), TextAlign.Center, 0, 1f, -1f, BlendModeEnum.Normal);
 			}
 		}
 	}

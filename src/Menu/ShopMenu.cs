@@ -608,7 +608,8 @@ namespace SyreVel.Menu
             if ((State == ShopMenuState.Hidden) || (State == ShopMenuState.ShowingFromLevel))
             {
                 // The level camera zoom is saved only when coming from fully hidden or from the
-                // level fade, so calling Show during a transition does not overwrite the saved zoom with a shop zoom.
+                // level fade, so calling Show during a transition does not overwrite the saved
+                // zoom with a shop zoom.
                 _originalCameraZoom = GameCore.GameLevel.Camera.Zoom;
             }
             _targetCameraZoom = 1f;            

@@ -48,7 +48,8 @@ namespace SyreVel.Script
 				behavior.StreamAngleRandom += Utils.DegToRad(Param("stream_angle_random"));
 
 				behavior.DynamoCount += ParamInt("dynamo_count");
-				// Plain assignment, not addition: the last item applied that has the parameter sets the value.
+				// Plain assignment, not addition: the last item applied that has the parameter
+				// sets the value.
 				if (HasParam("dynamo_damage_from_total_dps"))
 					behavior.DynamoDamageFromTotalDPS = Param("dynamo_damage_from_total_dps") / 100;
 				behavior.BonusCriterionFactor += Param("criterion_factor") / 100;
