@@ -2133,7 +2133,6 @@ namespace SyreVel
 
             FactorManager.ActualizeFactors(LevelData);
 
-            GameObject lastObject = null;
             float[] arrayFloat;
             int[] intTmp;
             string[] strArray;
@@ -2145,7 +2144,6 @@ namespace SyreVel
                 {
                     UseLayer(iniFile.Id);
 
-                    lastObject = null;
                     edgeVertexList = null;
                     if (CurrentLayer != null)
                     {
@@ -2342,18 +2340,7 @@ namespace SyreVel
 
                             if (iniFile.IdEquals("end"))
                             {
-                                if (lastObject.RigidBody == null)
-                                {
-                                    lastObject.CreateRigidBody();
-                                    lastObject.PhysClass = PhysClass.Ground;
-                                }
-                                else
-                                {
-                                    lastObject.RigidBody.ResetBody();
-                                }
-                                lastObject.HasEdge = true;
-
-                                lastObject.RigidBody.BuildEdgeBody(edgeVertexList);
+                                sgd.EdgeVertexList = edgeVertexList;
                             }
                         }
                         else if (iniFile.KeyEquals("tp") && iniFile.TryGetFloatArray(2, out arrayFloat))

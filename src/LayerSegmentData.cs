@@ -125,6 +125,22 @@ namespace SyreVel
                     go.CreateRigidBodyByPoygonRenderer();
                 }
 
+                if (data.EdgeVertexList != null)
+                {
+                    if (go.RigidBody == null)
+                    {
+                        go.CreateRigidBody();
+                        go.PhysClass = PhysClass.Ground;
+                    }
+                    else
+                    {
+                        go.RigidBody.ResetBody();
+                    }
+                    go.HasEdge = true;
+
+                    go.RigidBody.BuildEdgeBody(data.EdgeVertexList);
+                }
+
                 // Only positive pks are registered; a duplicate is logged and the first object
                 // keeps the key.
                 if (go.Pk > 0)

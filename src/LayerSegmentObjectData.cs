@@ -27,6 +27,7 @@ namespace SyreVel
         public bool IsPolygonTopEnabled;
         public bool IsPolygonBottomEnabled;
         public Vector2 PolygonTextureOffset;
+        public List<Vector2> EdgeVertexList;
 
         public BezierPath Path;
         public Script.BehaviorTimeLine TimeLine;

@@ -213,8 +213,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AVertexPairAddedToAPolygonAndAPathDrawnForAnObjectAreSavedAndLoadedBack()
+        public void AVertexPairAddedToAPolygonAPathDrawnForAnObjectAndAnEdgeChainAreSavedAndLoadedBack()
         {
+            File.WriteAllLines(Loader, File.ReadAllLines(Loader).Concat(new[] { "edg=0,0", "edg=200,0", "edg.end=200,100" }));
             InEditor(() =>
             {
                 _game.DoWithoutErrors(() =>
@@ -235,9 +236,11 @@ namespace Game.Tests
                 string[] lines = File.ReadAllLines(Loader);
                 Assert.Contains("vx=0,0,0,200,300,0,300,200,600,0,600,200", lines);
                 Assert.True(lines.Count(l => l.StartsWith(" lp=")) >= 4, string.Join("\n", lines));
+                Assert.Contains("edg.end=200,100", lines);
             }, () =>
             {
                 var objects = GameCore.GameLevel.MainLayer.GameObjectList;
+                Assert.Equal(3, objects.Single(o => o.Id == "et_sparks" && o.HasEdge).RigidBody.GetEdgeVertexList().Count);
                 Assert.Equal(6, objects.Single(o => o.Id == "et_poly").PolygonRenderer.VertexList.Count);
                 Assert.NotNull(objects.Single(o => o.Id == "et_box").MyPath);
             });
