@@ -11,10 +11,10 @@ namespace SyreVel
 
     public Motion Clone()
     {
-      // Acceleration is not copied, so the clone starts with zero acceleration.
       return new Motion()
       {
         Velocity = this.Velocity,
+        Acceleration = this.Acceleration,
         RotationSpeed = this.RotationSpeed,
         Damping = this.Damping
 
