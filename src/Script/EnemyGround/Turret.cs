@@ -67,6 +67,8 @@ namespace SyreVel.Script.EnemyGround
 
 		private void SetState(TurretStateEnum state)
 		{
+			// Set before the switch, so a nested transition to Fire is the state that stays.
+			this._state = state;
 			switch (state)
 			{
 				case TurretStateEnum.Inactive:
@@ -94,9 +96,6 @@ namespace SyreVel.Script.EnemyGround
 					this.MyObject.SetSpineAnimation(0, "done", false);
 					break;
 			}
-			// Set after the switch, so a nested transition to Fire is undone and Activate stays,
-			// waiting for an animation end that never fires.
-			this._state = state;
 		}
 
 		protected void OnUpdate(float elapsedTime)
